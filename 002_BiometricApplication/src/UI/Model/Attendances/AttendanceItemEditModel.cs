@@ -1,0 +1,77 @@
+using Biometric.Application.Core.Biometric.EventProcessors;
+using Biometric.Application.Core.Entity;
+using Biometric.Application.Core.Entity.Models;
+using Biometric.Application.Core.Settings;
+using Microsoft.Extensions.Logging;
+using System;
+
+namespace Biometric.Application.UI.Model.Attendances
+{
+    /// <summary>
+    /// Edits the close time of a single attendance; SetAtendance must be called before
+    /// SetCloseTime.
+    /// </summary>
+    public class AttendanceItemEditModel
+    {
+        private readonly ILogger<AttendanceItemEditModel> _logger;
+        private readonly IEntityProvider _entityProvider;
+        private readonly InternalAuthService _authService;
+        private readonly SettingsProvider _settingsProvider;
+
+        public Attendance Attendance { get; private set; }
+        public string EmployeeName => Attendance.Employee.Name;
+        public string AttendanceRole => Attendance.Role?.Name;
+        public DateTimeOffset OpenTime => Attendance.OpenTime;
+        public DateTimeOffset? CloseTime => Attendance.CloseTime;
+
+        public AttendanceItemEditModel(
+            ILogger<AttendanceItemEditModel> logger,
+            IEntityProvider entityProvider,
+            InternalAuthService authService,
+            SettingsProvider settingsProvider)
+        {
+            _logger = logger;
+            _entityProvider = entityProvider;
+            _authService = authService;
+            _settingsProvider = settingsProvider;
+        }
+
+        /// <summary>
+        /// Accepts only the first non-null attendance; later calls are ignored.
+        /// </summary>
+        public void SetAtendance(Attendance attendance)
+        {
+            if (attendance == null || Attendance != null) return;
+            Attendance = attendance;
+        }
+
+        internal void SetCloseTime(DateTimeOffset time)
+        {
+            var closeTime = time;
+
+            // Capping applies only when the setting is on, the attendance has a role and that
+            // role's maximum is positive; a maximum of zero means no cap.
+            if (_settingsProvider.LimitAttendanceDurationByRoles
+                && Attendance.Role != null
+                && Attendance.Role.MaxAttendanceDuration > 0)
+            {
+                // Example: opened at 09:00 with a 480-minute maximum, a requested 19:00 is stored
+                // as 17:00.
+                var limitedTime = Attendance.OpenTime.AddMinutes(
+                    Attendance.Role.MaxAttendanceDuration);
+
+                if (time > limitedTime) closeTime = limitedTime;
+            }
+
+            Attendance.CloseTime = closeTime;
+            // Cleared so the edited record is treated as not yet pushed to the ACS.
+            Attendance.IsPushedToAcs = false;
+            Attendance.EditTime = DateTime.Now;
+            // Null when no employee has been authorised.
+            Attendance.EditEmployee = _authService.LastAuthorizedEmployee?.InternalId;
+            _entityProvider.AddOrUpdate(Attendance);
+
+            _logger.LogInformation($"Attendance {Attendance} was changed manually");
+        }
+    }
+}

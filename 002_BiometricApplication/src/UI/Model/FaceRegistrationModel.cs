@@ -1,0 +1,17 @@
+using Biometric.Application.Core.Entity.Models;
+
+namespace Biometric.Application.UI.Model
+{
+    /// <summary>
+    /// Holds only the employee whose face is being enrolled.
+    /// </summary>
+    public sealed class FaceRegistrationModel
+    {
+        public Employee Employee { get; init; }
+
+        public FaceRegistrationModel(Employee employee)
+        {
+            Employee = employee;
+        }
+    }
+}

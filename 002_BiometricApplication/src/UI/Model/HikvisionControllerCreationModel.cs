@@ -1,0 +1,71 @@
+using Biometric.Application.Core.Biometric.Controllers;
+using Biometric.Application.Core.Biometric.Controllers.Services;
+using Biometric.Application.Core.DTOs;
+using Biometric.Application.Core.Entity.Models;
+using Biometric.Application.UI.Resources;
+using Microsoft.Extensions.Logging;
+using Newtonsoft.Json;
+using System.Linq;
+using System.Windows;
+
+namespace Biometric.Application.UI.Model
+{
+    public sealed class HikvisionControllerCreationModel
+    {
+        private readonly ILogger<HikvisionControllerCreationModel> _logger;
+        private HikvisionControllerCreator _controllerCreator;
+        private readonly ILocalizationProvider _localizationProvider;
+
+        public string ControllerTitle { get; set; }
+        public string ControllerAddress { get; set; }
+        public int WebPort { get; set; }
+        public int ApiPort { get; set; }
+        public string Login { get; set; }
+        public string Password { get; set; }
+        /// <summary>
+        /// MultiControl is never offered as a working mode on this form.
+        /// </summary>
+        public IEnumerable<WorkingMode> WorkingModes => ((WorkingMode[])Enum.GetValues(typeof(WorkingMode))).Where(wm => wm != WorkingMode.MultiControl);
+        public WorkingMode SelectedWorkingMode { get; set; }
+        public string? Message { get; set; }
+        public bool? IsSuccessful { get; set; }
+
+        public HikvisionControllerCreationModel(ILogger<HikvisionControllerCreationModel> logger, ILocalizationProvider localizationProvider,
+            HikvisionControllerCreator controllerCreator)
+        {
+            _logger = logger;
+            _controllerCreator = controllerCreator;
+            _localizationProvider = localizationProvider;
+
+            // Defaults for a new form: web port 80, API port 8000, login admin and the Default
+            // working mode.
+            WebPort = 80;
+            ApiPort = 8000;
+            Login = "admin";
+            SelectedWorkingMode = WorkingMode.Default;
+        }
+
+        /// <summary>
+        /// Sends the form values to the creator and turns the returned status into a localized
+        /// message for the view.
+        /// </summary>
+        public async Task CreateController()
+        {
+            // Copies the form fields into the DTO one to one; nothing is validated at this point.
+            CreateHikvisionControllerDto hikvisionControllerDto = new()
+            {
+                Title = ControllerTitle,
+                Address = ControllerAddress,
+                ApiPort = ApiPort,
+                WebPort = WebPort,
+                Login = Login,
+                Password = Password,
+                WorkingMode = SelectedWorkingMode,
+            };
+            var result = await _controllerCreator.CreateController(hikvisionControllerDto);
+            _logger.LogInformation(JsonConvert.SerializeObject(result));
+            Message = result.Message;
+            Message = _localizationProvider.GetResourceByStatusCode(result.Status);
+        }
+    }
+}

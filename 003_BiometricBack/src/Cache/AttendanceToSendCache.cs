@@ -1,0 +1,29 @@
+using System;
+using BeOpen.Common.Cache;
+using Biometric.External.ExternalModels;
+using Common.Settings;
+using Newtonsoft.Json;
+
+namespace Biometric.Back.Cache
+{
+    /// <summary>
+    /// Singleton queue of attendance records waiting to be sent. In each pair, Item2 true means the
+    /// record is sent as a close; false means it is sent as a full create.
+    /// </summary>
+    public class AttendanceToSendCache
+    {
+        private static object _locker = new object();
+        private static readonly AttendanceToSendCache _instance = new AttendanceToSendCache();
+        private readonly string _cacheFilePath;
+        private const string fileName = "tosendcache.json";
+        public SerializablePool<Tuple<IikoAttendance, bool>> Cache { get; set; }
+
+        public static AttendanceToSendCache Instance
+        {
+            get
+            {
+                return _instance;
+            }
+        }
+    }
+}

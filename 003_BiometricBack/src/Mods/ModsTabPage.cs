@@ -1,0 +1,47 @@
+using Biometric.Back.Mods;
+using Resto.BackApi.Core;
+using System.Windows.Forms;
+
+namespace Biometric.Back.Mods
+{
+    /// <summary>
+    /// Класс для регистрации вкладки GUI iikoBack для настройки режимов биометрии
+    /// </summary>
+    public class ModsTabPage : PluginTabPageBase
+    {
+        /// <summary>
+        /// This is set only in CreateControl, so CreateControl must run before LoadData.
+        /// </summary>
+        private BiometricController Controller;
+
+        public ModsTabPage()
+            : base(Properties.Resources.SettingUpModes)
+        {
+        }
+
+        public override UserControl CreateControl()
+        {
+            var modsUserControl = new ModsUserControl();
+            Controller = new BiometricController(modsUserControl);
+            return modsUserControl;
+        }
+
+        public override bool LoadData(UserControl control)
+        {
+            Controller.OnLoadData();
+            return true;
+        }
+
+        public override string GetTabPageId()
+        {
+            // This id is distinct from the monitoring tab's id so that the two tabs can be told
+            // apart.
+            return "LormeDor_Biometric_ModsTabPage";
+        }
+
+        public override bool Closed(UserControl control)
+        {
+            return base.Closed(control);
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Biometric.Core.Enums;
+
+public enum ControllerEventStatus
+{
+    Pending,
+    Done,
+    Failed
+}

@@ -1,0 +1,8 @@
+namespace Biometric.Core.Enums;
+
+public enum NotificationEventLevel
+{
+    Information,
+    Warning,
+    Error,
+}

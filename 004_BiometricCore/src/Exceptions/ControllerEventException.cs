@@ -1,0 +1,11 @@
+using System;
+
+namespace Biometric.Core.Exceptions
+{
+    public class ControllerEventException : Exception
+    {
+        public ControllerEventException(string message)
+            : base(message)
+        { }
+    }
+}

@@ -1,0 +1,14 @@
+namespace Biometric.Core.Models;
+
+public class FingerprintTemplate
+{
+    /// <summary>
+    /// Base64-encoded
+    /// </summary>
+    public string? Template { get; set; }
+    
+    /// <summary>
+    /// Raw image bytes kept next to the Base64 template text.
+    /// </summary>
+    public byte[]? ImageBuffer { get; set; }
+}

@@ -1,0 +1,16 @@
+namespace Biometric.Core.Models;
+
+/// <summary>
+/// Mobile counterpart of ControllerEvent, keyed by Guids; ClosedAt is optional.
+/// </summary>
+public class MobileEvent : AttendanceEvent
+{
+    public Guid Pmid { get; set; }
+    public Guid Id { get; set; }
+    public Guid TerminalGroupId { get; set; }
+    public DateTimeOffset OpenedAt { get; set; }
+    public DateTimeOffset? ClosedAt { get; set; }
+    public Guid EmployeeId { get; set; }
+    public Guid RoleId { get; set; }
+    public bool IsSentToTerminal { get; set; }
+}
