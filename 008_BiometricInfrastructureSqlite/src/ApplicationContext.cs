@@ -30,6 +30,7 @@ namespace Biometric.Infrastructure.Sqlite
         public DbSet<UnconfirmedFace> UnconfirmedFaces { get; set; }
         public DbSet<Organization> Organizations { get; set; }
         public DbSet<ControllerEvent> ControllerEvents { get; set; }
+        public DbSet<TerminalGroupSetting> TerminalGroupSettings { get; set; }
 
         public ApplicationContext(DbContextOptions<ApplicationContext> options, IConfiguration configuration) : base(options)
         {
@@ -65,6 +66,7 @@ namespace Biometric.Infrastructure.Sqlite
             builder.ApplyConfiguration(new UnconfirmedFaceConfiguration());
             builder.ApplyConfiguration(new OrganizationConfiguration());
             builder.ApplyConfiguration(new ControllerEventsConfiguration());
+            builder.ApplyConfiguration(new TerminalGroupSettingConfiguration());
 
             base.OnModelCreating(builder);
         }

@@ -29,6 +29,7 @@ namespace Biometric.Infrastructure.Sqlite
             services.AddTransient<IOrganizationRepository, OrganizationRepository>();
             services.AddTransient<IEventRepository, EventRepository>();
             services.AddTransient<IControllerEventRepository, ControllerEventRepository>();
+            services.AddTransient<ITerminalGroupSettingsRepository, TerminalGroupSettingsRepository>();
             return services;
         }
     }

@@ -1,4 +1,3 @@
-using Biometric.Core.ApplicationStates;
 using System.Diagnostics.CodeAnalysis;
 
 namespace Biometric.Core.Authorization;

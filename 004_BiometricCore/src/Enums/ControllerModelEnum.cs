@@ -23,5 +23,10 @@ public enum ControllerModelEnum
     /// <summary>
     /// Контроллер IronLogic
     /// </summary>
-    IronLogic
+    IronLogic,
+
+    /// <summary>
+    /// Контроллер N2k
+    /// </summary>
+    N2k
 }

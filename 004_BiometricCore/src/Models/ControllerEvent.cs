@@ -8,7 +8,7 @@ public class ControllerEvent : AttendanceEvent
     public int ControllerExternalId { get; set; }
     public int EmployeeExternalId { get; set; }
     public ControllerEventActionType ActionType { get; set; }
-    public ControllerEventStatus Status { get; set; } = ControllerEventStatus.New;
+    public ControllerEventStatus Status { get; set; } = ControllerEventStatus.Pending;
     public DateTimeOffset EventTime { get; set; }
     public DateTimeOffset ReceivedAt { get; set; }
     public DateTimeOffset? ProcessedAt { get; set; }

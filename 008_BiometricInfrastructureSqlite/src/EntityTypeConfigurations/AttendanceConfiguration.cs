@@ -16,9 +16,9 @@ public class AttendanceConfiguration : IEntityTypeConfiguration<Attendance>
         builder.HasKey(e => e.InternalId);
 
         // Stored as the enum name, so renaming a member breaks existing rows. Unset rows default
-        // to NotClosed.
+        // to Unknown.
         builder.Property(e => e.CloseReason)
-            .HasDefaultValue(AttendanceCloseReason.NotClosed)
+            .HasDefaultValue(AttendanceCloseReason.Unknown)
             .HasConversion<string>(); // Ensures that the string representation is stored
     }
 }

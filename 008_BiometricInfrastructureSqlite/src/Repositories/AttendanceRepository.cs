@@ -146,10 +146,10 @@ namespace Biometric.Infrastructure.Sqlite.Repositories
                 existingAttendance.IsDeleted = attendance.IsDeleted;
                 existingAttendance.IsPushedToAcs = attendance.IsPushedToAcs;
                 existingAttendance.Pmid = attendance.Pmid;
-                // An incoming None close reason never clears a reason already recorded; any
-                // non-None reason overwrites.
-                if (existingAttendance.CloseReason == Core.Enums.AttendanceCloseReason.None ||
-                    attendance.CloseReason != Core.Enums.AttendanceCloseReason.None)
+                // An incoming Unknown close reason never clears a reason already recorded; any
+                // non-Unknown reason overwrites.
+                if (existingAttendance.CloseReason == Core.Enums.AttendanceCloseReason.Unknown ||
+                    attendance.CloseReason != Core.Enums.AttendanceCloseReason.Unknown)
                     existingAttendance.CloseReason = attendance.CloseReason;
             }
             else

@@ -1,3 +1,4 @@
+using Biometric.Core.Enums;
 using Biometric.Core.Exceptions;
 using Biometric.Core.Interfaces.Repositories;
 using Biometric.Core.Models;
@@ -57,7 +58,7 @@ public class ControllerEventRepository : IControllerEventRepository
             // disposed.
             var events = context.ControllerEvents
                 .AsNoTracking()
-                .Where(ce => ce.ControllerExternalId == controller.ExternalId && ce.Status == ControllerEventStatus.Created)
+                .Where(ce => ce.ControllerExternalId == controller.ExternalId && ce.Status == ControllerEventStatus.Pending)
                 .ToList()
                 .OrderBy(ce => ce.EventTime);
                 return events;
@@ -81,11 +82,11 @@ public class ControllerEventRepository : IControllerEventRepository
             if (controller == null)
                 return null;
 
-            // Only events still in Created status count; the earliest EventTime wins, and null
+            // Only events still in Pending status count; the earliest EventTime wins, and null
             // means none is pending.
             var nextEvent = context.ControllerEvents
                 .AsNoTracking()
-                .Where(ce => ce.ControllerExternalId == controller.ExternalId && ce.Status == ControllerEventStatus.Created)
+                .Where(ce => ce.ControllerExternalId == controller.ExternalId && ce.Status == ControllerEventStatus.Pending)
                 .ToList()
                 .OrderBy(ce => ce.EventTime)
                 .FirstOrDefault();

@@ -1,4 +1,5 @@
 using System.Linq.Expressions;
+using Biometric.Core.Enums;
 using Biometric.Core.Exceptions;
 using Biometric.Core.Interfaces.Repositories;
 using Biometric.Core.Models;
@@ -326,14 +327,14 @@ public class EmployeeRepository : IEmployeeRepository
         var employee = context.Employees.FirstOrDefault(e => e.ExternalId == employeeExternalId);
         if (employee == null)
             return null;
-        // Only pending approvals that are not yet linked to a face count, meaning status NeedAuth
-        // or PhotoMatchStarted with FaceInternalId null. The one with the highest Id is returned.
+        // Only pending approvals that are not yet linked to a face count, meaning status NotProccessed
+        // or Proccessing with FaceInternalId null. The one with the highest Id is returned.
         var face = context.UnconfirmedFaces
             .AsNoTracking()
             .Where(f => f.EmployeeInternalId == employee.InternalId
                         && !f.IsDeleted
                         && f.FaceInternalId == null 
-                        && (f.Status == UnconfirmedFaceStatus.NeedAuth ||f.Status ==  UnconfirmedFaceStatus.PhotoMatchStarted)) 
+                        && (f.Status == FaceConfirmationStatus.NotProccessed ||f.Status ==  FaceConfirmationStatus.Proccessing)) 
             .ToList()
             .GroupBy(f => f.EmployeeInternalId)
             .Select(g => g.OrderBy(f => f.Id).LastOrDefault())

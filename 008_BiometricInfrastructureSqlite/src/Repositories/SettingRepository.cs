@@ -65,7 +65,6 @@ internal class SettingRepository : ISettingRepository
         {
             existingSetting.Value = setting.Value;
             existingSetting.Id = setting.Id;
-            existingSetting.InternalId = setting.InternalId;
             existingSetting.Source = setting.Source;
         }
         context.SaveChanges();

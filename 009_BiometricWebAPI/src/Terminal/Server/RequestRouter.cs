@@ -5,10 +5,6 @@ using Biometric.WebAPI.Terminal.Server.Contracts.Mobile;
 using System.Text.Json;
 
 namespace Biometric.WebAPI.Terminal.Server;
-public interface IRequestRouter
-{
-    Task<string> Handle(string route, string body);
-}
 
 public class RequestRouter: IRequestRouter
 {

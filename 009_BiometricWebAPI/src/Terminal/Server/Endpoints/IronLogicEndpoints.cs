@@ -17,7 +17,7 @@ public static class IronLogicEndpoints
         var body = await context.Request.ReadBodyAsStringAsync(cancellation);
         var command = new ProcessIronLogicRequestCommand { RequestBody = body };
         var response = await mediator.Send(command, cancellation);
-        var json = JsonConvert.SerializeObject(response.Result, response.Result.GetType());
+        var json = JsonConvert.SerializeObject(response.Result, response.Result.GetType(), new JsonSerializerSettings());
         return Results.Text(json, contentType: "application/json; charset=utf-8");
     }
 }

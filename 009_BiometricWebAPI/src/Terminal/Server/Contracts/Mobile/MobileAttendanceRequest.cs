@@ -1,4 +1,5 @@
 using System.Text.Json.Serialization;
+using MobileAttendance = Biometric.Core.Models.Attendances.MobileAttendanceRequset;
 
 namespace Biometric.WebAPI.Terminal.Server.Contracts.Mobile;
 
