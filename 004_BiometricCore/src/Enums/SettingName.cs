@@ -158,4 +158,6 @@ public enum SettingName
     BSSID = 39,
 
     WIFI_PASSWORD = 40,
+
+    AttendanceDurationLimitMode = 41,
 }

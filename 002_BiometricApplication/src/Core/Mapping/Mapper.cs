@@ -2,7 +2,9 @@ using Biometric.ApiClient.Models;
 using Biometric.ApiClient.Models.Acl;
 using Biometric.ApiClient.Models.DeviceLicense;
 using Biometric.ApiClient.Models.OrgStructure;
-using Biometric.Application.Core.Entity.Models;
+using Biometric.Core.Enums;
+using Biometric.Core.Models;
+using Entity = Biometric.Core;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -22,7 +24,7 @@ public sealed class Mapper
     {
         return new Employee
         {
-            Id = model.Id,
+            ExternalId = model.Id,
             Card = model.Card,
             Pincode = model.Pincode,
             Name = model.Name,
@@ -52,7 +54,7 @@ public sealed class Mapper
             FaceImg = model.FaceImg,
             FaceModelData = model.Face,
             IsDeleted = model.IsDeleted,
-            Owner = model.EmployeeId
+            EmployeeExternalId = model.EmployeeId
         };
     }
 
@@ -76,7 +78,7 @@ public sealed class Mapper
             FaceImg = model.FaceImg,
             Face = model.FaceModelData,
             IsDeleted = model.IsDeleted,
-            EmployeeId = model.Owner
+            EmployeeId = model.EmployeeExternalId
         };
     }
 
@@ -104,7 +106,7 @@ public sealed class Mapper
             FingerprintData = model.Fingerprint,
             Number = model.Number,
             IsDeleted = model.IsDeleted,
-            Owner = model.EmployeeId
+            EmployeeExternalId = model.EmployeeId
         };
     }
 
@@ -128,7 +130,7 @@ public sealed class Mapper
             Fingerprint = model.FingerprintData,
             Number = model.Number,
             IsDeleted = model.IsDeleted,
-            EmployeeId = model.Owner
+            EmployeeId = model.EmployeeExternalId
         };
     }
 
@@ -174,22 +176,13 @@ public sealed class Mapper
     }
 
     /// <summary>
-    /// No fields are copied; the return relies on a conversion from the API mode to the entity mode
-    /// that is not defined here.
-    /// </summary>
-    public Entity.Models.Mode Map(global::Biometric.ApiClient.Models.Acl.Mode model)
-    {
-        return model;
-    }
-
-    /// <summary>
     /// The licence is looked up by id among the given licences and becomes null when none matches.
     /// </summary>
     public Entity.Models.Controller Map(ControllerModel model, IEnumerable<Entity.Models.License> licenses)
     {
         var controller = new Entity.Models.Controller
         {
-            Id = model.Id,
+            ExternalId = model.Id,
             ControllerModel = model.Model,
             WorkingMode = model.WorkingMode,
             Settings = model.ConnectionProperties,
@@ -220,7 +213,7 @@ public sealed class Mapper
     {
         var controller = new ControllerModel
         {
-            Id = model.Id,
+            Id = model.ExternalId,
             Model = model.ControllerModel,
             WorkingMode = model.WorkingMode,
             ConnectionProperties = model.Settings,
@@ -274,7 +267,7 @@ public sealed class Mapper
         return new Entity.Models.License
         {
             Id = licenseModel.Id,
-            LicenseCode = licenseModel.LicenseCode,
+            LicenseCode = (LicenseModuleId)licenseModel.LicenseCode,
             Total = licenseModel.Total,
             Used = licenseModel.Reserved
         };
@@ -301,7 +294,7 @@ public sealed class Mapper
         return new AttendanceModel
         {
             Id = attendanceModel.Id,
-            Employee = attendanceModel.Employee.Id,
+            Employee = attendanceModel.Employee.ExternalId,
             Role = attendanceModel.Role?.Id,
             Opened = attendanceModel.OpenTime,
             Closed = attendanceModel.CloseTime

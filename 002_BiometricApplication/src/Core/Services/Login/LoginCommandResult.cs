@@ -1,8 +1,8 @@
 using Biometric.Application.Core.Biometric.Models;
 
-namespace Biometric.Application.Core.Services.Login;
+namespace Biometric.Application.Requests.Login.Command.Login;
 
-internal class LoginCommandResult : CommandResult
+public class LoginCommandResult : CommandResult
 {
     public required LoginStatusCode Status { get; set; }
 }

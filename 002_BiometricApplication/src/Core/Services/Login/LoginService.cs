@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Http;
 using Biometric.ApiClient;
 using Biometric.Application.Core.Settings;
+using Biometric.Application.Requests.Login.Command.Login;
 using Microsoft.Extensions.Logging;
 
 namespace Biometric.Application.Core.Services.Login;
@@ -42,7 +43,7 @@ public sealed class LoginService
                 };
             }
 
-            this._client.Initialize(login, password);
+            this._client.Initialize(login, password, TimeSpan.FromSeconds(_settingsProvider.RequestTimeout));
             this._logger.LogInformation("Trying to get token: login - " + login);
             if (await this._client.TryGetToken())
             {

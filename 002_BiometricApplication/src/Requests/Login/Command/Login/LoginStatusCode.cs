@@ -1,6 +1,3 @@
-using Biometric.Application.UI.Notificators;
-using Biometric.Application.UI.ViewModel;
-using Biometric.Core.Context;
 using Biometric.Core.Models;
 using MediatR;
 using Microsoft.EntityFrameworkCore;

@@ -1,0 +1,85 @@
+using Biometric.ApiClient;
+using Biometric.Application.Core.Mapping;
+using Biometric.Application.Core.Services;
+using Biometric.Application.Core.Services.Login;
+using Biometric.Application.Core.Settings;
+using Biometric.Application.Interfaces;
+using Biometric.Application.Services;
+using Biometric.Application.Services.Background;
+using Biometric.Application.Services.Startup;
+using Biometric.Application.UI.Model;
+using Biometric.Core.Interfaces;
+using Biometric.Core.Interfaces.Background;
+using Biometric.Core.Interfaces.TimeControl;
+using Biometric.Core.Policies;
+using Biometric.Core.Services;
+using Biometric.Infrastructure.Sqlite;
+using Biometric.WebAPI;
+using Biometric.WebAPI.Requests.ProcessMobileRequest;
+using MediatR;
+using System.Reflection;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Biometric.Application
+{
+    public static class DependencyInjection
+    {
+        /// <summary>
+        /// Registers the desktop app's services over the local store, the Biometric server client and
+        /// the terminal server. The host supplies the configuration (ConnectionString, ServerAddress).
+        /// </summary>
+        public static IServiceCollection AddApplication(this IServiceCollection services)
+        {
+            services.AddMediatR(c => c.RegisterServicesFromAssemblyContaining<ProcessMobileRequestCommand>());
+            AddHandlers(services);
+            services.AddDbContextFactory<ApplicationContext>();
+            services.AddRepositories();
+            services.AddApplicationServer();
+            services.AddSingleton<IClient, Client>();
+
+            services.AddSingleton<SettingsProvider>();
+            services.AddSingleton<ISettingsProvider>(p => p.GetRequiredService<SettingsProvider>());
+            services.AddTransient<INotificationService, NotificationService>();
+            services.AddTransient<ITerminalGroupSettingsProvider, TerminalGroupSettingsProvider>();
+            services.AddSingleton<Mapper>();
+            services.AddTransient<LoginService>();
+            services.AddTransient<DataUpdaterService>();
+            services.AddSingleton<MainWindowModel>();
+
+            services.AddTransient<IAttendanceClosePolicy, RoleLimitPolicy>();
+            services.AddTransient<IAttendanceClosePolicy, WorkHoursClosePolicy>();
+            services.AddTransient<IAttendanceClosePolicy, WorkHoursCutPolicy>();
+            services.AddTransient<IAttendanceCloseDecisionService, AttendanceCloseDecisionService>();
+            services.AddTransient<AttendanceOperationService>();
+            services.AddTransient<IAttendanceOperationService>(p => p.GetRequiredService<AttendanceOperationService>());
+            services.AddTransient<IAttendanceDurationLimitProcessor, AttendanceDurationLimitProcessor>();
+
+            services.AddSingleton<EnsureTerminalRegistred>();
+            services.AddSingleton<IStartupService>(p => p.GetRequiredService<EnsureTerminalRegistred>());
+            services.AddSingleton<IBackgroundService, AttendanceDurationLimitService>();
+            services.AddHostedService<ApplicationStartup>();
+            return services;
+        }
+
+        /// <summary>
+        /// Registers this assembly's MediatR handlers. The types are read one by one, so that where WPF
+        /// is absent (the tests on Linux) the window types are passed over and the handlers still come in.
+        /// </summary>
+        private static void AddHandlers(IServiceCollection services)
+        {
+            Type?[] types;
+            try
+            {
+                types = typeof(DependencyInjection).Assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                types = e.Types;
+            }
+            Type[] handlers = [typeof(IRequestHandler<>), typeof(IRequestHandler<,>), typeof(INotificationHandler<>)];
+            foreach (var type in types.OfType<Type>().Where(t => t is { IsAbstract: false, IsGenericTypeDefinition: false }))
+                foreach (var handler in type.GetInterfaces().Where(i => i.IsGenericType && handlers.Contains(i.GetGenericTypeDefinition())))
+                    services.AddTransient(handler, type);
+        }
+    }
+}

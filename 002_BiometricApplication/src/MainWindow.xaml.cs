@@ -1,0 +1,10 @@
+namespace Biometric.Application
+{
+    public partial class MainWindow : System.Windows.Window
+    {
+        public MainWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}

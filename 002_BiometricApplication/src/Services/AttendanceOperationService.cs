@@ -1,0 +1,83 @@
+using Biometric.Core.Enums;
+using Biometric.Core.Interfaces;
+using Biometric.Core.Interfaces.Repositories;
+using Biometric.Core.Interfaces.TimeControl;
+using Biometric.Core.Models;
+using Biometric.Core.Models.Attendances;
+using Microsoft.Extensions.Logging;
+
+namespace Biometric.Application.Services
+{
+    /// <summary>
+    /// Opens attendances and closes them as the close decision service decides.
+    /// </summary>
+    public class AttendanceOperationService : IAttendanceOperationService
+    {
+        private readonly ILogger<AttendanceOperationService> _logger;
+        private readonly IAttendanceRepository _attendanceRepository;
+        private readonly IEmployeeRepository _employeeRepository;
+        private readonly IAttendanceCloseDecisionService _decisionService;
+
+        public AttendanceOperationService(ILogger<AttendanceOperationService> logger, IAttendanceRepository attendanceRepository,
+            IEmployeeRepository employeeRepository, IAttendanceCloseDecisionService decisionService)
+        {
+            _logger = logger;
+            _attendanceRepository = attendanceRepository;
+            _employeeRepository = employeeRepository;
+            _decisionService = decisionService;
+        }
+
+        public Attendance? OpenAttendance(OpenAttendanceRequest request)
+            => Open(request.Employee, request.EventTime, request.Employee.Roles.FirstOrDefault(r => r.Id == request.Employee.BaseRole), null, null);
+
+        public Attendance? CloseAttendance(CloseAttendanceRequest request)
+            => Close(request.AttendanceToClose, request.EventTime, AttendanceCloseContext.Controller);
+
+        /// <summary>
+        /// The mobile attendance is found by its own id, and opened first when this terminal does not
+        /// hold it yet; a close time closes it.
+        /// </summary>
+        public async Task ProcessMobileAttendance(MobileAttendanceRequset requset)
+        {
+            var employee = await _employeeRepository.GetEmployeeByUuid(requset.EmployeeId);
+            var attendance = _attendanceRepository.GetAttendanceByMobileId(requset.Id)
+                ?? Open(employee!, requset.OpenedAt, employee!.Roles.FirstOrDefault(r => r.Uuid == requset.RoleId), requset.Id, requset.Pmid);
+            if (requset.ClosedAt is not null)
+                Close(attendance, requset.ClosedAt, AttendanceCloseContext.Mobile);
+        }
+
+        /// <summary>
+        /// Closes the attendance when the decision says so; a close already set stays unless the
+        /// decision may override it.
+        /// </summary>
+        public Attendance? Close(Attendance attendance, DateTimeOffset? closeTime, AttendanceCloseContext context)
+        {
+            var decision = _decisionService.MakeDecision(attendance, closeTime, context);
+            if (!decision.ShouldClose || attendance.CloseTime is not null && !decision.CanOverrideExistingClose)
+                return null;
+
+            attendance.CloseTime = decision.CloseTime;
+            attendance.CloseReason = decision.Reason ?? AttendanceCloseReason.Unknown;
+            attendance.IsPushedToAcs = false;
+            _attendanceRepository.UpdateAttendance(attendance);
+            _logger.LogInformation("Attendance {attendance} closed: {reason}", attendance, attendance.CloseReason);
+            return attendance;
+        }
+
+        private Attendance Open(Employee employee, DateTimeOffset openTime, Role? role, Guid? mobileId, Guid? pmid)
+        {
+            var attendance = new Attendance
+            {
+                Employee = employee,
+                Role = role,
+                OpenTime = openTime,
+                CreateTime = DateTimeOffset.Now,
+                MobileId = mobileId,
+                Pmid = pmid
+            };
+            _attendanceRepository.SaveAttendance(attendance);
+            _logger.LogInformation("Attendance {attendance} opened", attendance);
+            return attendance;
+        }
+    }
+}

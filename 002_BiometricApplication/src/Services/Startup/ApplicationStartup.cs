@@ -1,0 +1,69 @@
+using Biometric.Application.Interfaces;
+using Biometric.Application.UI.Model;
+using Biometric.Core.Interfaces;
+using Biometric.Core.Interfaces.Background;
+using Biometric.Infrastructure.Sqlite;
+using Biometric.WebAPI.Terminal.Server;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging;
+
+namespace Biometric.Application.Services.Startup
+{
+    /// <summary>
+    /// Starts the app's parts when the host starts: the local store's schema, the startup services in
+    /// priority order, the background services and the terminal server on the listener port.
+    /// The main window's model is created first, so a terminal that is logged in has its client ready.
+    /// </summary>
+    public class ApplicationStartup : IHostedService
+    {
+        private readonly ILogger<ApplicationStartup> _logger;
+        private readonly IDbContextFactory<ApplicationContext> _contextFactory;
+        private readonly IEnumerable<IStartupService> _startupServices;
+        private readonly IEnumerable<IBackgroundService> _backgroundServices;
+        private readonly ITerminalServer _terminalServer;
+        private readonly ISettingsProvider _settingsProvider;
+        private readonly CancellationTokenSource _stopping = new();
+
+        public ApplicationStartup(ILogger<ApplicationStartup> logger, IDbContextFactory<ApplicationContext> contextFactory,
+            IEnumerable<IStartupService> startupServices, IEnumerable<IBackgroundService> backgroundServices,
+            ITerminalServer terminalServer, ISettingsProvider settingsProvider, MainWindowModel mainWindowModel)
+        {
+            _logger = logger;
+            _contextFactory = contextFactory;
+            _startupServices = startupServices;
+            _backgroundServices = backgroundServices;
+            _terminalServer = terminalServer;
+            _settingsProvider = settingsProvider;
+        }
+
+        public async Task StartAsync(CancellationToken cancellationToken)
+        {
+            using (var context = await _contextFactory.CreateDbContextAsync(cancellationToken))
+                await context.Database.EnsureCreatedAsync(cancellationToken);
+
+            foreach (var service in _startupServices.OrderBy(s => s.Priority))
+            {
+                try
+                {
+                    await service.ExecuteAsync();
+                }
+                catch (Exception e)
+                {
+                    _logger.LogError(e, "Failed to execute {service}", service.GetType().Name);
+                }
+            }
+
+            foreach (var service in _backgroundServices)
+                _ = service.ExecuteAsync(_stopping.Token);
+
+            await _terminalServer.StartAsync(_settingsProvider.ControllerListenerPort, cancellationToken);
+        }
+
+        public Task StopAsync(CancellationToken cancellationToken)
+        {
+            _stopping.Cancel();
+            return (_terminalServer as IAsyncDisposable)?.DisposeAsync().AsTask() ?? Task.CompletedTask;
+        }
+    }
+}

@@ -1,0 +1,81 @@
+using System.Text.Json;
+using Biometric.Application;
+using Biometric.Core.Enums;
+using Biometric.Core.Interfaces.Repositories;
+using Biometric.Core.Models;
+using Biometric.Infrastructure.Sqlite;
+using Biometric.Stubs;
+using Biometric.Tests.WebApi;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging;
+
+namespace Biometric.Tests.Application;
+
+/// <summary>
+/// The desktop app's host, built from its composition root as App.xaml.cs builds it, on a fresh
+/// database file and against the server stand-in started with the given data.
+/// </summary>
+public sealed class DesktopApp : IAsyncDisposable
+{
+    private readonly string _directory = Directory.CreateTempSubdirectory("biometric-app").FullName;
+    private readonly WebApplication _server;
+
+    public IHost Host { get; }
+    public int ListenerPort { get; } = TerminalServerTests.FreePort();
+
+    public DesktopApp(Dictionary<string, object[]>? serverData = null)
+    {
+        var serverPort = TerminalServerTests.FreePort();
+        var dataFile = Path.Combine(_directory, "server.json");
+        File.WriteAllText(dataFile, JsonSerializer.Serialize(serverData ?? []));
+        _server = BiometricServer.Start(serverPort, dataFile, "admin:secret");
+
+        var builder = Microsoft.Extensions.Hosting.Host.CreateApplicationBuilder(new HostApplicationBuilderSettings { ContentRootPath = _directory });
+        builder.Logging.SetMinimumLevel(LogLevel.Warning);
+        builder.Configuration.AddInMemoryCollection(new Dictionary<string, string?>
+        {
+            ["ConnectionString"] = Path.Combine(_directory, "app.db"),
+            ["ServerAddress"] = $"http://127.0.0.1:{serverPort}/",
+        });
+        builder.Services.AddApplication();
+        Host = builder.Build();
+
+        // The listener port is set before the start, so the terminal server takes a free port.
+        using (var context = Get<IDbContextFactory<ApplicationContext>>().CreateDbContext())
+            context.Database.EnsureCreated();
+        Seed(SettingName.ControllerListenerPort, ListenerPort.ToString());
+    }
+
+    public T Get<T>() where T : notnull => Host.Services.GetRequiredService<T>();
+
+    /// <summary>Stores a setting as an earlier run of the app left it.</summary>
+    public void Seed(SettingName name, string value) => Get<ISettingRepository>().Save(new Setting { Name = name.ToString(), Value = value });
+
+    public Employee SeedEmployee(int externalId, Role role, Guid? uuid = null)
+    {
+        Get<IRoleRepository>().Save(role);
+        var employees = Get<IEmployeeRepository>();
+        employees.Save(new Employee { ExternalId = externalId, Card = "C" + externalId, Name = "Ann", BaseRole = role.Id, Roles = [role], Uuid = uuid });
+        return employees.GetEmployeeByExternalId(externalId);
+    }
+
+    public static async Task WaitFor(Func<bool> condition)
+    {
+        for (var i = 0; i < 300 && !condition(); i++)
+            await Task.Delay(100);
+        Assert.True(condition());
+    }
+
+    public async ValueTask DisposeAsync()
+    {
+        await Host.StopAsync();
+        Host.Dispose();
+        await _server.DisposeAsync();
+        Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+        Directory.Delete(_directory, true);
+    }
+}
