@@ -518,9 +518,9 @@ namespace Biometric.ApiClient
             loginRequest.Method = "POST";
             loginRequest.ContentType = "application/json";
             loginRequest.Timeout = _timeout;
-            // The anonymous object serializes to {"Login":...,"Password":...}, and those property
-            // names are the JSON field names.
-            string body = JsonConvert.SerializeObject(new { user.Login, user.Password });
+            // The anonymous object serializes to {"username":...,"password":...}, the names the
+            // token endpoint reads.
+            string body = JsonConvert.SerializeObject(new { username = user.Login, password = user.Password });
             byte[] Data = Encoding.UTF8.GetBytes(body);
             using (Stream stream = loginRequest.GetRequestStream())
             {

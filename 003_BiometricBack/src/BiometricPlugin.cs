@@ -5,13 +5,12 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Diagnostics.CodeAnalysis;
-using System.Windows.Forms;
 using Microsoft.Win32;
 using Resto.BackApi.Core;
 using Resto.BackApi.Core.Plugin;
 using Resto.Data;
 using Resto.Framework.Data;
-using LormeDor.Common.Cache;
+using BeOpen.Common.Cache;
 using Biometric.ApiClient;
 using Biometric.ApiClient.Models;
 using Biometric.Back.Helpers;
@@ -21,7 +20,6 @@ using Biometric.Back.TimeControl;
 using Biometric.Back.Employees;
 using Microsoft.CSharp;
 using Newtonsoft.Json;
-using Resto.Framework.Common.Localization;
 
 using DepartmentEntity = Resto.Data.DepartmentEntity;
 using System.Diagnostics;
@@ -60,8 +58,6 @@ namespace Biometric.Back
         {
             try
             {
-                Debugger.Launch();
-
                 _subscriptions = new List<IDisposable>() ;
 
                 var version = Assembly.GetExecutingAssembly().GetName().Version.ToString();

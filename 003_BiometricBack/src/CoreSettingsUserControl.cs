@@ -1,11 +1,9 @@
-using LormeDor.Common;
 using Biometric.ApiClient;
 using Biometric.ApiClient.Models;
 using Biometric.Back.Helpers;
 using Biometric.Back.iikoApi;
 using Biometric.Back.Registration;
 using Biometric.Back.Settings;
-using BiometricPlugin;
 using Resto.Data;
 using Resto.Framework.Data;
 using System;

@@ -4,6 +4,7 @@
 using System.Security.Cryptography;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Xml.Linq;
 
 namespace Biometric.Stubs;
 
@@ -28,6 +29,18 @@ public static class BiometricServer
         ("terminal_group/terminal", true),
         ("terminal_group/settings", true),
         ("eventlog", true),
+        // the plug-ins' client (BiometricApiClient): bare arrays
+        ("acl/employee", false),
+        ("acl/face", false),
+        ("acl/fingerprint", false),
+        ("acl/role", false),
+        ("acl/event", false),
+        ("controllers", false),
+        ("org_auth/organization", false),
+        ("org_auth/server", false),
+        ("org_auth/org_access", false),
+        ("org_structure/org_unit", false),
+        ("org_structure/zone", false),
     ];
 
     /// <summary>Licence routes, one a line: they always refuse.</summary>
@@ -38,6 +51,9 @@ public static class BiometricServer
         "controller/{id:int}/take_license",
         "controller/{id:int}/free_license",
         "token_by_license",
+        "org_auth/organization/{id:int}/update_licenses",
+        "controllers/free_license/{id:int}",
+        "resto/api/licence/{**rest}",
     ];
 
     public static void Main(string[] args)
@@ -65,7 +81,8 @@ public static class BiometricServer
         {
             store.LastHeaders = ctx.Request.Headers.ToDictionary(h => h.Key, h => h.Value.ToString(), StringComparer.OrdinalIgnoreCase);
             var path = ctx.Request.Path;
-            if (path.StartsWithSegments("/token") || path.StartsWithSegments("/token_by_license") || store.IsIssued(ctx.Request.Headers.Authorization.ToString()))
+            // the POS server's API (resto/api) checks its own key
+            if (path.StartsWithSegments("/token") || path.StartsWithSegments("/token_by_license") || path.StartsWithSegments("/resto") || store.IsIssued(ctx.Request.Headers.Authorization.ToString()))
                 await next();
             else
                 await Results.Json(new { detail = "Authentication credentials were not provided or are not valid." }, statusCode: 401).ExecuteAsync(ctx);
@@ -83,6 +100,16 @@ public static class BiometricServer
         }
         app.MapGet("organization/get_settings", () => store.Settings("organization_settings", null));
         app.MapGet("terminal_group/group/{id:int}/get_settings", (int id) => store.Settings("terminal_group/settings", id));
+        app.MapGet("org_auth/user/{name}", (string name) => store.UserId(name));
+        app.MapDelete("org_auth/user/{id:int}", (int id) => store.Delete("user", id));
+        // the POS server's REST API: a key from auth (login, SHA-1 of the password of a stored user), XML bodies
+        app.MapPost("resto/api/auth", (string login, string pass) => store.RestoLogin(login, pass));
+        app.MapPost("resto/api/logout", (string key) => store.RestoLogout(key));
+        app.MapPost("resto/api/employees/attendance/create", (string key, HttpRequest req) => store.RestoSave(key, req, create: true));
+        app.MapPost("resto/api/employees/attendance/update", (string key, HttpRequest req) => store.RestoSave(key, req, create: false));
+        app.MapGet("resto/api/employees/attendance/byEmployee/{id}", (string id, DateTime from, DateTime to, string key) => store.RestoAttendances(key, id, from, to));
+        app.MapDelete("resto/api/employees/attendance/byId/{id:int}", (int id, string key) => store.RestoIssued(key) ? store.Delete("resto_attendance", id) : Results.Unauthorized());
+        app.MapGet("resto/api/employees", (string key) => store.RestoIssued(key) ? store.Xml("employees", "employee", "resto_employee", _ => true) : Results.Unauthorized());
         foreach (var path in Refused)
             app.Map(path, () => Results.Json(new { detail = "No licence: this stand-in grants none." }, statusCode: 403));
 
@@ -185,7 +212,9 @@ public sealed class Store
     }
 
     /// <summary>Stores the body as posted, with the next id (max + 1) and is_deleted false unless given.</summary>
-    public IResult Create(string name, JsonObject body)
+    public IResult Create(string name, JsonObject body) => Json(Add(name, body), 201);
+
+    private JsonObject Add(string name, JsonObject body)
     {
         lock (_data)
         {
@@ -195,7 +224,7 @@ public sealed class Store
             o["is_deleted"] ??= false;
             list.Add(o);
             Save();
-            return Json(o, 201);
+            return o;
         }
     }
 
@@ -225,6 +254,77 @@ public sealed class Store
             return Results.NoContent();
         }
     }
+
+    /// <summary>The id of the user of that name: <c>{id}</c>, or 404.</summary>
+    public IResult UserId(string name)
+    {
+        lock (_data)
+            return Of("user").Find(o => (string?)o["username"] == name && !Deleted(o)) is { } o ? Json(new { id = (int?)o["id"] }) : Results.NotFound();
+    }
+
+    /// <summary>The POS server's sign-in: a stored user whose password's SHA-1 (hex) is pass; the key as plain text.</summary>
+    public IResult RestoLogin(string login, string pass)
+    {
+        lock (_data)
+        {
+            if (!Of("user").Any(o => (string?)o["username"] == login && !Deleted(o)
+                    && Convert.ToHexString(SHA1.HashData(System.Text.Encoding.ASCII.GetBytes((string?)o["password"] ?? ""))).Equals(pass, StringComparison.OrdinalIgnoreCase)))
+                return Results.Unauthorized();
+            var key = Guid.NewGuid().ToString();
+            _tokens.Add("resto:" + key);
+            return Results.Text(key);
+        }
+    }
+
+    public bool RestoIssued(string key)
+    {
+        lock (_data)
+            return _tokens.Contains("resto:" + key);
+    }
+
+    public IResult RestoLogout(string key)
+    {
+        lock (_data)
+            _tokens.Remove("resto:" + key);
+        return Results.Ok();
+    }
+
+    /// <summary>Creates or updates (by its id) the attendance of the XML body; answers it as XML.</summary>
+    public async Task<IResult> RestoSave(string key, HttpRequest req, bool create)
+    {
+        if (!RestoIssued(key))
+            return Results.Unauthorized();
+        var xml = await XElement.LoadAsync(req.Body, LoadOptions.None, default);
+        var body = new JsonObject(xml.Elements().Where(e => e.Name.LocalName != "id").Select(e => KeyValuePair.Create(e.Name.LocalName, (JsonNode?)e.Value)));
+        if (create)
+            return Xml("attendance", Add("resto_attendance", body));
+        var id = int.Parse(xml.Element("id")!.Value);
+        lock (_data)
+        {
+            if (Find("resto_attendance", id) is null)
+                return Results.NotFound();
+            Update("resto_attendance", id, body);
+            return Xml("attendance", Find("resto_attendance", id)!);
+        }
+    }
+
+    /// <summary>The employee's attendances that open between the two days.</summary>
+    public IResult RestoAttendances(string key, string employeeId, DateTime from, DateTime to) =>
+        RestoIssued(key)
+            ? Xml("attendances", "attendance", "resto_attendance", o => (string?)o["employeeId"] == employeeId
+                && DateTime.Parse((string)o["dateFrom"]!).Date >= from.Date && DateTime.Parse((string)o["dateFrom"]!).Date <= to.Date)
+            : Results.Unauthorized();
+
+    public IResult Xml(string root, string item, string name, Func<JsonObject, bool> where)
+    {
+        lock (_data)
+            return Results.Content(new XElement(root, Of(name).Where(o => !Deleted(o) && where(o)).Select(o => Element(item, o))).ToString(), "application/xml");
+    }
+
+    private static IResult Xml(string root, JsonObject o) => Results.Content(Element(root, o).ToString(), "application/xml");
+
+    private static XElement Element(string name, JsonObject o) =>
+        new(name, o.Where(f => f.Key != "is_deleted").Select(f => new XElement(f.Key, f.Value?.ToString())));
 
     /// <summary>A settings group: the stored settings not deleted, of the terminal group when one is given
     /// (by their group_setting); the organisation's group id is that of its settings (OrgSettingsGroup), 1 if none.</summary>

@@ -12,7 +12,6 @@ using System.Windows.Media.Imaging;
 using libzkfpcsharp;
 using System.Windows.Threading;
 using Biometric.Back.Employees;
-using GuiCommon;
 using Biometric.Back.Settings;
 using Biometric.Back.Helpers;
 using Biometric.ApiClient;

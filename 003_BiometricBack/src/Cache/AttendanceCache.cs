@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using BeOpen.Common.Cache;
 using Biometric.External.ExternalModels;
 
@@ -21,6 +22,16 @@ namespace Biometric.Back.Cache
             get
             {
                 return _instance;
+            }
+        }
+
+        private AttendanceCache()
+        {
+            _cacheFileLock = new object();
+            _cacheFilePath = Path.Combine(string.Concat(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "\\iiko"), fileName);
+            lock (_cacheFileLock)
+            {
+                Cache = new SerializableCache<Tuple<IikoAttendance, bool>>(_cacheFilePath);
             }
         }
 

@@ -1,7 +1,7 @@
 using System;
+using System.IO;
 using BeOpen.Common.Cache;
 using Biometric.External.ExternalModels;
-using Common.Settings;
 using Newtonsoft.Json;
 
 namespace Biometric.Back.Cache
@@ -23,6 +23,15 @@ namespace Biometric.Back.Cache
             get
             {
                 return _instance;
+            }
+        }
+
+        private AttendanceToSendCache()
+        {
+            _cacheFilePath = Path.Combine(string.Concat(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "\\iiko"), fileName);
+            lock (_locker)
+            {
+                Cache = new SerializablePool<Tuple<IikoAttendance, bool>>(_cacheFilePath);
             }
         }
     }

@@ -8,7 +8,7 @@ using Newtonsoft.Json;
 using Biometric.DeviceClient;
 using Biometric.DeviceClient.Models;
 using Biometric.External.FaceHelper;
-using Brarovo.Common;
+using Resto.Common;
 using UserInfoEmpl = Biometric.DeviceClient.Models.UserInfoEmpl;
 
 namespace Biometric.Back.Employees
@@ -151,7 +151,7 @@ namespace Biometric.Back.Employees
 
                 // The photo is encrypted with the card number as the key, so a changed card number
                 // leaves the stored image tied to the old one.
-                var face = FaceHelper.HelperScaner.EncryptString(imgResponse, employee.Card);
+                var face = HelperScaner.EncryptString(imgResponse, employee.Card);
                 var faceModel = new FaceModel
                 {
                     Face = response.MatchList[0].ModelData,

@@ -143,7 +143,7 @@ namespace Biometric.Back.Employees
                     {
                         Enable = true,
                         BeginTime = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"),
-                        EndTime = new DateTime(2037, 12, 31, 23, 59, 59),
+                        EndTime = new DateTime(2037, 12, 31, 23, 59, 59).ToString("yyyy-MM-ddTHH:mm:ss"),
                         TimeType = "local"
                     },
                     DoorRight = "1",
@@ -173,9 +173,9 @@ namespace Biometric.Back.Employees
                     $"was successfully sent to controller {controllerConnectParams.Ip}");
             }
 
-            var card = new DeviceClient.Models.PostCard()
+            var card = new DeviceClient.Models.CardInfo.PostCard()
             {
-                CardInfo = new DeviceClient.Models.CardInfo() { CardNo = user.AuthCard.Slip, EmployeeNo = user.AuthCard.Slip, CardType = "normalCard" }
+                CardInfo = new DeviceClient.Models.CardInfo.CardInfo() { CardNo = user.AuthCard.Slip, EmployeeNo = user.AuthCard.Slip, CardType = "normalCard" }
             };
             var postCardResult = client.SendEmployeeCard(card);
             if (!postCardResult)

@@ -1,7 +1,7 @@
 using Biometric.ApiClient;
 using Biometric.ApiClient.Models;
 using Biometric.Back.Helpers;
-using Biometric.Back.Serivces;
+using Biometric.Back.Services;
 using Biometric.Back.Settings;
 using System;
 using System.Collections.Generic;
@@ -13,7 +13,6 @@ using Biometric.Back.Properties;
 using BeOpen.Front.UI;
 using Resto.Data;
 using Resto.Framework.Data;
-using Biometric.Back.HttpClient.Exceptions;
 
 namespace Biometric.Back.Employees
 {

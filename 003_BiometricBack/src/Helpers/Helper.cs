@@ -360,7 +360,7 @@ namespace Biometric.Back.Helpers
                 request.Timeout = 20000;
                 var data = JsonConvert.SerializeObject(new
                 {
-                    login,
+                    username = login,
                     password
                 });
                 var byteData = Encoding.UTF8.GetBytes(data);

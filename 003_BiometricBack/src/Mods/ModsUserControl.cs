@@ -156,7 +156,7 @@ namespace Biometric.Back.Mods
                         LimitAttendanceDuration = Convert.ToBoolean(row.Cells["UseLimitAttendanceDuration"].Value.ToString()),
                         MaxAttendanceDuration = Convert.ToInt32(row.Cells["MaximumAttndanceDuration"].Value.ToString()),
                         Org = oldModel.Org,
-                        Mode = modeCell.Value.ToString() == "TimeControl" ? Mode.TimeControl : Mode.Accounting,
+                        Mode = modeCell.Value.ToString() == "TimeControl" ? Mode.TimeControl : Mode.Main,
                     };
                     bool success = _apiClient.TryPatchRole(oldModel.Id, model);
                     // A failed patch is logged and skipped, and the success message below is still

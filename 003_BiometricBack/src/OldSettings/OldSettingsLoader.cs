@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Collections.Generic;
+using Biometric.ApiClient;
 using Biometric.ApiClient.OldModels;
 using Biometric.Back.Settings;
 using Resto.Data;

@@ -176,7 +176,7 @@ namespace Biometric.Back.Registration
                     Title = chainData.OrgNameReg,
                     Parent = default(int?),
                     ExtId = Helpers.Helper.GetServerGuid(),
-                    PluginType = BiometricPlugin.ModuleId == 21016318 ? 2 : 1
+                    PluginType = (int)BiometricPlugin.ModuleId == 21016318 ? 2 : 1
                 };
                 NLogger.Log.Info("org: " + JsonConvert.SerializeObject(organization));
                 var addResult = currentClient.PostOrganizationBody(organization);

@@ -52,7 +52,7 @@ namespace Biometric.Back.Registration
 				var password = Helper.CreatePassword();
 
 				var count = 0;
-				CreateUserReply createUserReply = null;
+				CreateUser createUserReply = null;
 				var newBiometricUser = new CreateUser
 				{
 					UserName = userName,

@@ -12,7 +12,7 @@ using System.Windows;
 
 using Biometric.Back.BioWpf;
 using Biometric.Back.iikoApi;
-using NLogger;
+using static Biometric.Back.NLogger;
 using Biometric.Back.Settings;
 using libzkfpcsharp;
 
@@ -24,7 +24,6 @@ using IikoAttendance = Biometric.External.ExternalModels.IikoAttendance;
 using Biometric.Back.Cache;
 using Biometric.External;
 using System.Windows.Media.Imaging;
-using Biometric.DeviceClient.BackgroundZKConnector;
 using Newtonsoft.Json;
 using Resto.Data;
 using Resto.Framework.Data;
@@ -569,7 +568,7 @@ namespace Biometric.Back.TimeControl
                     if (openAttendance)
                     {
                         IikoAttendance result;
-                        bool res = client.OpenAttendance(attendance, out result, isConvert: true);
+                        bool res = client.OpenAttendance(attendance, out result, auth: true);
 
                         Log.Info($"Attendance was created (opened: {res})");
                         if (res)
@@ -615,7 +614,7 @@ namespace Biometric.Back.TimeControl
                         if (!openAttendance)
                         {
                             OpenClose.Content = Properties.Resources.CloseAttendanceText;
-                            bool res = client.CloseAttendance(attendance, isConvert: true);
+                            bool res = client.CloseAttendance(attendance, checkCache: true);
                             Log.Info($"Attendance was changed (closed: {res})");
                             if (res)
                             {
@@ -638,7 +637,7 @@ namespace Biometric.Back.TimeControl
                     }
                     else
                     {
-                        bool res = client.CreateAttendanceFinal(attendance, isConvert: true);
+                        bool res = client.CreateAttendanceFinal(attendance, checkCache: true);
                         Log.Info($"Attendance was created (closed: {res})");
                         AttendanceCache.Instance.Cache.Delete(user.Id);
                         if (!res)

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using System.Windows.Threading;
 using Resto.Common;
 using Resto.Data;
-using Resto.Framework.Attributes;
 using Resto.Framework.Data;
 using System.Threading.Tasks;
 using Biometric.ApiClient;

@@ -464,7 +464,7 @@ namespace Biometric.Back.iikoApi
         /// sent after a successful close and before logout. Those sends each log in and out again,
         /// which replaces the static token.
         /// </summary>
-        public bool CloseAttendance(IikoAttendance attendance, bool checkCache)
+        public bool CloseAttendance(IikoAttendance attendance, bool checkCache = false)
         {
             try
             {

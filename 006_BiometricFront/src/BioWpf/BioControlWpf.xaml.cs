@@ -8,6 +8,7 @@ using System.Windows.Media;
 using Biometric.ApiClient;
 using Biometric.ApiClient.Models;
 using Biometric.Front.Settings;
+using libzkfpcsharp;
 using Newtonsoft.Json;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Security;
@@ -193,6 +194,37 @@ namespace Biometric.Front.BioWpf
                     _buttonNumber = i;
                 }
             }
+        }
+
+        /// <summary>
+        /// Starts the sensor's engine and its captures, each of which DoCapture handles.
+        /// </summary>
+        private void InitScaner()
+        {
+            _ZK = new ZKFPEngXControl.ZKFPEngX();
+            _ZK.FPEngineVersion = "10";
+            if (_ZK.InitEngine() != 0)
+            {
+                PluginContext.Log.Error("[BioControlWpf:InitScaner] Can't initiate FP engine! Check the fingerprint sensor.");
+                Info.Text = Properties.Resources.FailedFPInit;
+                _ZK = null;
+                return;
+            }
+            _ZK.OnCapture += DoCapture;
+            _ZK.BeginCapture();
+            Info.Text = Properties.Resources.PutFingerTitle;
+        }
+
+        private void Close(object sender, RoutedEventArgs e)
+        {
+            if (_ZK != null)
+            {
+                _ZK.OnCapture -= DoCapture;
+                _ZK.CancelCapture();
+                _ZK.EndEngine();
+            }
+            CloseWpf = true;
+            Close();
         }
 
         private void Enroll()

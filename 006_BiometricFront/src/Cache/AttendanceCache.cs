@@ -1,6 +1,8 @@
-using LormeDor.Common.Cache;
+using BeOpen.Common.Cache;
 using Biometric.External.ExternalModels;
 using System;
+using System.IO;
+using Resto.Front.Api;
 
 namespace Biometric.Front.Cache
 {
@@ -22,6 +24,12 @@ namespace Biometric.Front.Cache
         private string _cacheFilePath;
 
         private readonly object _cacheFileLock;
+
+        public AttendanceCache()
+        {
+            _cacheFilePath = Path.Combine(PluginContext.Integration.GetDataStorageDirectoryPath(), fileName);
+            Cache = new SerializableCache<Tuple<IikoAttendance, bool>>(_cacheFilePath);
+        }
 
         /// <summary>
         /// Disposing the singleton disposes its shared Cache for every user of Instance.

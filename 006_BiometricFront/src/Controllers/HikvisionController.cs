@@ -2,6 +2,7 @@ using Biometric.ApiClient;
 using Biometric.ApiClient.Models;
 using Biometric.DeviceClient;
 using Biometric.DeviceClient.Models;
+using Biometric.DeviceClient.Models.CardInfo;
 using Biometric.External.FaceHelper;
 using Biometric.Front.Cache;
 using Biometric.Front.Properties;
@@ -118,7 +119,7 @@ namespace Biometric.Front.Controllers
             var request =
                 new SetAttendanceStatus
                 {
-                    Attendance = new Attendance
+                    Attendance = new AttendanceLabel
                     {
                         Enable = true,
                         AttendanceStatus = "checkIn",
@@ -132,7 +133,7 @@ namespace Biometric.Front.Controllers
             
             request = new SetAttendanceStatus
             {
-                Attendance = new Attendance
+                Attendance = new AttendanceLabel
                 {
                     Enable = true,
                     AttendanceStatus = "checkOut",
@@ -204,7 +205,7 @@ namespace Biometric.Front.Controllers
                         Gender = "unknown",
                         LocalUIRight = isAdmin,
                         MaxOpenDoorTime = 0,
-                        Valid = new Valid { Enable = true, BeginTime = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"), EndTime = new DateTime(2037, 12, 31, 23, 59, 59), TimeType = "local" },
+                        Valid = new Valid { Enable = true, BeginTime = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"), EndTime = new DateTime(2037, 12, 31, 23, 59, 59).ToString("yyyy-MM-ddTHH:mm:ss"), TimeType = "local" },
                         DoorRight = "1",
                         RightPlan = new RightPlan[] { new RightPlan { DoorNo = 1, PlanTemplateNo = "1" } },
                         UserVerifyMode = ""

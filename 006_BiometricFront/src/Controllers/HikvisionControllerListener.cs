@@ -34,7 +34,7 @@ namespace Biometric.Front.Controllers
             _connection = deviceSetting;
             _controller = controller;
             _cancelTokenSource = new CancellationTokenSource();
-            _address = Settings.Default.FaceScannerListenerIp;
+            _address = Properties.Settings.Default.FaceScannerListenerIp;
 
             try
             {
@@ -190,7 +190,7 @@ namespace Biometric.Front.Controllers
             var client = new Client(_connection.Ip, _connection.WebPort, _connection.Login, _connection.Pass);
             var event1 = new XmlNotificationListenerRoot
             {
-                HttpHostNotification = new XmlNotificationListener
+                HttpHostNotification = new System.Collections.Generic.List<XmlNotificationListener> { new XmlNotificationListener
                 {
                     Id = 1,
                     Url = "/",
@@ -200,7 +200,7 @@ namespace Biometric.Front.Controllers
                     IpAddress = _address,
                     PortNo = _connection.ApiPort,
                     HttpAuthenticationMethod = string.Empty
-                }
+                } }
             };
 
             var result = client.SetNotififcationListener(event1);

@@ -82,5 +82,23 @@ namespace Biometric.Front.Controllers
                 }
             });
         }
+
+        /// <summary>
+        /// Subscribes to the captures of the controller's current engine (it makes a new one on each
+        /// synchronization).
+        /// </summary>
+        public override void Reconnect()
+        {
+            if (_controller.ZK == null) return;
+            _controller.ZK.OnCapture -= OnCapture;
+            _controller.ZK.OnCapture += OnCapture;
+            PluginContext.Log.Info("[ZKControllerListener] Listening to the sensor");
+        }
+
+        public override void Dispose()
+        {
+            if (_controller.ZK != null) _controller.ZK.OnCapture -= OnCapture;
+            PluginContext.Log.Info("[ZKControllerListener] Disposed");
+        }
     }
 }

@@ -35,25 +35,38 @@ namespace Biometric.Front.Helpers {
         private readonly string _x64Com = @"zkemkeeper.dll";
 
         /// <summary>
+        /// The class registered under the ProgID; null when there is none, and where the runtime has no COM
+        /// (Mono), whose lookup throws instead.
+        /// </summary>
+        private static Type FromProgID(string progId) {
+            try {
+                return Type.GetTypeFromProgID(progId);
+            }
+            catch (NotImplementedException) {
+                return null;
+            }
+        }
+
+        /// <summary>
         /// Requires all four ProgIDs to resolve; it stops at the first missing one, so the log
         /// shows how far the check got. A ProgID that resolves only proves it is registered, not
         /// that the DLL behind it loads.
         /// </summary>
         public bool IsComObjectsExist {
             get {
-                Type type = Type.GetTypeFromProgID("zkemkeeper.ZKEM");
+                Type type = FromProgID("zkemkeeper.ZKEM");
                 if (type == null) return false;
                 Resto.Front.Api.PluginContext.Log.Info("zkemkeeper.ZKEM exist!");
                 
-                type = Type.GetTypeFromProgID("zkemkeeper.ZKEM.1");
+                type = FromProgID("zkemkeeper.ZKEM.1");
                 if (type == null) return false;
                 Resto.Front.Api.PluginContext.Log.Info("zkemkeeper.ZKEM.1 exist!");
                 
-                type = Type.GetTypeFromProgID("ZKFPEngXControl.ZKFPEngX");
+                type = FromProgID("ZKFPEngXControl.ZKFPEngX");
                 if (type == null) return false;
                 Resto.Front.Api.PluginContext.Log.Info("ZKFPEngXControl.ZKFPEngX exist!");
                 
-                type = Type.GetTypeFromProgID("zkonline.AFXOnlineMain");
+                type = FromProgID("zkonline.AFXOnlineMain");
                 if (type == null) return false;
                 Resto.Front.Api.PluginContext.Log.Info("zkonline.AFXOnlineMain exist!");
 

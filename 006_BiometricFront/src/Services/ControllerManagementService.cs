@@ -4,7 +4,6 @@ using Biometric.Front.Cache;
 using Biometric.Front.Controllers;
 using Biometric.Front.DTOs;
 using Biometric.Front.Settings;
-using Biometric.Front.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -101,8 +100,8 @@ namespace Biometric.Front.Services
 
         public void Dispose()
         {
-            // Controllers is null if Configure never ran, and then this loop throws.
-            foreach (var controller in Controllers)
+            // Controllers is null if Configure never ran.
+            foreach (var controller in Controllers ?? new List<BaseController>())
             {
                 controller.Dispose();
             }

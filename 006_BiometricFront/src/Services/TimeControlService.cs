@@ -3,7 +3,6 @@ using Biometric.ApiClient.Models;
 using Biometric.External;
 using Biometric.External.ExternalModels;
 using Biometric.Front.Cache;
-using Biometric.Front.Cache.Models;
 using Biometric.Front.DTOs;
 using Biometric.Front.Settings;
 using Resto.Front.Api;

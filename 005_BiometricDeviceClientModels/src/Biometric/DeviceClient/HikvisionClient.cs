@@ -199,6 +199,20 @@ namespace Biometric.DeviceClient
             return JsonConvert.DeserializeObject<ImgResult>(content);
         }
 
+        public async Task<AcsEventResponse> GetEvent(AcsEvent search)
+        {
+            using HttpRequestMessage request = new(HttpMethod.Post, $"http://{_ip}:{_port}/ISAPI/AccessControl/AcsEvent?format=json");
+
+            request.Content = new StringContent(JsonConvert.SerializeObject(search));
+            request.Content.Headers.ContentType = MediaTypeHeaderValue.Parse("application/json");
+
+            HttpResponseMessage response = await _client.SendAsync(request);
+            var content = await response.Content.ReadAsStringAsync();
+            await response.ThrowIfNotSuccsessStatusCode();
+
+            return JsonConvert.DeserializeObject<AcsEventResponse>(content);
+        }
+
         public async Task SendEmployeeCard(string id, string cardNumber)
         {
             // Every card is written as a normal card; the request uses PUT, so it goes to the

@@ -1,0 +1,20 @@
+// Part of the stand-in for the maker's cache library: the JSON file the pool and the cache keep.
+using System.IO;
+using Newtonsoft.Json;
+
+namespace BeOpen.Common.Cache
+{
+    internal static class JsonFile
+    {
+        public static T Read<T>(string path) where T : new()
+        {
+            return File.Exists(path) ? JsonConvert.DeserializeObject<T>(File.ReadAllText(path)) ?? new T() : new T();
+        }
+
+        public static void Write(string path, object value)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
+            File.WriteAllText(path, JsonConvert.SerializeObject(value));
+        }
+    }
+}

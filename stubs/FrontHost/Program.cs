@@ -1,0 +1,53 @@
+// Stand-in for the POS front host: the program. Usage: FrontHost.exe host.json [menu button caption]
+// It creates the front plug-in that lies beside it as the host does (by its public parameterless constructor;
+// the plug-in's settings are this program's configuration file, built from Biometric.Front.dll.config), lists
+// the plug-ins menu, presses the named button, and runs until Enter is pressed or standard input ends; then it
+// disposes the plug-in.
+using System;
+using Biometric.Front;
+
+namespace FrontHost
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            if (args.Length < 1)
+            {
+                Console.Error.WriteLine("usage: FrontHost.exe host.json [menu button caption]");
+                return 2;
+            }
+            var host = new HostServices(args[0]);
+            BiometricPlugin plugin;
+            try
+            {
+                plugin = new BiometricPlugin();
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine($"[host] the plug-in did not start: {e.Message}");
+                return 1;
+            }
+            using (plugin)
+            {
+                Console.WriteLine("[host] plug-ins menu: " + string.Join(" | ", host.MenuButtons));
+                if (args.Length > 1)
+                {
+                    Console.WriteLine($"[host] pressing \"{args[1]}\"");
+                    try
+                    {
+                        host.Press(args[1]);
+                    }
+                    catch (Exception e)
+                    {
+                        Console.WriteLine($"[host] the button failed: {e.GetType().Name}: {e.Message}");
+                    }
+                }
+                Console.WriteLine("[host] running; press Enter to close");
+                Console.In.ReadLine();
+                Console.WriteLine("[host] closing");
+            }
+            return 0;
+        }
+    }
+}
