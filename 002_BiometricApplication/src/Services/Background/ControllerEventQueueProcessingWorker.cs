@@ -93,7 +93,7 @@ public class ControllerEventQueueProcessingWorker : IBackgroundService
                 _eventHandler.HandleEvent(nextEvent);
 
                 nextEvent.ProcessedAt = DateTime.Now;
-                nextEvent.Status = ControllerEventStatus.Processed;
+                nextEvent.Status = ControllerEventStatus.Done;
 
                 // Each event is saved on its own, so events finished before a failure stay
                 // Processed.
