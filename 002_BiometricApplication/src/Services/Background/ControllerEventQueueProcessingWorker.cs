@@ -88,7 +88,7 @@ public class ControllerEventQueueProcessingWorker : IBackgroundService
 
                 _logger.LogInformation("Trying to process {event}", nextEvent);
 
-                // An event is marked Processed only after HandleEvent returns. If handling or
+                // An event is marked Done only after HandleEvent returns. If handling or
                 // saving throws, the rest of that controller's queue waits for the next pass.
                 _eventHandler.HandleEvent(nextEvent);
 
@@ -96,7 +96,7 @@ public class ControllerEventQueueProcessingWorker : IBackgroundService
                 nextEvent.Status = ControllerEventStatus.Done;
 
                 // Each event is saved on its own, so events finished before a failure stay
-                // Processed.
+                // Done.
                 await _repository.Save(nextEvent);
 
                 _logger.LogInformation("Event {event} processed", nextEvent);
