@@ -7,7 +7,7 @@ namespace Biometric.Infrastructure.Sqlite
 {
     /// <summary>
     /// EF Core context for the local SQLite store; the connection path is resolved from
-    /// configuration once, in the constructor.
+    /// configuration once, in the constructor, which also creates the schema when it is missing.
     /// </summary>
     public class ApplicationContext : DbContext
     {
@@ -42,6 +42,8 @@ namespace Biometric.Infrastructure.Sqlite
             // "C:/Users/X/AppData/Roaming/App/db.sqlite".
             if (connectionString.Contains("%appdata%")) connectionString = (connectionString as string).Replace("%appdata%", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData)).Replace("\\", "/");
             _connectionString = connectionString;
+            // The schema is created by the first context, so nothing reads the store before it exists.
+            Database.EnsureCreated();
         }
 
         /// <summary>

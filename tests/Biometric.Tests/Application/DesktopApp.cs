@@ -3,11 +3,9 @@ using Biometric.Application;
 using Biometric.Core.Enums;
 using Biometric.Core.Interfaces.Repositories;
 using Biometric.Core.Models;
-using Biometric.Infrastructure.Sqlite;
 using Biometric.Stubs;
 using Biometric.Tests.WebApi;
 using Microsoft.AspNetCore.Builder;
-using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
@@ -44,9 +42,8 @@ public sealed class DesktopApp : IAsyncDisposable
         builder.Services.AddApplication();
         Host = builder.Build();
 
-        // The listener port is set before the start, so the terminal server takes a free port.
-        using (var context = Get<IDbContextFactory<ApplicationContext>>().CreateDbContext())
-            context.Database.EnsureCreated();
+        // A new user's start: no database file yet. The listener port is set before the start, so
+        // the terminal server takes a free port.
         Seed(SettingName.ControllerListenerPort, ListenerPort.ToString());
     }
 
@@ -55,11 +52,11 @@ public sealed class DesktopApp : IAsyncDisposable
     /// <summary>Stores a setting as an earlier run of the app left it.</summary>
     public void Seed(SettingName name, string value) => Get<ISettingRepository>().Save(new Setting { Name = name.ToString(), Value = value });
 
-    public Employee SeedEmployee(int externalId, Role role, Guid? uuid = null)
+    public Employee SeedEmployee(int externalId, Role role)
     {
         Get<IRoleRepository>().Save(role);
         var employees = Get<IEmployeeRepository>();
-        employees.Save(new Employee { ExternalId = externalId, Card = "C" + externalId, Name = "Ann", BaseRole = role.Id, Roles = [role], Uuid = uuid });
+        employees.Save(new Employee { ExternalId = externalId, Card = "C" + externalId, Name = "Ann", BaseRole = role.Id, Roles = [role] });
         return employees.GetEmployeeByExternalId(externalId);
     }
 

@@ -99,13 +99,19 @@ public class DesktopAppTests
     }
 
     [Fact]
-    public async Task MobileEventsOpenAndCloseAnAttendance()
+    public async Task MobileEventsOpenAndCloseTheAttendanceOfADownloadedEmployee()
     {
-        await using var app = new DesktopApp();
         var roleUuid = Guid.NewGuid();
         var employeeUuid = Guid.NewGuid();
-        app.SeedEmployee(5, new Role { Id = 2, Name = "Cook", Uuid = roleUuid, AccessRights = [] }, employeeUuid);
+        await using var app = new DesktopApp(new()
+        {
+            ["role"] = [new { id = 2, name = "Cook", access_modes = Array.Empty<int>(), uuid = roleUuid }],
+            ["employee"] = [new { id = 5, name = "Ann", card_number = "100", base_role = 2, role = new[] { 2 }, uuid = employeeUuid }],
+            ["terminal_group/group"] = [new { id = 3, uuid = GroupUuid, name = "Hall", active = true }],
+        });
         await app.Host.StartAsync();
+        Assert.True((await app.Get<IMediator>().Send(new LoginCommand { Login = "admin", Password = "secret" })).IsSuccessful);
+        await DesktopApp.WaitFor(() => app.Get<ISettingsProvider>().CurrnetTerminalId is not null);
         using var http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{app.ListenerPort}/") };
         var mobileId = Guid.NewGuid();
         var opened = DateTimeOffset.Now.AddHours(-1);

@@ -30,7 +30,8 @@ public sealed class Mapper
             Name = model.Name,
             BaseRole = model.BaseRole,
             Roles = roles.Where(r => model.Roles.Contains(r.Id)).ToList(),
-            IsDeleted = model.IsDeleted
+            IsDeleted = model.IsDeleted,
+            Uuid = model.Uuid
         };
     }
 
@@ -54,7 +55,8 @@ public sealed class Mapper
             FaceImg = model.FaceImg,
             FaceModelData = model.Face,
             IsDeleted = model.IsDeleted,
-            EmployeeExternalId = model.EmployeeId
+            EmployeeExternalId = model.EmployeeId,
+            Created = model.Created
         };
     }
 
@@ -157,7 +159,8 @@ public sealed class Mapper
             Id = model.Id,
             Name = model.Name,
             AccessRights = accessRights.Where(r => model.AccessRights.Contains(r.Id)).ToList(),
-            MaxAttendanceDuration = model.MaxAttendanceDuration
+            MaxAttendanceDuration = model.MaxAttendanceDuration,
+            Uuid = model.Uuid
         };
 
         return mode;
