@@ -36,6 +36,10 @@ namespace BackOfficeHost
         /// first tab open. The plug-in reads its settings from <paramref name="configFile"/>.</summary>
         public static BackOfficeHost Start(string hostFile, string login, string configFile, bool answerDialogs)
         {
+            // The host logs with NLog too. Under Mono its factory must be up in the host's own domain: else the
+            // first NLog target a plug-in domain makes crashes the process once an unloaded plug-in domain had
+            // used the XML serializer.
+            _ = NLog.Config.ConfigurationItemFactory.Default;
             // The host's own folder, where the plug-in lies, also when a test runner copied this file.
             var location = new Uri(typeof(BackOfficeHost).Assembly.CodeBase).LocalPath;
             var setup = new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(location), ConfigurationFile = Path.GetFullPath(configFile) };
@@ -62,8 +66,12 @@ namespace BackOfficeHost
         /// <summary>Opens the tab and describes what it shows, one visible control a line.</summary>
         public string Open(string tabId) => _session.Open(tabId);
 
-        /// <summary>Clicks the named button of an opened tab.</summary>
-        public void Click(string tabId, string button) => _session.Click(tabId, button);
+        /// <summary>Fills the fields ("name=text") of an opened tab and clicks its button (by name or caption).</summary>
+        public void Click(string tabId, string button, params string[] fields) => _session.Click(tabId, button, fields);
+
+        /// <summary>Runs a job in the plug-in's domain on the window's thread (its dialogs are answered);
+        /// the job must capture nothing, and gets the argument.</summary>
+        public string Run(Func<string, string> job, string argument = null) => _session.Run(job, argument);
 
         /// <summary>When a form of this type opens: fill these fields ("name=text") and click the button.</summary>
         public void Answer(string form, string[] fields, string button) => _session.Answer(form, fields, button);
@@ -117,7 +125,9 @@ namespace BackOfficeHost
 
         public string Open(string tabId) => (string)_window.Invoke(new Func<string>(() => _window.Open(tabId)));
 
-        public void Click(string tabId, string button) => _window.Invoke(new Action(() => _window.ClickButton(tabId, button)));
+        public void Click(string tabId, string button, string[] fields) => _window.Invoke(new Action(() => _window.ClickButton(tabId, button, fields)));
+
+        public string Run(Func<string, string> job, string argument) => (string)_window.Invoke(new Func<string>(() => job(argument)));
 
         public void Answer(string form, string[] fields, string button) => _window.Answer(form, fields, button);
 
@@ -193,9 +203,31 @@ namespace BackOfficeHost
             return string.Join("\n", Describe(_opened[tab]));
         }
 
-        public void ClickButton(string tabId, string button)
+        public void ClickButton(string tabId, string button, string[] fields)
         {
-            ((Button)_opened[_tabs.TabPages[tabId]].Controls.Find(button, true).Single()).PerformClick();
+            var tab = _opened[_tabs.TabPages[tabId]];
+            Fill(tab, fields);
+            Find(tab, button).PerformClick();
+        }
+
+        // A button by its name, else by its caption.
+        private static Button Find(Control root, string button) =>
+            (Button)root.Controls.Find(button, true).SingleOrDefault() ?? All(root).OfType<Button>().First(b => b.Text == button);
+
+        private static IEnumerable<Control> All(Control root) => root.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+
+        // Sets each named field ("name=text"): a check box takes true or false, any other control the text.
+        private static void Fill(Control root, string[] fields)
+        {
+            foreach (var field in fields)
+            {
+                var control = root.Controls.Find(field.Substring(0, field.IndexOf('=')), true).Single();
+                var text = field.Substring(field.IndexOf('=') + 1);
+                if (control is CheckBox box)
+                    box.Checked = bool.Parse(text);
+                else
+                    control.Text = text;
+            }
         }
 
         public void Answer(string form, string[] fields, string button)
@@ -234,7 +266,11 @@ namespace BackOfficeHost
                 if (!child.Visible)
                     continue;
                 if (child is DataGridView grid)
+                {
                     yield return $"{child.GetType().Name} {child.Name}: {grid.Rows.Count} rows";
+                    foreach (DataGridViewRow row in grid.Rows)
+                        yield return "| " + string.Join(" | ", row.Cells.Cast<DataGridViewCell>().Select(c => c.Value)) + " |";
+                }
                 else if (!string.IsNullOrEmpty(child.Text))
                     yield return $"{child.GetType().Name} {child.Name}: {child.Text}";
                 foreach (var line in Describe(child))
@@ -256,10 +292,9 @@ namespace BackOfficeHost
                 {
                     lock (_dialogs)
                         _dialogs.Add($"{form.GetType().Name}: {form.Text}");
-                    foreach (var field in answer.Fields)
-                        form.Controls.Find(field.Substring(0, field.IndexOf('=')), true).Single().Text = field.Substring(field.IndexOf('=') + 1);
+                    Fill(form, answer.Fields);
                     // Clicked after this tick ends, so that the dialogs the click opens are answered too.
-                    var button = (Button)form.Controls.Find(answer.Button, true).Single();
+                    var button = Find(form, answer.Button);
                     BeginInvoke(new Action(button.PerformClick));
                     continue;
                 }

@@ -41,6 +41,9 @@ public static class BiometricServer
         ("org_auth/org_access", false),
         ("org_structure/org_unit", false),
         ("org_structure/zone", false),
+        // the old server that OldSettingsLoader moves employees and fingerprints from: bare arrays
+        ("old/employees", false),
+        ("old/fingerprints", false),
     ];
 
     /// <summary>Licence routes, one a line: they always refuse.</summary>
@@ -82,7 +85,7 @@ public static class BiometricServer
             store.LastHeaders = ctx.Request.Headers.ToDictionary(h => h.Key, h => h.Value.ToString(), StringComparer.OrdinalIgnoreCase);
             var path = ctx.Request.Path;
             // the POS server's API (resto/api) checks its own key
-            if (path.StartsWithSegments("/token") || path.StartsWithSegments("/token_by_license") || path.StartsWithSegments("/resto") || store.IsIssued(ctx.Request.Headers.Authorization.ToString()))
+            if (path.StartsWithSegments("/token") || path.StartsWithSegments("/old/token") || path.StartsWithSegments("/token_by_license") || path.StartsWithSegments("/resto") || store.IsIssued(ctx.Request.Headers.Authorization.ToString()))
                 await next();
             else
                 await Results.Json(new { detail = "Authentication credentials were not provided or are not valid." }, statusCode: 401).ExecuteAsync(ctx);
@@ -102,6 +105,8 @@ public static class BiometricServer
         app.MapGet("terminal_group/group/{id:int}/get_settings", (int id) => store.Settings("terminal_group/settings", id));
         app.MapGet("org_auth/user/{name}", (string name) => store.UserId(name));
         app.MapDelete("org_auth/user/{id:int}", (int id) => store.Delete("user", id));
+        // the old server's token: by the password of its user "old" alone
+        app.MapPost("old/token", (JsonObject body) => store.Login("old", (string?)body["password"]));
         // the POS server's REST API: a key from auth (login, SHA-1 of the password of a stored user), XML bodies
         app.MapPost("resto/api/auth", (string login, string pass) => store.RestoLogin(login, pass));
         app.MapPost("resto/api/logout", (string key) => store.RestoLogout(key));

@@ -1,10 +1,17 @@
 // Stand-in for the Hikvision device network SDK wrapper (CHCNetSDK). Login opens a TCP connection to the
 // device's SDK port and fails as the SDK does when nothing answers; the alarm channel and message callback
-// are kept per login. No device stand-in speaks the SDK protocol, so no alarm ever arrives.
+// are kept per login. No device stand-in speaks the SDK protocol: the alarms come from a folder instead, named by
+// the appSettings key "HikvisionAlarmFolder". Each file put there is one card read at the last device logged in
+// (the file's text is the card number): the file is taken away and an access-control alarm goes to the callback.
 using System;
 using System.Collections.Generic;
+using System.Configuration;
+using System.IO;
+using System.Linq;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
+using System.Text;
+using System.Threading;
 
 public static class CHCNetSDK
 {
@@ -14,6 +21,8 @@ public static class CHCNetSDK
     private static readonly Dictionary<int, TcpClient> _logins = new Dictionary<int, TcpClient>();
     private static uint _lastError;
     private static MSGCallBack _callback;
+    private static Thread _alarms;
+    private static string _lastIp;
 
     public delegate void MSGCallBack(int lCommand, ref NET_DVR_ALARMER pAlarmer, IntPtr pAlarmInfo, uint dwBufLen, IntPtr pUser);
 
@@ -114,6 +123,7 @@ public static class CHCNetSDK
         {
             var id = _logins.Count;
             _logins[id] = client;
+            _lastIp = sDVRIP;
             return id;
         }
     }
@@ -127,6 +137,56 @@ public static class CHCNetSDK
     public static bool NET_DVR_SetDVRMessageCallBack_V50(int iIndex, MSGCallBack fMessageCallBack, IntPtr pUser)
     {
         _callback = fMessageCallBack;
+        lock (_logins)
+        {
+            if (_alarms == null)
+            {
+                _alarms = new Thread(WatchAlarms) { IsBackground = true };
+                _alarms.Start();
+            }
+        }
         return true;
+    }
+
+    private static void WatchAlarms()
+    {
+        var folder = ConfigurationManager.AppSettings["HikvisionAlarmFolder"];
+        while (!string.IsNullOrEmpty(folder))
+        {
+            foreach (var file in Directory.Exists(folder) ? Directory.GetFiles(folder).OrderBy(f => f) : Enumerable.Empty<string>())
+            {
+                var card = File.ReadAllText(file).Trim();
+                File.Delete(file);
+                Alarm(card);
+            }
+            Thread.Sleep(200);
+        }
+    }
+
+    /// <summary>A card authenticated now (major 5, minor 1), as the device reports it.</summary>
+    private static void Alarm(string card)
+    {
+        var now = DateTime.Now;
+        var info = new NET_DVR_ACS_ALARM_INFO
+        {
+            dwMajor = 5,
+            dwMinor = 1,
+            struTime = new NET_DVR_TIME { dwYear = now.Year, dwMonth = now.Month, dwDay = now.Day, dwHour = now.Hour, dwMinute = now.Minute, dwSecond = now.Second },
+            sNetUser = new byte[16],
+            struRemoteHostAddr = new NET_DVR_IPADDR { sIpV4 = _lastIp },
+            struAcsEventInfo = new NET_DVR_ACS_EVENT_INFO { byCardNo = Encoding.ASCII.GetBytes(card.PadRight(32, '\0').Substring(0, 32)) },
+        };
+        info.dwSize = (uint)Marshal.SizeOf(info);
+        var buffer = Marshal.AllocHGlobal((int)info.dwSize);
+        try
+        {
+            Marshal.StructureToPtr(info, buffer, false);
+            var alarmer = new NET_DVR_ALARMER { lUserID = _logins.Count - 1 };
+            _callback(COMM_ALARM_ACS, ref alarmer, buffer, info.dwSize, IntPtr.Zero);
+        }
+        finally
+        {
+            Marshal.FreeHGlobal(buffer);
+        }
     }
 }

@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Resources;
 using System.Threading;
 using Biometric.Back;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -17,58 +18,122 @@ namespace Biometric.Back.Tests
 {
     /// <summary>
     /// The server stand-in on a port of its own, started with the host stand-in's sample data
-    /// (this POS server registered) or with its users only; the host data and configuration point
-    /// the plug-in at it.
+    /// (this POS server registered) or with its users only, each changed as a test asks; the host
+    /// data and configuration point the plug-in at it. The plug-in's files (log, caches) and the
+    /// desktop lie in a folder of this office.
     /// </summary>
-    public abstract class BackOffice : IDisposable
+    public class BackOffice : IDisposable
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "back-" + Guid.NewGuid().ToString("N"));
         private readonly Process _server;
+        private Process _terminal;
         private readonly string _hostFile;
         private readonly string _configFile;
         private readonly string _serverFile;
 
-        // WinForms needs an X display: without one, a virtual one is started for this test run.
+        // WinForms needs an X display: without one, a virtual one is started for this test run, on a display
+        // number it finds free, and stopped (so that it frees the number) when the run ends.
         private static readonly Lazy<bool> Display = new Lazy<bool>(() =>
         {
             if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
                 return true;
-            var number = Enumerable.Range(90, 10).First(n => !File.Exists($"/tmp/.X11-unix/X{n}"));
-            var xvfb = Process.Start(new ProcessStartInfo("Xvfb", $":{number} -nolisten tcp") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+            var xvfb = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -nolisten tcp") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+            Environment.SetEnvironmentVariable("DISPLAY", ":" + xvfb.StandardOutput.ReadLine());
             EventHandler stop = (s, e) =>
             {
                 if (!xvfb.HasExited)
-                    xvfb.Kill();
+                    Process.Start("kill", xvfb.Id.ToString()).WaitForExit();
             };
             AppDomain.CurrentDomain.DomainUnload += stop;
             AppDomain.CurrentDomain.ProcessExit += stop;
-            for (var i = 0; i < 100 && !File.Exists($"/tmp/.X11-unix/X{number}"); i++)
-                Thread.Sleep(100);
-            Environment.SetEnvironmentVariable("DISPLAY", $":{number}");
             return true;
         });
 
-        protected BackOffice(bool registered)
+        public BackOffice(bool registered = true, Action<JObject> server = null, Action<JObject> host = null)
         {
             _ = Display.Value;
             Directory.CreateDirectory(_folder);
-            var port = FreePort().ToString();
+            Port = FreePort();
             var sample = Metadata("HostFolder");
-            var data = JObject.Parse(File.ReadAllText(Path.Combine(sample, "server.json")).Replace("5080", port));
+            var data = JObject.Parse(File.ReadAllText(Path.Combine(sample, "server.json")).Replace("5080", Port.ToString()));
             if (!registered)
                 data = new JObject { ["user"] = data["user"] };
+            server?.Invoke(data);
             _serverFile = Write("server.json", data.ToString());
-            _hostFile = Write("host.json", File.ReadAllText(Path.Combine(sample, "host.json")).Replace("5080", port));
-            _configFile = Write("plugin.config", File.ReadAllText(Path.Combine(sample, "App.config")).Replace("5080", port));
-            _server = Process.Start(new ProcessStartInfo("dotnet", $"\"{Metadata("BiometricServer")}\" {port} \"{_serverFile}\"") { UseShellExecute = false, RedirectStandardOutput = true });
-            for (var i = 0; i < 100 && !Listening(int.Parse(port)); i++)
-                Thread.Sleep(200);
+            var hostData = JObject.Parse(File.ReadAllText(Path.Combine(sample, "host.json")).Replace("5080", Port.ToString()));
+            host?.Invoke(hostData);
+            _hostFile = Write("host.json", hostData.ToString());
+            _configFile = Write("plugin.config", File.ReadAllText(Path.Combine(sample, "App.config")).Replace("5080", Port.ToString())
+                .Replace("\"scans\"", $"\"{Path.Combine(_folder, "scans")}\"").Replace("\"alarms\"", $"\"{Path.Combine(_folder, "alarms")}\""));
+            _server = Process.Start(new ProcessStartInfo("dotnet", $"\"{Metadata("BiometricServer")}\" {Port} \"{_serverFile}\"") { UseShellExecute = false, RedirectStandardOutput = true });
+            for (var i = 0; i < 100 && !Listening(Port); i++)
+                Thread.Sleep(100);
         }
 
-        public global::BackOfficeHost.BackOfficeHost Start(string login) =>
-            global::BackOfficeHost.BackOfficeHost.Start(_hostFile, login, _configFile, answerDialogs: true);
+        public int Port { get; }
+
+        public string Folder => _folder;
+
+        /// <summary>Starts the host stand-in for that user; the plug-in keeps its files in this office.</summary>
+        public global::BackOfficeHost.BackOfficeHost Start(string login)
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(_folder, "config"));
+            Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", Path.Combine(_folder, "desktop"));
+            return global::BackOfficeHost.BackOfficeHost.Start(_hostFile, login, _configFile, answerDialogs: true);
+        }
 
         public JObject ServerData => JObject.Parse(File.ReadAllText(_serverFile));
+
+        public JObject HostData => JObject.Parse(File.ReadAllText(_hostFile));
+
+        /// <summary>The live records of a resource on the server stand-in.</summary>
+        public JObject[] Records(string resource) =>
+            (ServerData[resource] ?? new JArray()).Cast<JObject>().Where(o => !(bool)o["is_deleted"]).ToArray();
+
+        /// <summary>Reads until the condition holds, for at most ten seconds.</summary>
+        public static T Until<T>(Func<T> read, Func<T, bool> done)
+        {
+            var value = read();
+            for (var i = 0; i < 50 && !done(value); i++)
+            {
+                Thread.Sleep(200);
+                value = read();
+            }
+            return value;
+        }
+
+        /// <summary>Writes one of the plug-in's cache files (in its application data folder), before it starts.</summary>
+        public void Cache(string file, object value)
+        {
+            var folder = string.Concat(Path.Combine(_folder, "config"), "\\iiko");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, file), JsonConvert.SerializeObject(value));
+        }
+
+        /// <summary>Drops a file into a folder of this office (e.g. "alarms": a card read at the face terminal).</summary>
+        public void Drop(string folder, string name, string text)
+        {
+            Directory.CreateDirectory(Path.Combine(_folder, folder));
+            File.WriteAllText(Path.Combine(_folder, folder, name + ".tmp"), text);
+            File.Move(Path.Combine(_folder, folder, name + ".tmp"), Path.Combine(_folder, folder, name));
+        }
+
+        /// <summary>The plug-in's log of today for the host's department.</summary>
+        public string PluginLog()
+        {
+            var file = Path.Combine(_folder, "config", "iiko/CashServer/Logs/Biometric.Back_" + DateTime.Now.ToString("yyyy.MM.dd") + "_Test restaurant.log");
+            return File.Exists(file) ? File.ReadAllText(file) : "";
+        }
+
+        /// <summary>Starts the Hikvision terminal stand-in (user admin:admin): its ISAPI port and its event trigger port.</summary>
+        public (int Port, int EventPort) StartTerminal()
+        {
+            int port = FreePort(), eventPort = FreePort();
+            _terminal = Process.Start(new ProcessStartInfo("dotnet", $"\"{Metadata("HikvisionTerminal")}\" {port} {eventPort} admin:admin") { UseShellExecute = false, RedirectStandardOutput = true });
+            for (var i = 0; i < 100 && !Listening(eventPort); i++)
+                Thread.Sleep(100);
+            return (port, eventPort);
+        }
 
         /// <summary>A text of the plug-in's resources.</summary>
         public static string Text(string name) =>
@@ -76,8 +141,11 @@ namespace Biometric.Back.Tests
 
         public void Dispose()
         {
-            _server.Kill();
-            _server.WaitForExit();
+            foreach (var process in new[] { _server, _terminal }.Where(p => p != null))
+            {
+                process.Kill();
+                process.WaitForExit();
+            }
             Directory.Delete(_folder, true);
         }
 
@@ -116,9 +184,6 @@ namespace Biometric.Back.Tests
 
     public sealed class RegisteredServer : BackOffice
     {
-        public RegisteredServer() : base(true)
-        {
-        }
     }
 
     public sealed class UnregisteredServer : BackOffice

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -67,7 +66,7 @@ namespace Biometric.Back.Tests
         public void Registration_FailsBecauseTheLicenceTokenIsRefused()
         {
             var notRegistered = $"Label ServerNotRegistrdTitle: {BackOffice.Text("ServerNotReg")}";
-            var logStart = PluginLog().Length;
+            var logStart = _office.PluginLog().Length;
             using (var host = _office.Start("admin"))
             {
                 Assert.Contains(notRegistered, host.Open("BiometricCoreSettings"));
@@ -79,7 +78,7 @@ namespace Biometric.Back.Tests
                 Assert.Contains(notRegistered, host.Open("BiometricCoreSettings"));
             }
             Assert.Null(_office.ServerData["org_auth/organization"]);
-            var log = PluginLog().Substring(logStart);
+            var log = _office.PluginLog().Substring(logStart);
             Assert.Contains("(403) Forbidden", log.Substring(log.IndexOf("[RegLoader:RegisterServer] Error:")));
         }
 
@@ -93,14 +92,6 @@ namespace Biometric.Back.Tests
                 Assert.All(tabs, tab => Assert.Equal("", host.Open(tab)));
                 Assert.Equal(tabs.Length, host.Dialogs.Count(d => d == $"MessageBoxForm: {BackOffice.Text("ServerNotReg")}"));
             }
-        }
-
-        // The plug-in's log of today for the host's department.
-        private static string PluginLog()
-        {
-            var file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
-                "iiko/CashServer/Logs/Biometric.Back_" + DateTime.Now.ToString("yyyy.MM.dd") + "_Test restaurant.log");
-            return File.Exists(file) ? File.ReadAllText(file) : "";
         }
     }
 }

@@ -9,8 +9,8 @@ namespace Biometric.Back.OldSettings
     /// </summary>
     public class OldConfigInputBox : Form
     {
-        private readonly TextBox _server = new TextBox { Width = 250 };
-        private readonly NumericUpDown _number = new NumericUpDown { Maximum = int.MaxValue };
+        private readonly TextBox _server = new TextBox { Name = "Server", Width = 250 };
+        private readonly NumericUpDown _number = new NumericUpDown { Name = "Number", Maximum = int.MaxValue };
 
         public OldConfigInputBox()
         {
@@ -21,7 +21,7 @@ namespace Biometric.Back.OldSettings
             panel.Controls.Add(_server);
             panel.Controls.Add(new Label { Text = Properties.Resources.OrgNumber, AutoSize = true });
             panel.Controls.Add(_number);
-            var submit = new Button { Text = Properties.Resources.Submit };
+            var submit = new Button { Name = "Submit", Text = Properties.Resources.Submit };
             submit.Click += Submit;
             panel.Controls.Add(submit);
             Controls.Add(panel);

@@ -10,10 +10,10 @@ namespace Biometric.Back.Registration
     /// </summary>
     public class ChainForRegServersInputBox : Form
     {
-        private readonly TextBox _login = new TextBox();
-        private readonly TextBox _password = new TextBox { PasswordChar = '*' };
-        private readonly TextBox _iikoLogin = new TextBox();
-        private readonly TextBox _iikoPassword = new TextBox { PasswordChar = '*' };
+        private readonly TextBox _login = new TextBox { Name = "Login" };
+        private readonly TextBox _password = new TextBox { Name = "Password", PasswordChar = '*' };
+        private readonly TextBox _iikoLogin = new TextBox { Name = "IikoLogin" };
+        private readonly TextBox _iikoPassword = new TextBox { Name = "IikoPassword", PasswordChar = '*' };
 
         public ChainForRegServersInputBox()
         {
@@ -28,7 +28,7 @@ namespace Biometric.Back.Registration
             panel.Controls.Add(_iikoLogin);
             panel.Controls.Add(new Label { Text = Properties.Resources.IikoPassword, AutoSize = true });
             panel.Controls.Add(_iikoPassword);
-            var submit = new Button { Text = Properties.Resources.Submit };
+            var submit = new Button { Name = "Submit", Text = Properties.Resources.Submit };
             submit.Click += Submit;
             panel.Controls.Add(submit);
             Controls.Add(panel);

@@ -547,7 +547,7 @@ namespace Biometric.Back.iikoApi
         {
             NLogger.Log.Info("Отправка кэш файла для привязок карт(прошло 12 часов).");
             NLogger.Log.Info("Start of calling AttendanceToSendCache line 71 , CheckCache method");
-            foreach (var pair in _attendanceToSendCache.Cache.List)
+            foreach (var pair in _attendanceToSendCache.Cache.List.ToList())
             {
                 bool correctness = false;
                 for (int i = 0; i < 10 && !correctness; i++)
