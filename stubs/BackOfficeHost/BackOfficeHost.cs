@@ -216,7 +216,8 @@ namespace BackOfficeHost
 
         private static IEnumerable<Control> All(Control root) => root.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
 
-        // Sets each named field ("name=text"): a check box takes true or false, any other control the text.
+        // Sets each named field ("name=text"): a check box takes true or false, a number box its value, any
+        // other control the text.
         private static void Fill(Control root, string[] fields)
         {
             foreach (var field in fields)
@@ -225,6 +226,8 @@ namespace BackOfficeHost
                 var text = field.Substring(field.IndexOf('=') + 1);
                 if (control is CheckBox box)
                     box.Checked = bool.Parse(text);
+                else if (control is NumericUpDown number)
+                    number.Value = decimal.Parse(text);
                 else
                     control.Text = text;
             }

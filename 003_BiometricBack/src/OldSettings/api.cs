@@ -10,7 +10,7 @@ namespace Biometric.Back.OldSettings
 {
     /// <summary>
     /// Client of the old server the employees and fingerprints move from: a token from its
-    /// password, then the lists with that token.
+    /// password (taken at the first list asked for, when not taken before), then the lists with that token.
     /// </summary>
     public class api
     {
@@ -49,6 +49,8 @@ namespace Biometric.Back.OldSettings
             request.Method = method;
             request.Timeout = _timeout;
             request.ContentType = "application/json";
+            if (_access == null && path != "token/")
+                Token();
             if (_access != null)
                 request.Headers.Add("Authorization", "Bearer " + _access);
             if (body != null)

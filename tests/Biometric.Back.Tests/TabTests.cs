@@ -1,0 +1,64 @@
+using System.Linq;
+using Xunit;
+using static Biometric.Back.Tests.BackOffice;
+
+namespace Biometric.Back.Tests
+{
+    /// <summary>
+    /// The role modes and monitoring tabs in the host stand-in, and what the plug-in's start tells the server.
+    /// </summary>
+    public class TabTests : IClassFixture<RegisteredServer>
+    {
+        private readonly RegisteredServer _office;
+
+        public TabTests(RegisteredServer office)
+        {
+            _office = office;
+        }
+
+        [Fact]
+        public void RoleModes_CreateAModeOnTheServerForEachPosRoleWithoutOne()
+        {
+            // Under Mono the grid stops after its first row: Mono's combo box cells take no items from a
+            // data source without a value member, so the modes cannot be shown, nor saved.
+            using (var host = _office.Start("admin"))
+            {
+                host.Open("BiometricPluginMods");
+
+                Assert.Equal(new[] { ("5b0a7e30-0000-4000-8000-0000000000b3", true, 12), ("5b0a7e30-0000-4000-8000-0000000000b1", false, 0), ("5b0a7e30-0000-4000-8000-0000000000b2", false, 0) },
+                    _office.Records("acl/role").Select(r => ((string)r["ext_id"], (bool)r["limit_attendance_duration"], (int)r["max_attendance_duration"])));
+                Assert.All(_office.Records("acl/role"), r => Assert.Equal((1, 1), ((int)r["mode"], (int)r["org"])));
+            }
+        }
+
+        [Fact]
+        public void Monitoring_ShowsTheOrganisationLoginAndChain_LicencesTheServerRefusesToCount_AndTheirUpdateIsRefused()
+        {
+            using (var host = _office.Start("admin"))
+            {
+                var monitoring = host.Open("BiometricPluginMonitoring");
+                host.Click("BiometricPluginMonitoring", Text("UpdateLicenses"));
+
+                Assert.Contains($"Label : {Text("OrgName")} Test restaurant", monitoring);
+                Assert.Contains($"Label : {Text("OrgNumber")} 1", monitoring);
+                // licence/info refuses: the licence rows stay empty, and registration and connection show the error
+                Assert.Contains($"| {Text("Registration")} | Error |", monitoring);
+                Assert.Contains($"| {Text("LicenseFront")} |  |", monitoring);
+                Assert.Contains($"| {Text("Server\u0421onnection")} | Error |", monitoring);
+                Assert.Contains($"| {Text("IikoLoginRegistation")} | admin |", monitoring);
+                Assert.Contains($"| {Text("ChainNumber")} | 1 |", monitoring);
+                Assert.Equal(new[] { Text("LicensesCountNotUpdated") }, SettingsTabTests.Messages(host));
+            }
+        }
+
+        [Fact]
+        public void Start_SetsTheOrganisationsPluginTypeToThisEditions()
+        {
+            using (var office = new BackOffice(server: d => d["org_auth/organization"][0]["plugin_type"] = 2))
+            using (office.Start("cook"))
+            {
+                Assert.Equal(1, (int)office.Records("org_auth/organization").Single()["plugin_type"]);
+            }
+        }
+    }
+}
