@@ -1,4 +1,4 @@
-using Biometric.Application.UI.Model;
+using Biometric.Application.UI.ViewModel;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 
@@ -17,7 +17,7 @@ namespace Biometric.Application
             var builder = Host.CreateApplicationBuilder(new HostApplicationBuilderSettings { Args = e.Args, ContentRootPath = AppContext.BaseDirectory });
             builder.Services.AddApplication();
             _host = builder.Build();
-            var window = new MainWindow { DataContext = _host.Services.GetRequiredService<MainWindowModel>() };
+            var window = new MainWindow { DataContext = _host.Services.GetRequiredService<MainWindowViewModel>() };
             await _host.StartAsync();
             MainWindow = window;
             window.Show();

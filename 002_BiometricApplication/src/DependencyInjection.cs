@@ -8,6 +8,10 @@ using Biometric.Application.Services;
 using Biometric.Application.Services.Background;
 using Biometric.Application.Services.Startup;
 using Biometric.Application.UI.Model;
+using Biometric.Application.UI.Resources;
+using Biometric.Application.UI.ViewModel;
+using Biometric.UI.Interfaces;
+using Biometric.Application.Core.Services.Updater;
 using Biometric.Core.Interfaces;
 using Biometric.Core.Interfaces.Background;
 using Biometric.Core.Interfaces.TimeControl;
@@ -45,6 +49,10 @@ namespace Biometric.Application
             services.AddTransient<LoginService>();
             services.AddTransient<DataUpdaterService>();
             services.AddSingleton<MainWindowModel>();
+            services.AddSingleton<MainWindowViewModel>();
+            services.AddSingleton<IApplicationStateManager>(p => p.GetRequiredService<MainWindowViewModel>());
+            services.AddSingleton<ILocalizationProvider, LocalizationProvider>();
+            services.AddSingleton<IApplicationUpdater, ApplicationUpdater>();
 
             services.AddTransient<IAttendanceClosePolicy, RoleLimitPolicy>();
             services.AddTransient<IAttendanceClosePolicy, WorkHoursClosePolicy>();

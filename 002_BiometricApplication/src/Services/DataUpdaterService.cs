@@ -80,18 +80,7 @@ namespace Biometric.Application.Services
                     Pmid = attendance.Pmid
                 });
 
-            await foreach (var group in _client.GetTreminalGroupsAsync(includeDeleted))
-                await _organizationRepository.SaveTerminalGroupAsync(new TerminalGroup
-                {
-                    Id = group.Id, Name = group.Name, ExternalId = group.Uuid, IsActive = group.Active, IsDeleted = group.IsDeleted
-                });
-            var groups = await _organizationRepository.GetAllTerminalGroupsAsync();
-            await foreach (var terminal in _client.GetTerminalsAsync())
-                await _organizationRepository.SaveTerminalAsync(new Terminal
-                {
-                    Id = terminal.Id, Address = terminal.Ip, Port = terminal.Port, IsMain = terminal.IsMain, ExternalId = terminal.Uuid,
-                    IsDeleted = terminal.IsDeleted, TerminalGroup = groups.FirstOrDefault(g => g.Id == terminal.Group)
-                });
+            await UpdateTerminalData(includeDeleted);
 
             var organizationSettings = await _client.GetOrganizationSettingsAsync();
             foreach (var setting in _mapper.Map(organizationSettings.Settings ?? []))
@@ -105,6 +94,32 @@ namespace Biometric.Application.Services
 
             _logger.LogInformation("Data update completed");
             await _publisher.Publish(new DataSynchronizationCompletedNotification());
+        }
+
+        /// <summary>
+        /// Downloads the organisation, its terminal groups and their terminals into the local store.
+        /// </summary>
+        public async Task UpdateTerminalData(bool includeDeleted = false)
+        {
+            await foreach (var organization in _client.GetOrganizationsPartialAsync())
+                await _organizationRepository.SaveOrganizationAsync(new Organization
+                {
+                    Id = organization.Id, Name = organization.Name ?? "", Uuid = organization.Uuid ?? "", ExtId = organization.ExtId ?? "",
+                    IsActive = organization.IsActive, Code = organization.Code, TimeZone = organization.TimeZone,
+                    NetworkId = organization.NetworkId, NetworkName = organization.NetworkName ?? "", UserId = organization.UserId
+                });
+            await foreach (var group in _client.GetTreminalGroupsAsync(includeDeleted))
+                await _organizationRepository.SaveTerminalGroupAsync(new TerminalGroup
+                {
+                    Id = group.Id, Name = group.Name, ExternalId = group.Uuid, IsActive = group.Active, IsDeleted = group.IsDeleted
+                });
+            var groups = await _organizationRepository.GetAllTerminalGroupsAsync();
+            await foreach (var terminal in _client.GetTerminalsAsync())
+                await _organizationRepository.SaveTerminalAsync(new Terminal
+                {
+                    Id = terminal.Id, Address = terminal.Ip, Port = terminal.Port, IsMain = terminal.IsMain, ExternalId = terminal.Uuid,
+                    IsDeleted = terminal.IsDeleted, TerminalGroup = groups.FirstOrDefault(g => g.Id == terminal.Group)
+                });
         }
     }
 }

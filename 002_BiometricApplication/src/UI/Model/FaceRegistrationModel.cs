@@ -1,4 +1,4 @@
-using Biometric.Application.Core.Entity.Models;
+using Biometric.Core.Models;
 
 namespace Biometric.Application.UI.Model
 {

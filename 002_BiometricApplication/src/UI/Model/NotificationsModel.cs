@@ -1,20 +1,20 @@
 using System.Collections.Generic;
-using Biometric.Application.Core.Entity;
-using Biometric.Application.Core.Entity.Models;
+using Biometric.Core.Interfaces.Repositories;
+using Biometric.Core.Models;
 
 namespace Biometric.Application.UI.Model
 {
     public sealed class NotificationsModel
     {
-        private readonly IEntityProvider _entityProvider;
+        private readonly INotificationRepository _notificationRepository;
         /// <summary>
-        /// Read from the provider on each access, so a re-read binding sees current data.
+        /// The last day's notifications, newest first, read from the store on each access, so a re-read binding sees current data.
         /// </summary>
-        public IEnumerable<Notification> Notifications => _entityProvider.GetNotifications();
+        public IEnumerable<Notification> Notifications => _notificationRepository.GetActualNotifications();
 
         public NotificationsModel()
         {
-            _entityProvider = ServiceProvider.GetService<IEntityProvider>();
+            _notificationRepository = ServiceProvider.GetService<INotificationRepository>();
         }
     }
 }

@@ -3,10 +3,8 @@ using System.Windows.Controls;
 using MediatR;
 using Biometric.Application.UI.ViewModel;
 using Biometric.Core.Interfaces;
-using Biometric.Core.Entities;
 using Biometric.Core.Enums;
 using Biometric.UI.Common.ViewModel;
-using Biometric.UI.Common.View;
 
 namespace Biometric.Application.UI.View;
 

@@ -4,6 +4,7 @@ using System.IO.Compression;
 using System.Net.Http;
 using System.Windows;
 using Biometric.Application.Core.Settings;
+using Biometric.Application.Interfaces;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 
@@ -13,7 +14,7 @@ using Timer = System.Timers.Timer;
 
 namespace Biometric.Application.Core.Services.Updater;
 
-public sealed class ApplicationUpdater
+public sealed class ApplicationUpdater : IApplicationUpdater
 {
     private readonly ILogger<ApplicationUpdater> _logger;
     private readonly SettingsProvider _settingsProvider;

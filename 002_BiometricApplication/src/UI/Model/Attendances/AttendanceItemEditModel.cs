@@ -1,9 +1,11 @@
-using Biometric.Application.Core.Biometric.EventProcessors;
-using Biometric.Application.Core.Entity;
-using Biometric.Application.Core.Entity.Models;
-using Biometric.Application.Core.Settings;
+using Biometric.Core.Interfaces;
+using Biometric.Core.Interfaces.EventProcessors;
+using Biometric.Core.Interfaces.Repositories;
+using Biometric.Core.Models;
+using Biometric.UI.Common;
 using Microsoft.Extensions.Logging;
 using System;
+using System.Windows.Input;
 
 namespace Biometric.Application.UI.Model.Attendances
 {
@@ -14,24 +16,26 @@ namespace Biometric.Application.UI.Model.Attendances
     public class AttendanceItemEditModel
     {
         private readonly ILogger<AttendanceItemEditModel> _logger;
-        private readonly IEntityProvider _entityProvider;
-        private readonly InternalAuthService _authService;
-        private readonly SettingsProvider _settingsProvider;
+        private readonly IAttendanceRepository _attendanceRepository;
+        private readonly IInternalAuthService _authService;
+        private readonly ISettingsProvider _settingsProvider;
 
         public Attendance Attendance { get; private set; }
         public string EmployeeName => Attendance.Employee.Name;
         public string AttendanceRole => Attendance.Role?.Name;
         public DateTimeOffset OpenTime => Attendance.OpenTime;
         public DateTimeOffset? CloseTime => Attendance.CloseTime;
+        public DateTime EditedCloseTime { get; set; } = DateTime.Now;
+        public ICommand SaveCommand => new RelayCommand(_ => SetCloseTime(EditedCloseTime));
 
         public AttendanceItemEditModel(
             ILogger<AttendanceItemEditModel> logger,
-            IEntityProvider entityProvider,
-            InternalAuthService authService,
-            SettingsProvider settingsProvider)
+            IAttendanceRepository attendanceRepository,
+            IInternalAuthService authService,
+            ISettingsProvider settingsProvider)
         {
             _logger = logger;
-            _entityProvider = entityProvider;
+            _attendanceRepository = attendanceRepository;
             _authService = authService;
             _settingsProvider = settingsProvider;
         }
@@ -69,7 +73,7 @@ namespace Biometric.Application.UI.Model.Attendances
             Attendance.EditTime = DateTime.Now;
             // Null when no employee has been authorised.
             Attendance.EditEmployee = _authService.LastAuthorizedEmployee?.InternalId;
-            _entityProvider.AddOrUpdate(Attendance);
+            _attendanceRepository.UpdateAttendance(Attendance);
 
             _logger.LogInformation($"Attendance {Attendance} was changed manually");
         }

@@ -1,5 +1,4 @@
-using Biometric.Application.Core.Entity;
-using Biometric.Application.Core.Entity.Models;
+using Biometric.Core.Models;
 using System;
 
 namespace Biometric.Application.UI.Model.Attendances

@@ -1,5 +1,4 @@
-using Biometric.Application.Core.Entity;
-using Biometric.Application.Core.Entity.Models;
+using Biometric.Core.Models;
 using Microsoft.Extensions.Logging;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,70 +1,68 @@
-using Biometric.Application.Core;
-using Biometric.Application.Core.Entity;
-using Biometric.Application.Core.Entity.Models;
-using Biometric.Application.Core.Services;
-using Biometric.Application.Core.Services.Updater;
-using Biometric.Application.Core.Settings;
+using Biometric.Application.Interfaces;
+using Biometric.Application.Services;
+using Biometric.Core.Enums;
+using Biometric.Core.Interfaces;
+using Biometric.Core.Interfaces.Repositories;
+using Biometric.Core.Models;
+using Biometric.UI.Common;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Windows.Input;
 
 namespace Biometric.Application.UI.Model.Information
 {
     /// <summary>
-    /// Desktop model for licence and synchronisation details; subscribes to settings and entity
-    /// changes in the constructor, so it must be disposed to drop those handlers.
+    /// Desktop model for licence and synchronisation details; subscribes to settings changes in
+    /// the constructor, so it must be disposed to drop that handler.
     /// </summary>
     public sealed class InformationModel : PropertyChangedNotificator, IDisposable
     {
         private readonly ILogger<InformationModel> _logger;
-        private readonly IEntityProvider _entityProvider;
+        private readonly ILicenseRepository _licenseRepository;
         private readonly DataUpdaterService _dataUpdater;
-        private readonly ApplicationUpdater _applicationUpdater;
-        private readonly SettingsProvider _settingsProvider;
+        private readonly IApplicationUpdater _applicationUpdater;
+        private readonly ISettingsProvider _settingsProvider;
 
         public bool IsUpdateAvaible => _applicationUpdater.IsUpdateAvaibleToDownload;
 
         public DateTime LastSynchronizationDateTime => _settingsProvider.LastDbDataUpdateTime;
 
         /// <summary>
-        /// Materialises a new read-only list on every read, so bindings see current licences after
-        /// a change notification.
+        /// Read from the store on every read, so bindings see current licences after a change
+        /// notification.
         /// </summary>
-        public IReadOnlyCollection<License> Licenses => _entityProvider.GetLicenses().ToList().AsReadOnly();
+        public IReadOnlyCollection<License> Licenses => _licenseRepository.GetAllLicenses();
+
+        public ICommand SynchronizeCommand => new AsyncRelayCommand<object>(_ => StartSynchronization());
+        public ICommand CheckForUpdatesCommand => new AsyncRelayCommand<object>(_ => CheckForUpdates());
 
         public InformationModel(
             ILogger<InformationModel> logger,
-            IEntityProvider entityProvider,
+            ILicenseRepository licenseRepository,
             DataUpdaterService dataUpdater,
-            ApplicationUpdater applicationUpdater,
-            SettingsProvider settingsProvider)
+            IApplicationUpdater applicationUpdater,
+            ISettingsProvider settingsProvider)
         {
             _logger = logger;
-            _entityProvider = entityProvider;
+            _licenseRepository = licenseRepository;
             _dataUpdater = dataUpdater;
             _applicationUpdater = applicationUpdater;
             _settingsProvider = settingsProvider;
 
             _settingsProvider.SettingUpdatedNotification += OnSettingUpdated;
-            _entityProvider.EntityChanged += OnEntityChanged;
-        }
-
-        private void OnEntityChanged(IEntity entity, EntityChangedEventType type)
-        {
-            // Only licence changes matter here; any other entity change raises no notification.
-            if (entity is not License license) return;
-
-            OnPropertyChanged(nameof(Licenses));
         }
 
         private void OnSettingUpdated(SettingName name)
         {
-            // Only the last synchronisation time setting refreshes the bound value.
+            // Only the last synchronisation time setting, written when a data download ends, refreshes
+            // the bound values.
             if (name != SettingName.LastDbDataUpdateTime) return;
 
             OnPropertyChanged(nameof(LastSynchronizationDateTime));
+            OnPropertyChanged(nameof(Licenses));
         }
 
         internal async Task StartSynchronization()
@@ -81,6 +79,7 @@ namespace Biometric.Application.UI.Model.Information
             if (!IsUpdateAvaible)
             {
                 await _applicationUpdater.IsUpdateAvaible();
+                OnPropertyChanged(nameof(IsUpdateAvaible));
             }
             else
             {
@@ -89,7 +88,7 @@ namespace Biometric.Application.UI.Model.Information
         }
 
         /// <summary>
-        /// Unsubscribes the handlers added in the constructor so the providers no longer hold this
+        /// Unsubscribes the handler added in the constructor so the provider no longer holds this
         /// model.
         /// </summary>
         public void Dispose()
@@ -97,7 +96,6 @@ namespace Biometric.Application.UI.Model.Information
             _logger.LogDebug("Dispoing...");
 
             _settingsProvider.SettingUpdatedNotification -= OnSettingUpdated;
-            _entityProvider.EntityChanged -= OnEntityChanged;
         }
     }
 }

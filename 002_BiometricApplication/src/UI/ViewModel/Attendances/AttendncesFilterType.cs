@@ -1,5 +1,4 @@
 using Biometric.Application.Requests.Attendances.Request;
-using Biometric.Application.UI.Common;
 using Biometric.Application.UI.Notificators;
 using Biometric.Core.Enums;
 using Microsoft.Extensions.Hosting;

@@ -139,24 +139,21 @@ namespace Biometric.Application.UI.ViewModel.Login
                 var terminalDataRequest = new GetTerminalDataRequest();
                 var result = await _mediator.Send(terminalDataRequest);
 
-                // After an await the method may resume off the UI thread. Replacing bound
-                // collections and names must happen on the WPF dispatcher thread.
-                System.Windows.Application.Current.Dispatcher.Invoke(() =>
-                {
-                    NetworkName = result.NetworkName;
-                    OrganizationName = result.OrganizationName;
-                    // The collection is replaced wholesale rather than edited in place, so the
-                    // setter raises one change notification and the list shows exactly the latest
-                    // server data.
-                    TerminalGroups = new ObservableCollection<TerminalGroupSelectionItemViewModel>(
-                        result.TerminalGroups.Select(item => new TerminalGroupSelectionItemViewModel
-                        {
-                            Id = item.Id,
-                            Name = item.Name,
-                            TerminalsCount = item.TerminalsCount,
-                            IsMainTerminalExist = item.IsMainTerminalExist
-                        }));
-                });
+                // The awaits resume on the caller's synchronisation context (the UI thread in the
+                // window), so the bound collections and names are replaced there.
+                NetworkName = result.NetworkName;
+                OrganizationName = result.OrganizationName;
+                // The collection is replaced wholesale rather than edited in place, so the
+                // setter raises one change notification and the list shows exactly the latest
+                // server data.
+                TerminalGroups = new ObservableCollection<TerminalGroupSelectionItemViewModel>(
+                    result.TerminalGroups.Select(item => new TerminalGroupSelectionItemViewModel
+                    {
+                        Id = item.Id,
+                        Name = item.Name,
+                        TerminalsCount = item.TerminalsCount,
+                        IsMainTerminalExist = item.IsMainTerminalExist
+                    }));
     
             }
             catch (Exception e)
@@ -167,10 +164,7 @@ namespace Biometric.Application.UI.ViewModel.Login
             {
                 // Runs on success and failure alike, so the status always returns to Stopped and
                 // the UI never stays in the running state after an error.
-                System.Windows.Application.Current.Dispatcher.Invoke(() =>
-                {
-                    RefreshStatus = CommandStatus.Stopped;
-                });
+                RefreshStatus = CommandStatus.Stopped;
             }
         }
     }

@@ -1,10 +1,8 @@
 using Biometric.Application.Interfaces;
 using Biometric.Application.Requests.Settings.Request;
-using Biometric.Application.UI.Common;
 using Biometric.Application.UI.Notificators;
 using Biometric.Core.Enums;
 using Microsoft.Extensions.Logging;
-using System.Windows.Controls;
 
 namespace Biometric.Application.UI.ViewModel.Settings
 {

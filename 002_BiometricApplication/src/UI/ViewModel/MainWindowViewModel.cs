@@ -1,0 +1,138 @@
+using System.Windows.Input;
+using Biometric.Application.Interfaces;
+using Biometric.Application.UI.Model;
+using Biometric.Application.UI.Model.Attendances;
+using Biometric.Application.UI.Model.Employees;
+using Biometric.Application.UI.Model.Information;
+using Biometric.Application.UI.ViewModel.Login;
+using Biometric.Core.Enums;
+using Biometric.Core.Interfaces;
+using Biometric.Core.Models;
+using Biometric.UI.Common;
+using Biometric.UI.Common.ViewModel;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Biometric.Application.UI.ViewModel
+{
+    /// <summary>
+    /// The main window: the icon, the login, the terminal group selection or the main screens, and a
+    /// screen opened over them. Logged out, the window opens on the login; after the first login it
+    /// goes on to the terminal group selection.
+    /// </summary>
+    public sealed class MainWindowViewModel : ViewModelBase, IApplicationStateManager
+    {
+        private readonly IServiceProvider _services;
+        private readonly ISettingsProvider _settingsProvider;
+        private ApplicationState _state;
+        private object? _currentView;
+        private IReadOnlyList<object> _screens = [];
+
+        public MainWindowModel Model { get; }
+
+        public ApplicationState State
+        {
+            get => _state;
+            private set
+            {
+                _state = value;
+                OnPropertyChanged(nameof(State));
+            }
+        }
+
+        /// <summary>
+        /// The login, the terminal group selection or a screen opened over the main screens; null on
+        /// the icon and on the main screens. The screen left is disposed.
+        /// </summary>
+        public object? CurrentView
+        {
+            get => _currentView;
+            private set
+            {
+                (_currentView as IDisposable)?.Dispose();
+                _currentView = value;
+                OnPropertyChanged(nameof(CurrentView));
+            }
+        }
+
+        /// <summary>
+        /// The main screens, created anew each time the window enters the main state.
+        /// </summary>
+        public IReadOnlyList<object> Screens
+        {
+            get => _screens;
+            private set
+            {
+                foreach (var screen in _screens.OfType<IDisposable>())
+                    screen.Dispose();
+                _screens = value;
+                OnPropertyChanged(nameof(Screens));
+            }
+        }
+
+        public ICommand ShowIconViewCommand { get; }
+        public ICommand OpenCommand { get; }
+        public ICommand BackCommand { get; }
+        public ICommand ShowEmployeeCardCommand { get; }
+        public ICommand ShowFaceRegistrationCommand { get; }
+        public ICommand ShowAttendanceEditCommand { get; }
+
+        public MainWindowViewModel(IServiceProvider services, ISettingsProvider settingsProvider, MainWindowModel model)
+        {
+            ServiceProvider.Current = services;
+            _services = services;
+            _settingsProvider = settingsProvider;
+            Model = model;
+            ShowIconViewCommand = new AsyncRelayCommand<object>(_ => ChangeState(ApplicationState.Icon));
+            OpenCommand = new AsyncRelayCommand<object>(_ => Open());
+            BackCommand = new RelayCommand(_ => CurrentView = null);
+            ShowEmployeeCardCommand = new RelayCommand(employee =>
+            {
+                var card = Create<EmployeeCardModel>();
+                card.SetEmployee((Employee)employee);
+                CurrentView = card;
+            });
+            ShowFaceRegistrationCommand = new RelayCommand(employee => CurrentView = new FaceRegistrationModel((Employee)employee));
+            ShowAttendanceEditCommand = new RelayCommand(attendance =>
+            {
+                var edit = Create<AttendanceItemEditModel>();
+                edit.SetAtendance((Attendance)attendance);
+                CurrentView = edit;
+            });
+            _settingsProvider.SettingUpdatedNotification += OnSettingUpdated;
+            Open();
+        }
+
+        public Task ChangeState(ApplicationState state)
+        {
+            State = state;
+            Width = state == ApplicationState.Icon ? 64 : 800;
+            Height = state == ApplicationState.Icon ? 64 : 600;
+            CurrentView = state switch
+            {
+                ApplicationState.NotLogedInYet => Create<LoginViewModel>(),
+                ApplicationState.LoginCompleted => Create<TerminalGroupSelectionViewModel>(),
+                _ => null
+            };
+            Screens = state >= ApplicationState.TerminalGroupSelected
+                ? [Create<AttendancesModel>(), Create<EmployeesModel>(), Create<NotificationsModel>(), Create<InformationModel>()]
+                : [];
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// From the icon: the login when logged out, the terminal group selection when no group is
+        /// chosen yet, else the main screens.
+        /// </summary>
+        private Task Open() => ChangeState(!Model.IsLoggedIn ? ApplicationState.NotLogedInYet
+            : _settingsProvider.CurrnetTerminalGroupId is null ? ApplicationState.LoginCompleted
+            : ApplicationState.MainWindow);
+
+        private void OnSettingUpdated(SettingName name)
+        {
+            if (name == SettingName.IsSuccessfulInitialLogin && State == ApplicationState.NotLogedInYet && Model.IsLoggedIn)
+                ChangeState(ApplicationState.LoginCompleted);
+        }
+
+        private T Create<T>() where T : notnull => ActivatorUtilities.GetServiceOrCreateInstance<T>(_services);
+    }
+}
