@@ -24,6 +24,7 @@ public sealed class DesktopApp : IAsyncDisposable
 
     public IHost Host { get; }
     public int ListenerPort { get; } = TerminalServerTests.FreePort();
+    public int UpdatePort { get; } = TerminalServerTests.FreePort();
 
     public DesktopApp(Dictionary<string, object[]>? serverData = null)
     {
@@ -38,6 +39,7 @@ public sealed class DesktopApp : IAsyncDisposable
         {
             ["ConnectionString"] = Path.Combine(_directory, "app.db"),
             ["ServerAddress"] = $"http://127.0.0.1:{serverPort}/",
+            ["UpdateRepository"] = $"http://127.0.0.1:{UpdatePort}/",
         });
         builder.Services.AddApplication();
         Host = builder.Build();

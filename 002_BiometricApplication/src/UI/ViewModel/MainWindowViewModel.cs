@@ -127,9 +127,11 @@ namespace Biometric.Application.UI.ViewModel
             : _settingsProvider.CurrnetTerminalGroupId is null ? ApplicationState.LoginCompleted
             : ApplicationState.MainWindow);
 
+        // The first login downloads the data and registers the terminal: the terminal group
+        // selection opens once the terminal is registered, so it refreshes after the download.
         private void OnSettingUpdated(SettingName name)
         {
-            if (name == SettingName.IsSuccessfulInitialLogin && State == ApplicationState.NotLogedInYet && Model.IsLoggedIn)
+            if (name == SettingName.CurrentTerminalId && State == ApplicationState.NotLogedInYet && Model.IsLoggedIn)
                 ChangeState(ApplicationState.LoginCompleted);
         }
 

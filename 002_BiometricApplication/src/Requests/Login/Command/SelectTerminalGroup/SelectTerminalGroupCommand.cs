@@ -2,12 +2,13 @@ using Biometric.Application.Interfaces;
 using Biometric.Application.Services.Startup;
 using Biometric.Core.Interfaces;
 using MediatR;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Biometric.Application.Requests.Login.Command.SelectTerminalGroup
 {
     /// <summary>
-    /// Makes the chosen group this terminal's group, registers the terminal there when it is not
-    /// registered yet, and opens the main screens.
+    /// Makes the chosen group this terminal's group, registers the terminal in it when it stood in
+    /// another one, and opens the main screens.
     /// </summary>
     public class SelectTerminalGroupCommand : IRequest
     {
@@ -17,21 +18,25 @@ namespace Biometric.Application.Requests.Login.Command.SelectTerminalGroup
     public class SelectTerminalGroupCommandHandler : IRequestHandler<SelectTerminalGroupCommand>
     {
         private readonly ISettingsProvider _settingsProvider;
-        private readonly EnsureTerminalRegistred _terminalRegistration;
+        private readonly IServiceProvider _services;
         private readonly IApplicationStateManager _stateManager;
 
-        public SelectTerminalGroupCommandHandler(ISettingsProvider settingsProvider, EnsureTerminalRegistred terminalRegistration,
-            IApplicationStateManager stateManager)
+        public SelectTerminalGroupCommandHandler(ISettingsProvider settingsProvider, IServiceProvider services, IApplicationStateManager stateManager)
         {
             _settingsProvider = settingsProvider;
-            _terminalRegistration = terminalRegistration;
+            _services = services;
             _stateManager = stateManager;
         }
 
         public async Task Handle(SelectTerminalGroupCommand request, CancellationToken cancellationToken)
         {
-            _settingsProvider.CurrnetTerminalGroupId = request.TerminalGroupId;
-            await _terminalRegistration.ExecuteAsync();
+            if (_settingsProvider.CurrnetTerminalGroupId != request.TerminalGroupId)
+            {
+                _settingsProvider.CurrnetTerminalGroupId = request.TerminalGroupId;
+                _settingsProvider.CurrnetTerminalId = null;
+                // A new registration run: the one of the start has already registered the terminal.
+                await ActivatorUtilities.CreateInstance<EnsureTerminalRegistred>(_services).ExecuteAsync();
+            }
             await _stateManager.ChangeState(ApplicationState.TerminalGroupSelected);
         }
     }
