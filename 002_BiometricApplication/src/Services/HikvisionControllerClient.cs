@@ -342,14 +342,14 @@ internal class HikvisionControllerClient : IDisposable
 
             if (confirmedFace is null)
             {
-                unconfirmedFace.Status = FaceConfirmationStatus.Failed;
+                unconfirmedFace.Status = FaceConfirmationStatus.NotAccepted;
                 _logger.LogTrace("Unconfirmed face {face} was not accepted", unconfirmedFace);
                 return;
             }
 
             await _employeeRepository.SaveFaceByEmployee(confirmedFace);
 
-            unconfirmedFace.Status = FaceConfirmationStatus.Confirmed;
+            unconfirmedFace.Status = FaceConfirmationStatus.Accepted;
             // Links the unconfirmed record to the stored face that was confirmed from the
             // controller.
             unconfirmedFace.FaceInternalId = confirmedFace.InternalId;
@@ -365,7 +365,7 @@ internal class HikvisionControllerClient : IDisposable
         }
         catch (Exception e)
         {
-            unconfirmedFace.Status = FaceConfirmationStatus.Failed;
+            unconfirmedFace.Status = FaceConfirmationStatus.NotAccepted;
             _logger.LogError(e, "Failed to confirm unconfirmed face {face}", unconfirmedFace);
 
             if (applicationFace is not null)

@@ -2,7 +2,6 @@ using Biometric.ApiClient;
 using Biometric.ApiClient.Models.OrgStructure;
 using Biometric.Application.Interfaces;
 using Biometric.Core.Exceptions;
-using Biometric.Core.Extensions;
 using Biometric.Core.Interfaces.Repositories;
 using Biometric.Core.Models;
 using Microsoft.Extensions.Logging;

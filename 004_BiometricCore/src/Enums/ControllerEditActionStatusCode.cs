@@ -89,4 +89,19 @@ public enum ControllerEditActionStatusCode
     /// Ошибка с драйвером контроллера
     /// </summary>
     DriverError,
+
+    /// <summary>
+    /// Не задано ни одной кнопки
+    /// </summary>
+    NoButtonsGiven,
+
+    /// <summary>
+    /// Порог распознавания вне 50..100
+    /// </summary>
+    IncorrectThreshold,
+
+    /// <summary>
+    /// Ошибка в порте сервера
+    /// </summary>
+    IncorrectServerPort,
 }

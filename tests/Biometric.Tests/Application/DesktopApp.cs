@@ -50,6 +50,16 @@ public sealed class DesktopApp : IAsyncDisposable
         Seed(SettingName.ControllerListenerPort, ListenerPort.ToString());
     }
 
+    /// <summary>Stores the settings of a terminal that is logged in (the server's admin), whose devices
+    /// send to this machine.</summary>
+    public void SeedLogin()
+    {
+        Seed(SettingName.Login, "admin");
+        Seed(SettingName.Password, "secret");
+        Seed(SettingName.IsSuccessfulInitialLogin, "True");
+        Seed(SettingName.ControllerListenerIp, "127.0.0.1");
+    }
+
     public T Get<T>() where T : notnull => Host.Services.GetRequiredService<T>();
 
     /// <summary>Stores a setting as an earlier run of the app left it.</summary>

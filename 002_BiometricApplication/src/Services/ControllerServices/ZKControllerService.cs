@@ -5,7 +5,6 @@ using Biometric.Core.Interfaces;
 using Biometric.Core.Interfaces.ControllerServices;
 using Biometric.Core.Interfaces.Repositories;
 using Biometric.Core.Models;
-using Biometric.Core.Utilities;
 using MediatR;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
@@ -218,7 +217,7 @@ internal partial class ZKControllerService : IZKControllerService
                 else
                 {
                     _logger.LogWarning($"Score: {score} is not enough. Threshold is {threshold}. Looks like {returnedFP} FP. ProcessedFP {processedFP}");
-                    _notificationService.SendNotification(Core.Enums.NotificationEventType.FingerprintRecognitionError);
+                    _notificationService.SendNotification(Biometric.Core.Enums.NotificationEventType.FingerprintNotRecognized);
                     // The publish is not awaited, so a failure inside it is not caught by this
                     // handler.
                     _ = _mediator.Publish(new FingerprintRecognitionError(controller.ExternalId, score, returnedFP));

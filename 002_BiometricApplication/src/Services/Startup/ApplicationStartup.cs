@@ -23,11 +23,13 @@ namespace Biometric.Application.Services.Startup
         private readonly IEnumerable<IBackgroundService> _backgroundServices;
         private readonly ITerminalServer _terminalServer;
         private readonly ISettingsProvider _settingsProvider;
+        private readonly IControllerService _controllerService;
         private readonly CancellationTokenSource _stopping = new();
 
         public ApplicationStartup(ILogger<ApplicationStartup> logger, IDbContextFactory<ApplicationContext> contextFactory,
             IEnumerable<IStartupService> startupServices, IEnumerable<IBackgroundService> backgroundServices,
-            ITerminalServer terminalServer, ISettingsProvider settingsProvider, MainWindowModel mainWindowModel)
+            ITerminalServer terminalServer, ISettingsProvider settingsProvider, MainWindowModel mainWindowModel,
+            IControllerService controllerService)
         {
             _logger = logger;
             _contextFactory = contextFactory;
@@ -35,6 +37,7 @@ namespace Biometric.Application.Services.Startup
             _backgroundServices = backgroundServices;
             _terminalServer = terminalServer;
             _settingsProvider = settingsProvider;
+            _controllerService = controllerService;
         }
 
         public async Task StartAsync(CancellationToken cancellationToken)
@@ -58,12 +61,18 @@ namespace Biometric.Application.Services.Startup
                 _ = service.ExecuteAsync(_stopping.Token);
 
             await _terminalServer.StartAsync(_settingsProvider.ControllerListenerPort, cancellationToken);
+
+            // The enabled controllers start once the terminal is logged in (each start takes its licence).
+            if (_settingsProvider.IsSuccessfulInitialLogin)
+                await _controllerService.StartEnabledControllersAsync();
         }
 
-        public Task StopAsync(CancellationToken cancellationToken)
+        public async Task StopAsync(CancellationToken cancellationToken)
         {
             _stopping.Cancel();
-            return (_terminalServer as IAsyncDisposable)?.DisposeAsync().AsTask() ?? Task.CompletedTask;
+            await _controllerService.StopActiveControllersAsync();
+            if (_terminalServer is IAsyncDisposable server)
+                await server.DisposeAsync();
         }
     }
 }

@@ -1,3 +1,4 @@
+using Biometric.Application.Core.Biometric.Models;
 using Biometric.Core.Enums;
 
 namespace Biometric.Application.Requests.Controllers.Command

@@ -72,7 +72,7 @@ namespace Biometric.Application.Requests.Controllers.Command.CreateHikvisionCont
                     {
                         IsSuccessful = false,
                         Message = "Title must not be empty",
-                        Status = ControllerEditActionStatusCode.EmptyTitle
+                        Status = ControllerEditActionStatusCode.WrongTitle
                     };
 
                 if (string.IsNullOrWhiteSpace(request.Address))
@@ -80,7 +80,7 @@ namespace Biometric.Application.Requests.Controllers.Command.CreateHikvisionCont
                     {
                         IsSuccessful = false,
                         Message = "Address must not be empty",
-                        Status = ControllerEditActionStatusCode.InvalidAddressData
+                        Status = ControllerEditActionStatusCode.WrongAddress
                     };
                 bool isIpCorrect = IPAddress.TryParse(request.Address, out IPAddress controllerIp);
                 if (!isIpCorrect)
@@ -88,7 +88,7 @@ namespace Biometric.Application.Requests.Controllers.Command.CreateHikvisionCont
                     {
                         IsSuccessful = false,
                         Message = "Address must contain a valid ip address",
-                        Status = ControllerEditActionStatusCode.InvalidAddressData
+                        Status = ControllerEditActionStatusCode.WrongAddress
                     };
 
                 // Valid ports run from 1 to 65534. Port 65535 is rejected as well as zero and
@@ -98,7 +98,7 @@ namespace Biometric.Application.Requests.Controllers.Command.CreateHikvisionCont
                     {
                         IsSuccessful = false,
                         Message = "Incorrect WebPort",
-                        Status = ControllerEditActionStatusCode.InvalidWebPortData
+                        Status = ControllerEditActionStatusCode.WrongWebPort
                     };
 
                 if (request.ApiPort <= 0 || request.ApiPort >= 65535)
@@ -106,7 +106,7 @@ namespace Biometric.Application.Requests.Controllers.Command.CreateHikvisionCont
                     {
                         IsSuccessful = false,
                         Message = "Incorrect ApiPort",
-                        Status = ControllerEditActionStatusCode.InvalidApiPortData
+                        Status = ControllerEditActionStatusCode.WrongApiPort
                     };
 
                 if (string.IsNullOrWhiteSpace(request.Login))
@@ -114,7 +114,7 @@ namespace Biometric.Application.Requests.Controllers.Command.CreateHikvisionCont
                     {
                         IsSuccessful = false,
                         Message = "Login must be not empty",
-                        Status = ControllerEditActionStatusCode.InvalidLoginData
+                        Status = ControllerEditActionStatusCode.WrongLogin
                     };
 
                 // Unlike the login check, a password made only of whitespace is accepted. Only
@@ -124,7 +124,7 @@ namespace Biometric.Application.Requests.Controllers.Command.CreateHikvisionCont
                     {
                         IsSuccessful = false,
                         Message = "Password must be not empty",
-                        Status = ControllerEditActionStatusCode.InvalidPasswordData
+                        Status = ControllerEditActionStatusCode.WrongPassword
                     };
 
                 int connectTimeout;
@@ -148,7 +148,7 @@ namespace Biometric.Application.Requests.Controllers.Command.CreateHikvisionCont
                         {
                             IsSuccessful = false,
                             Message = "Server address must not be empty",
-                            Status = ControllerEditActionStatusCode.InvalidAddressData
+                            Status = ControllerEditActionStatusCode.WrongAddress
                         };
 
                     isIpCorrect = IPAddress.TryParse(request.ServerAddress, out serverIp);
@@ -157,7 +157,7 @@ namespace Biometric.Application.Requests.Controllers.Command.CreateHikvisionCont
                         {
                             IsSuccessful = false,
                             Message = "Server address must contain a valid ip address",
-                            Status = ControllerEditActionStatusCode.InvalidAddressData
+                            Status = ControllerEditActionStatusCode.WrongAddress
                         };
 
                     if (!request.ServerPort.HasValue || request.ServerPort <= 0 || request.ServerPort >= 65535)
@@ -165,7 +165,7 @@ namespace Biometric.Application.Requests.Controllers.Command.CreateHikvisionCont
                         {
                             IsSuccessful = false,
                             Message = "Incorrect Server port",
-                            Status = ControllerEditActionStatusCode.InvalidWebPortData
+                            Status = ControllerEditActionStatusCode.WrongWebPort
                         };
 
                     serverPort = request.ServerPort.Value;
@@ -214,13 +214,13 @@ namespace Biometric.Application.Requests.Controllers.Command.CreateHikvisionCont
                     {
                         Name = _localizationProvider.GetResourceByName("OpenAttendanceButtonLabel"),
                         ActionType = ControllerEventActionType.OpenAttendance,
-                        Label = ButtonLabelType.GreenLabel
+                        Label = ButtonLabelType.CheckIn
                     });
                     buttons.Add(new ButtonConfig()
                     {
                         Name = _localizationProvider.GetResourceByName("CloseAttendanceButtonLabel"),
                         ActionType = ControllerEventActionType.CloseAttendance,
-                        Label = ButtonLabelType.RedLabel
+                        Label = ButtonLabelType.CheckOut
                     });
                 }
 
@@ -237,7 +237,7 @@ namespace Biometric.Application.Requests.Controllers.Command.CreateHikvisionCont
                 catch (InvalidCredentialsException ex)
                 {
                     _logger.LogError(ex, "Error occured while trying to get controller serial number:");
-                    var status = ControllerEditActionStatusCode.InvalidRequestData;
+                    var status = ControllerEditActionStatusCode.InvalidLoginOrPassword;
                     // A locked account is reported as a server error instead of bad request data.
                     if (ex.IsLocked) status = ControllerEditActionStatusCode.ServerError;
                     return new ControllerEditCommandResult()
@@ -254,7 +254,7 @@ namespace Biometric.Application.Requests.Controllers.Command.CreateHikvisionCont
                     {
                         IsSuccessful = false,
                         Message = ex.Message,
-                        Status = ControllerEditActionStatusCode.InvalidPropertySettings
+                        Status = ControllerEditActionStatusCode.ControllerConnectionError
                     };
                 }
 
@@ -312,7 +312,7 @@ namespace Biometric.Application.Requests.Controllers.Command.CreateHikvisionCont
                 {
                     Title = request.Title,
                     Settings = settings,
-                    ControllerModel = ControllerModelEnum.HikvisionFacialIdTerminal,
+                    ControllerModel = ControllerModelEnum.HikVision,
                     WorkingMode = request.WorkingMode,
                     IsEnabled = false,
                     ControllerGroup = controllerGroup
@@ -323,7 +323,7 @@ namespace Biometric.Application.Requests.Controllers.Command.CreateHikvisionCont
                 // Only non-deleted face terminals are compared. A stored row whose settings
                 // deserialize to null is skipped.
                 var editedControllers = _controllerRepository.GetAllControllers()
-                    .Where(c => !c.IsDeleted && c.ControllerModel == ControllerModelEnum.HikvisionFacialIdTerminal);
+                    .Where(c => !c.IsDeleted && c.ControllerModel == ControllerModelEnum.HikVision);
                 foreach (var editedController in editedControllers)
                 {
                     var controllerSettings = JsonConvert.DeserializeObject<HikvisionControllerConnectionProperties>(editedController.Settings);
@@ -338,7 +338,7 @@ namespace Biometric.Application.Requests.Controllers.Command.CreateHikvisionCont
                         {
                             IsSuccessful = false,
                             Message = "Password must be not empty",
-                            Status = ControllerEditActionStatusCode.SameControllerExist
+                            Status = ControllerEditActionStatusCode.ControllerAlredyExist
                         };
                     }
                 }
@@ -367,7 +367,7 @@ namespace Biometric.Application.Requests.Controllers.Command.CreateHikvisionCont
 
                 var notification = new ControllerChangedNotification()
                 {
-                    EventType = ModelChangedEventType.Added,
+                    EventType = ModelChangedEventType.Created,
                     Controller = controller,
                 };
                 await _mediator.Publish(notification);
@@ -376,7 +376,7 @@ namespace Biometric.Application.Requests.Controllers.Command.CreateHikvisionCont
                 {
                     IsSuccessful = true,
                     Message = "Controller updated",
-                    Status = ControllerEditActionStatusCode.Successful
+                    Status = ControllerEditActionStatusCode.Succsess
                 };
             }
             catch (HttpRequestException ex)
@@ -390,13 +390,13 @@ namespace Biometric.Application.Requests.Controllers.Command.CreateHikvisionCont
                     {
                         IsSuccessful = false,
                         Message = ex.Message,
-                        Status = ControllerEditActionStatusCode.ResponseTimeout
+                        Status = ControllerEditActionStatusCode.ServerConnectionError
                     };
                 return new ControllerEditCommandResult()
                 {
                     IsSuccessful = false,
                     Message = ex.Message,
-                    Status = ControllerEditActionStatusCode.ResponseFail
+                    Status = ControllerEditActionStatusCode.ServerError
                 };
             }
             catch (Exception ex)

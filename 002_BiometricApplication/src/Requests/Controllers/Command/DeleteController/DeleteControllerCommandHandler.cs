@@ -86,7 +86,7 @@ namespace Biometric.Application.Requests.Controllers.Command.DeleteController
                 await _controllerEventRepository.DeleteEventsByController(controller.ExternalId);
 
                 // Only the group model with a group attached has a group to remove.
-                if (controller.ControllerModel == ControllerModelEnum.ControllerWithGroup && controller.ControllerGroup != null)
+                if (controller.ControllerModel == ControllerModelEnum.IronLogic && controller.ControllerGroup != null)
                 {
 
                     _logger.LogInformation("Trying to delete controller group {groupId} on server", controller.ControllerGroup);
@@ -107,24 +107,24 @@ namespace Biometric.Application.Requests.Controllers.Command.DeleteController
                 }
                 _logger.LogTrace("Delete controller command completed");
                 // Subscribers get the removal event even if the local row was kept.
-                var notification = new ControllerChangedNotification() { EventType=ModelChangedEventType.ModelRemoved, Controller=controller };
+                var notification = new ControllerChangedNotification() { EventType=ModelChangedEventType.Deleted, Controller=controller };
                 await _mediator.Publish(notification);
 
             }
             catch (HttpRequestException ex)
             {
                 _logger.LogError(ex, "Network error occured while trying to execute delete controller command");
-                _notificationService.SendNotification(NotificationEventType.NetworkError);
+                _notificationService.SendNotification(NotificationEventType.ControllerRemovalErrorNoNetwork);
             }
             catch (TaskCanceledException ex)
             {
                 _logger.LogError(ex, "Network error occured while trying to execute delete controller command");
-                _notificationService.SendNotification(NotificationEventType.NetworkError);
+                _notificationService.SendNotification(NotificationEventType.ControllerRemovalErrorNoNetwork);
             }
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Error occured while trying to execute delete controller command:");
-                _notificationService.SendNotification(NotificationEventType.ApplicationError);
+                _notificationService.SendNotification(NotificationEventType.ControllerRemovalError);
             }
         }
     }

@@ -78,7 +78,7 @@ namespace Biometric.Application.Requests.Controllers.Command.EditIronLogicContro
                     {
                         IsSuccessful = false,
                         Message = "Title must not be empty",
-                        Status = ControllerEditActionStatusCode.TitleCannotBeEmpty
+                        Status = ControllerEditActionStatusCode.WrongTitle
                     };
 
                 if (string.IsNullOrWhiteSpace(request.Address))
@@ -86,7 +86,7 @@ namespace Biometric.Application.Requests.Controllers.Command.EditIronLogicContro
                     {
                         IsSuccessful = false,
                         Message = $"Address must not be empty",
-                        Status = ControllerEditActionStatusCode.AddressCannotBeEmpty
+                        Status = ControllerEditActionStatusCode.WrongAddress
                     };
 
 
@@ -98,7 +98,7 @@ namespace Biometric.Application.Requests.Controllers.Command.EditIronLogicContro
                     {
                         IsSuccessful = false,
                         Message = $"Address must contain a valid ip address",
-                        Status = ControllerEditActionStatusCode.AddressCannotBeEmpty
+                        Status = ControllerEditActionStatusCode.WrongAddress
                     };
 
                 if (string.IsNullOrWhiteSpace(request.Login))
@@ -106,7 +106,7 @@ namespace Biometric.Application.Requests.Controllers.Command.EditIronLogicContro
                     {
                         IsSuccessful = false,
                         Message = $"Login must be not empty",
-                        Status = ControllerEditActionStatusCode.LoginCannotBeEmpty
+                        Status = ControllerEditActionStatusCode.WrongLogin
                     };
 
                 // The password is checked with IsNullOrEmpty, so a password made only of spaces is
@@ -116,7 +116,7 @@ namespace Biometric.Application.Requests.Controllers.Command.EditIronLogicContro
                     {
                         IsSuccessful = false,
                         Message = $"Password must be not empty",
-                        Status = ControllerEditActionStatusCode.PasswordCannotBeEmpty
+                        Status = ControllerEditActionStatusCode.WrongPassword
                     };
                 
                 int serverPort;
@@ -130,7 +130,7 @@ namespace Biometric.Application.Requests.Controllers.Command.EditIronLogicContro
                         {
                             IsSuccessful = false,
                             Message = $"Server address must not be empty",
-                            Status = ControllerEditActionStatusCode.AddressCannotBeEmpty
+                            Status = ControllerEditActionStatusCode.WrongAddress
                         };
 
                     var isServerIpAddressCorrect =
@@ -140,7 +140,7 @@ namespace Biometric.Application.Requests.Controllers.Command.EditIronLogicContro
                         {
                             IsSuccessful = false,
                             Message = $"Server address must contain a valid ip address",
-                            Status = ControllerEditActionStatusCode.AddressCannotBeEmpty
+                            Status = ControllerEditActionStatusCode.WrongAddress
                         };
 
                     // Valid ports are 1 to 65534; 65535 itself is rejected by the upper bound.
@@ -251,7 +251,7 @@ namespace Biometric.Application.Requests.Controllers.Command.EditIronLogicContro
                 // The notification is sent as Added even though this is an edit.
                 var notification = new ControllerChangedNotification
                 {
-                    EventType = ModelChangedEventType.Added,
+                    EventType = ModelChangedEventType.Created,
                     Controller = controller
                 };
                 await _mediator.Publish(notification);
@@ -264,7 +264,7 @@ namespace Biometric.Application.Requests.Controllers.Command.EditIronLogicContro
                 {
                     IsSuccessful = true,
                     Message = "Controller updated",
-                    Status = ControllerEditActionStatusCode.Successful
+                    Status = ControllerEditActionStatusCode.Succsess
                 };
             }
             catch (HttpRequestException e)
@@ -279,7 +279,7 @@ namespace Biometric.Application.Requests.Controllers.Command.EditIronLogicContro
                     {
                         IsSuccessful = false,
                         Message = e.Message,
-                        Status = ControllerEditActionStatusCode.NoConnectionToServer
+                        Status = ControllerEditActionStatusCode.ServerConnectionError
                     }
                     : new ControllerEditCommandResult
                     {

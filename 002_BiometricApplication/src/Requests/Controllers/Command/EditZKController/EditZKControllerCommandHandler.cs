@@ -58,7 +58,7 @@ namespace Biometric.Application.Requests.Controllers.Command.EditZKController
                     {
                         IsSuccessful = false,
                         Message = "Title must not be empty",
-                        Status = ControllerEditActionStatusCode.TitleCannotBeEmpty
+                        Status = ControllerEditActionStatusCode.WrongTitle
                     };
 
                 // Threshold is accepted only from 50 to 100 inclusive; 49 or 101 throws, and the
@@ -117,7 +117,7 @@ namespace Biometric.Application.Requests.Controllers.Command.EditZKController
                 // The notification is sent as Added even though this is an edit.
                 var notification = new ControllerChangedNotification
                 {
-                    EventType = ModelChangedEventType.Added,
+                    EventType = ModelChangedEventType.Created,
                     Controller = controller
                 };
                 await _mediator.Publish(notification);
@@ -130,7 +130,7 @@ namespace Biometric.Application.Requests.Controllers.Command.EditZKController
                 {
                     IsSuccessful = true,
                     Message = "Controller updated",
-                    Status = ControllerEditActionStatusCode.Successful
+                    Status = ControllerEditActionStatusCode.Succsess
                 };
             }
             catch (HttpRequestException e)
@@ -145,7 +145,7 @@ namespace Biometric.Application.Requests.Controllers.Command.EditZKController
                     {
                         IsSuccessful = false,
                         Message = e.Message,
-                        Status = ControllerEditActionStatusCode.NoConnectionToServer
+                        Status = ControllerEditActionStatusCode.ServerConnectionError
                     }
                     : new ControllerEditCommandResult
                     {

@@ -57,7 +57,7 @@ namespace Biometric.Application.Requests.Controllers.Command.StartController
 
                     var notification = new ControllerChangedNotification()
                     {
-                        EventType = ModelChangedEventType.Edited,
+                        EventType = ModelChangedEventType.Changed,
                         Controller = controller
                     };
                     await _mediator.Publish(notification);

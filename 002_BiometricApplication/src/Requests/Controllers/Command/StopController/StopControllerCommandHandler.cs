@@ -49,7 +49,7 @@ namespace Biometric.Application.Requests.Controllers.Command.StopController
                 // goes to the catch, and no change is announced.
                 var notification = new ControllerChangedNotification()
                 {
-                    EventType = ModelChangedEventType.Edited,
+                    EventType = ModelChangedEventType.Changed,
                     Controller = controller
                 };
                 // If publishing fails, it is only logged. The controller stays stopped.

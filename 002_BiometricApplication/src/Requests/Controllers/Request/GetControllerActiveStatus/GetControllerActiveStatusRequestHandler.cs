@@ -38,7 +38,7 @@ namespace Biometric.Application.Requests.Controllers.Request.GetControllerActive
             {
                 // The lookup is inside the try, so a failed lookup is handled like any other
                 // error.
-                Core.Models.Controller controller = _controllerRepository.GetControllerByInternalId(request.ControllerInternalId);
+                Biometric.Core.Models.Controller controller = _controllerRepository.GetControllerByInternalId(request.ControllerInternalId);
 
                 status = await _controllerService.IsControllerActive(controller);
             }

@@ -1,6 +1,5 @@
 using Biometric.Core.Authorization;
 using Biometric.Core.Enums;
-using Biometric.Core.ErrorService;
 using Biometric.Core.Exceptions;
 using Biometric.Core.Interfaces;
 using Biometric.Core.Interfaces.EventProcessors;
@@ -70,9 +69,9 @@ namespace Biometric.Application.Requests.TerminalGroupSettings.Command.EditTermi
 
                 // If access is denied the method returns silently, with no change saved and no
                 // event published.
-                if (await _internalAuthService.WaitForAccessGranted(new Core.Authorization.AccessRequest(
+                if (await _internalAuthService.WaitForAccessGranted(new AccessRequest(
                     new AccessRequestSource 
-                    { Module = AccessModule.SERVICE_INTERFACE, AccessMode = AccessMode.CHANGE 
+                    { Module = AccessModule.Settings, AccessMode = AccessMode.Write 
                     }))== false)
                 {
                     return;
