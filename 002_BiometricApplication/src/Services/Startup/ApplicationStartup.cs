@@ -12,7 +12,8 @@ namespace Biometric.Application.Services.Startup
 {
     /// <summary>
     /// Starts the app's parts when the host starts: the local store's schema, the startup services in
-    /// priority order, the background services and the terminal server on the listener port.
+    /// priority order, the background services, the terminal server on the listener port and the enabled
+    /// controllers; at stop the active controllers stop.
     /// The main window's model is created first, so a terminal that is logged in has its client ready.
     /// </summary>
     public class ApplicationStartup : IHostedService
