@@ -6,6 +6,7 @@ using Biometric.Application.Core.Settings;
 using Biometric.Application.Interfaces;
 using Biometric.Application.Services;
 using Biometric.Application.Services.Background;
+using Biometric.Application.Services.ControllerServices;
 using Biometric.Application.Services.Startup;
 using Biometric.Application.UI.Model;
 using Biometric.Application.UI.Resources;
@@ -14,6 +15,10 @@ using Biometric.UI.Interfaces;
 using Biometric.Application.Core.Services.Updater;
 using Biometric.Core.Interfaces;
 using Biometric.Core.Interfaces.Background;
+using Biometric.Core.Interfaces.ControllerServices;
+using Biometric.Core.Interfaces.EventProcessors;
+using Biometric.Application.UI.Resources;
+using Biometric.UI.Interfaces;
 using Biometric.Core.Interfaces.TimeControl;
 using Biometric.Core.Policies;
 using Biometric.Core.Services;
@@ -51,7 +56,6 @@ namespace Biometric.Application
             services.AddSingleton<MainWindowModel>();
             services.AddSingleton<MainWindowViewModel>();
             services.AddSingleton<IApplicationStateManager>(p => p.GetRequiredService<MainWindowViewModel>());
-            services.AddSingleton<ILocalizationProvider, LocalizationProvider>();
             services.AddSingleton<IApplicationUpdater, ApplicationUpdater>();
 
             services.AddTransient<IAttendanceClosePolicy, RoleLimitPolicy>();
@@ -65,6 +69,23 @@ namespace Biometric.Application
             services.AddSingleton<EnsureTerminalRegistred>();
             services.AddSingleton<IStartupService>(p => p.GetRequiredService<EnsureTerminalRegistred>());
             services.AddSingleton<IBackgroundService, AttendanceDurationLimitService>();
+
+            services.AddSingleton<ILocalizationProvider, LocalizationProvider>();
+            services.AddSingleton<IInternalAuthService, InternalAuthService>();
+            services.AddSingleton<IEventSignal, EventSignal>();
+            services.AddTransient<IControllerEventHandler, ControllerEventHandler>();
+            services.AddSingleton<FingerprintTemplateHandler>();
+            services.AddSingleton<IFingerprintTemplateHandler>(p => p.GetRequiredService<FingerprintTemplateHandler>());
+            services.AddSingleton<IHikvisionControllerClientFactory, HikvisionControllerClientFactory>();
+            services.AddSingleton<IZKControllerService, ZKControllerService>();
+            services.AddSingleton<IHikvisionControllerService, HikvisionControllerService>();
+            services.AddSingleton<IIronLogicControllerService, IronLogicControllerService>();
+            services.AddSingleton<ControllerService>();
+            services.AddSingleton<IControllerService>(p => p.GetRequiredService<ControllerService>());
+            services.AddTransient<ITerminalGroupSettingsSender, TerminalGroupSettingsSender>();
+            services.AddSingleton<IBackgroundService, ControllerEventQueueProcessingWorker>();
+            services.AddSingleton<IBackgroundService, ControllerRestartService>();
+            services.AddSingleton<IBackgroundService, ControllerSynchronizationService>();
             services.AddHostedService<ApplicationStartup>();
             return services;
         }
