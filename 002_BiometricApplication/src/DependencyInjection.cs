@@ -9,6 +9,7 @@ using Biometric.Application.Services.Background;
 using Biometric.Application.Services.ControllerServices;
 using Biometric.Application.Services.Startup;
 using Biometric.Application.UI.Model;
+using Biometric.Application.UI.Notificators;
 using Biometric.Application.UI.Resources;
 using Biometric.Application.UI.ViewModel;
 using Biometric.UI.Interfaces;
@@ -17,6 +18,7 @@ using Biometric.Core.Interfaces;
 using Biometric.Core.Interfaces.Background;
 using Biometric.Core.Interfaces.ControllerServices;
 using Biometric.Core.Interfaces.EventProcessors;
+using Biometric.Application.UI.Notificators;
 using Biometric.Application.UI.Resources;
 using Biometric.UI.Interfaces;
 using Biometric.Core.Interfaces.TimeControl;
@@ -57,6 +59,10 @@ namespace Biometric.Application
             services.AddSingleton<MainWindowViewModel>();
             services.AddSingleton<IApplicationStateManager>(p => p.GetRequiredService<MainWindowViewModel>());
             services.AddSingleton<IApplicationUpdater, ApplicationUpdater>();
+            services.AddSingleton<Notificator>();
+            services.AddSingleton<IControllerChangedNotificator>(p => p.GetRequiredService<Notificator>());
+            services.AddSingleton<IFingerprintTemplateRecivedNotificator>(p => p.GetRequiredService<Notificator>());
+            services.AddTransient<FingerprintRegistrationService>();
 
             services.AddTransient<IAttendanceClosePolicy, RoleLimitPolicy>();
             services.AddTransient<IAttendanceClosePolicy, WorkHoursClosePolicy>();

@@ -36,4 +36,12 @@ public enum WorkingMode
     AccessControl,
 
     MobileTimeControl,
+
+    OneWay,
+
+    TwoWay,
+
+    Attendance,
+
+    Independent,
 }

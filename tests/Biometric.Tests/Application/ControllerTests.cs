@@ -41,6 +41,7 @@ namespace Biometric.Tests.Application;
 /// The controller jobs, each from the app's start. Starting a controller takes its licence, which the
 /// server stand-in always refuses: what runs after the licence step begins behind it (ControllerService.Activate).
 /// </summary>
+[Collection("Desktop app devices")]
 public class ControllerTests
 {
     private static async Task<DesktopApp> StartLoggedIn()

@@ -11,23 +11,35 @@ using Biometric.Core.Enums;
 using Biometric.Core.Interfaces;
 using Biometric.Core.Interfaces.Repositories;
 using Biometric.Core.Models;
+using Biometric.Application.Core.Services;
+using Biometric.Application.Requests.Settings.Request.GetSettingList;
+using Biometric.Application.Services.ControllerServices;
+using Biometric.Core.Interfaces.ControllerServices;
+using Biometric.Core.Interfaces.EventProcessors;
+using Biometric.Stubs;
+using Biometric.Tests.WebApi;
+using Biometric.UI.Common;
+using MediatR;
 using Microsoft.AspNetCore.Builder;
+using SixLabors.ImageSharp;
+using SixLabors.ImageSharp.PixelFormats;
+using ZKFPEngXControl;
 
 namespace Biometric.Tests.Application;
 
 /// <summary>
 /// The desktop app's screens as the main window's view model, from the composition root, opens them.
-/// The screen models share the app's static service locator, so these tests run one after another.
+/// The screen models share the app's static service locator, and the ZK sensor is a process-wide
+/// setting, so these tests run one after another and apart from the controller tests.
 /// </summary>
+[Collection("Desktop app devices")]
 public class ScreenTests
 {
     /// <summary>An app that is logged in and has its terminal group: the window opens on the main screens.</summary>
     private static async Task<(DesktopApp, MainWindowViewModel)> LoggedIn(Dictionary<string, object[]>? serverData = null)
     {
         var app = new DesktopApp(serverData);
-        app.Seed(SettingName.Login, "admin");
-        app.Seed(SettingName.Password, "secret");
-        app.Seed(SettingName.IsSuccessfulInitialLogin, "True");
+        app.SeedLogin();
         app.Seed(SettingName.CurrentTerminalGroupId, "3");
         app.Seed(SettingName.CurrentTerminalId, "1");
         return (app, app.Get<MainWindowViewModel>());
@@ -90,6 +102,16 @@ public class ScreenTests
         Assert.Equal(open, Assert.Single(screen.Attendances).InternalId);
         screen.Filter = AttendncesFilterType.Closed;
         Assert.Equal(closed, Assert.Single(screen.Attendances).InternalId);
+
+        // The edit of a close time: a role's maximum duration caps it when the setting is on.
+        app.Get<ISettingsProvider>().LimitAttendanceDurationByRoles = true;
+        var attendance = attendances.GetAttendanceByInternalId(open)!;
+        attendance.Role = new Role { Id = 2, Name = "Cook", MaxAttendanceDuration = 30 };
+        main.ShowAttendanceEditCommand.Execute(attendance);
+        var edit = Assert.IsType<AttendanceItemEditModel>(main.CurrentView);
+        edit.EditedCloseTime = DateTime.Now;
+        edit.SaveCommand.Execute(null);
+        Assert.Equal(attendance.OpenTime.AddMinutes(30), attendances.GetAttendanceByInternalId(open)!.CloseTime);
     }
 
     [Fact]
@@ -118,7 +140,7 @@ public class ScreenTests
         await using var _ = app;
         app.Get<INotificationRepository>().Save(new Notification { EventType = NotificationEventType.AttendanceOpened, DateTime = DateTime.Now, AdditionalMessage = "hello" });
 
-        Assert.Equal("hello", Assert.Single(Assert.IsType<NotificationsModel>(main.Screens[2]).Notifications).AdditionalMessage);
+        Assert.Equal("hello", Assert.Single(Assert.IsType<NotificationsModel>(main.Screens[3]).Notifications).AdditionalMessage);
     }
 
     [Fact]
@@ -133,11 +155,11 @@ public class ScreenTests
         repository.MapGet("rules.json", () => rules);
         await repository.StartAsync();
         await using var __ = repository;
-        var information = Assert.IsType<InformationModel>(main.Screens[3]);
+        var information = Assert.IsType<InformationModel>(main.Screens[5]);
 
         Assert.Equal((LicenseModuleId.GetIDDevice, 2), (Assert.Single(information.Licenses).LicenseCode, information.Licenses.Single().Total));
         Assert.Equal(DateTime.MinValue, information.LastSynchronizationDateTime);
-        await ((Biometric.UI.Common.AsyncRelayCommand<object>)information.SynchronizeCommand).ExecuteAsync(null!);
+        await ((AsyncRelayCommand<object>)information.SynchronizeCommand).ExecuteAsync(null!);
         Assert.NotEqual(DateTime.MinValue, information.LastSynchronizationDateTime);
         Assert.Equal("Ann", app.Get<IEmployeeRepository>().GetEmployeeByExternalId(5).Name);
 
@@ -146,5 +168,153 @@ public class ScreenTests
         rules = "{\"latest\":\"1.0.1.0\",\"versions\":{\"1.0.0.0\":\"required\"}}";
         await information.CheckForUpdates();
         Assert.True(information.IsUpdateAvaible);
+    }
+
+    [Fact]
+    public async Task SettingsAreListedAndEditedBehindAScan()
+    {
+        var (app, main) = await LoggedIn();
+        await using var _ = app;
+        SeedAdmin(app);
+        var settings = Assert.IsType<SettingsViewModel>(main.Screens[4]);
+        await DesktopApp.WaitFor(() => settings.NotificationsTimeout == 5);
+
+        var list = await app.Get<IMediator>().Send(new GetSettingListRequest());
+        Assert.Equal(app.ListenerPort.ToString(), list.Single(s => s.Name == nameof(SettingName.ControllerListenerPort)).Value);
+        Assert.DoesNotContain(list, s => s.Name is nameof(SettingName.Login) or nameof(SettingName.Password));
+        Assert.Equal((app.ListenerPort, true), (settings.ListenerPort, settings.IsNotificationsOn));
+
+        var auth = app.Get<IInternalAuthService>();
+        settings.NotificationsTimeout = 9;
+        await Scan(auth, 6);
+        settings.NotificationsTimeout = 9;
+        await Scan(auth, 5);
+        await DesktopApp.WaitFor(() => settings.NotificationsTimeout == 9);
+        Assert.Equal(9, app.Get<ISettingsProvider>().NotificationsTimeout);
+    }
+
+    [Fact]
+    public async Task ControllersAreCreatedListedStartedStoppedEditedAndDeleted()
+    {
+        var (app, main) = await LoggedIn();
+        await using var _ = app;
+        var list = Assert.IsType<ControllersModel>(main.Screens[2]);
+        main.ShowControllerItemCreationCommand.Execute(null);
+        var choice = Assert.IsType<ControllerItemCreationModel>(main.CurrentView);
+        Assert.DoesNotContain(ControllerModelEnum.Pincode, choice.ControllerModels);
+        (choice.ControllerModel, choice.ControllerTitle) = (ControllerModelEnum.IronLogic, "Gate");
+        main.ShowControllerCreationCommand.Execute(choice);
+        var creation = Assert.IsType<IronlogicControllerCreationViewModel>(main.CurrentView);
+        (creation.ControllerAddress, creation.Password) = ("127.0.0.5", "pass");
+        creation.SaveCommand.Execute(null);
+        await DesktopApp.WaitFor(() => creation.IsSuccessful == true);
+
+        var item = new ControllerItemModel(Assert.Single(list.Controllers));
+        Assert.Equal(("Gate", false), (item.Controller.Title, item.IsActive));
+        await ((AsyncRelayCommand<object>)item.StartCommand).ExecuteAsync(null!);
+        Assert.False(item.IsActive);
+        await app.Get<ControllerService>().Activate(item.Controller);
+        Assert.True(item.IsActive);
+        await ((AsyncRelayCommand<object>)item.SynchronizeCommand).ExecuteAsync(null!);
+        await ((AsyncRelayCommand<object>)item.StopCommand).ExecuteAsync(null!);
+        Assert.False(item.IsActive);
+
+        main.EditControllerCommand.Execute(item.Controller);
+        var edit = Assert.IsType<IronlogicControllerEditViewModel>(main.CurrentView);
+        Assert.Equal("127.0.0.5", edit.ControllerAddress);
+        edit.ControllerTitle = "Back gate";
+        edit.SaveCommand.Execute(null);
+        await DesktopApp.WaitFor(() => edit.IsSuccessful == true);
+        Assert.Equal("Back gate", Assert.Single(list.Controllers).Title);
+
+        await ((AsyncRelayCommand<object>)item.DeleteCommand).ExecuteAsync(null!);
+        Assert.Empty(list.Controllers);
+    }
+
+    [Fact]
+    public async Task HikvisionTerminalIsCreatedAndEditedOnItsScreens()
+    {
+        var (app, main) = await LoggedIn();
+        await using var _ = app;
+        int port = TerminalServerTests.FreePort(), eventPort = TerminalServerTests.FreePort();
+        await using var terminal = HikvisionTerminal.Start(port, eventPort, "admin", "12345");
+        main.ShowControllerCreationCommand.Execute(new ControllerItemCreationModel { ControllerModel = ControllerModelEnum.HikVision, ControllerTitle = "Door" });
+        var creation = Assert.IsType<HikvisionControllerCreationModel>(main.CurrentView);
+        (creation.ControllerAddress, creation.WebPort, creation.Password) = ("127.0.0.1", port, "wrong");
+        await creation.CreateController();
+        Assert.False(creation.IsSuccessful);
+        creation.Password = "12345";
+        await creation.CreateController();
+        Assert.True(creation.IsSuccessful);
+
+        main.EditControllerCommand.Execute(Assert.Single(app.Get<IControllerRepository>().GetAllControllers()));
+        var edit = Assert.IsType<HikvisionControllerEditViewModel>(main.CurrentView);
+        Assert.Equal(("Door", port), (edit.ControllerTitle, edit.WebPort));
+        edit.SelectedWorkingMode = WorkingMode.Independent;
+        Assert.All(edit.Buttons, b => Assert.Equal(ControllerEventActionType.OpenDoor, b.ActionType));
+        edit.ControllerTitle = "Entrance";
+        edit.SaveCommand.Execute(null);
+        await DesktopApp.WaitFor(() => edit.IsSuccessful == true);
+        Assert.Equal("Entrance", Assert.Single(await app.Get<IClient>().GetControllersAsync()).Title);
+    }
+
+    [Fact]
+    public async Task ZKSensorIsCreatedOnItsScreenAndRegistersAFingerInThreeScans()
+    {
+        var sensor = Directory.CreateTempSubdirectory("SN-ZK").FullName;
+        Environment.SetEnvironmentVariable(ZKFPEngX.ScanFolderSetting, sensor);
+        try
+        {
+            var (app, main) = await LoggedIn();
+            await using var _ = app;
+            var employee = app.SeedEmployee(5, new Role { Id = 2, Name = "Cook", AccessRights = [] });
+            main.ShowControllerCreationCommand.Execute(new ControllerItemCreationModel { ControllerModel = ControllerModelEnum.ZK, ControllerTitle = "Sensor" });
+            var creation = Assert.IsType<ZKControllerCreationViewModel>(main.CurrentView);
+            creation.Threshold = 30;
+            Assert.Equal(50, creation.Threshold);
+            creation.SaveCommand.Execute(null);
+            await DesktopApp.WaitFor(() => creation.IsSuccessful == true);
+            var controller = Assert.Single(app.Get<IControllerRepository>().GetAllControllers());
+            await app.Get<ControllerService>().Activate(controller);
+            await app.Get<IControllerService>().SynchronizeControllerAsync(controller);
+
+            main.ShowFingerprintRegistrationCommand.Execute(employee);
+            var registration = Assert.IsType<FingerprintRegistrationModel>(main.CurrentView);
+            Assert.True(registration.TryInitialize());
+            var registered = registration.RegisterTemplate(3, FingerprintRegistrationService.ActionMode.Register);
+            await DesktopApp.WaitFor(() => app.Get<IZKControllerService>().IsRegistrationModeEnabled);
+            using (var image = new Image<L8>(64, 64))
+            {
+                for (var x = 0; x < 64; x++)
+                    for (var y = 0; y < 64; y++)
+                        image[x, y] = new L8((byte)(x * 4 ^ y * 3));
+                for (var scan = 1; scan <= 3; scan++)
+                    image.SaveAsPng(Path.Combine(sensor, $"{scan}.png"));
+            }
+            Assert.True(await registered);
+            Assert.Equal(3, Assert.Single(registration.Fingerprints).Number);
+            Assert.Equal(3, Assert.Single(await app.Get<IClient>().GetFingerprintsAsync()).Number);
+            Assert.False(app.Get<IZKControllerService>().IsRegistrationModeEnabled);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable(ZKFPEngX.ScanFolderSetting, null);
+        }
+    }
+
+    /// <summary>An employee whose role may write the settings and the controllers (5), and one who may not (6).</summary>
+    private static void SeedAdmin(DesktopApp app)
+    {
+        app.Get<IAccessRightRepository>().Save(new AccessRight { Id = 1, Mode = "BIO_POS_CONTROLLER_EDIT", Description = "" });
+        app.Get<IAccessRightRepository>().Save(new AccessRight { Id = 2, Mode = "BIO_POS_ORG_SETTINGS_EDIT", Description = "" });
+        app.SeedEmployee(5, new Role { Id = 2, Name = "Admin", AccessRights = [new() { Id = 1, Mode = "", Description = "" }, new() { Id = 2, Mode = "", Description = "" }] });
+        app.SeedEmployee(6, new Role { Id = 3, Name = "Cook", AccessRights = [] });
+    }
+
+    /// <summary>The employee's scan that answers the authorisation the app waits for.</summary>
+    private static async Task Scan(IInternalAuthService auth, int employee)
+    {
+        await DesktopApp.WaitFor(() => auth.IsAccessReqested);
+        auth.ProcessControllerEvent(new ControllerEvent { EmployeeExternalId = employee, EventTime = DateTimeOffset.Now });
     }
 }

@@ -181,6 +181,8 @@ internal partial class ZKControllerService : IZKControllerService
                     {
                         Template = template,
                         ImageBuffer = imageBuffer,
+                        Width = _ZK.ImageWidth,
+                        Height = _ZK.ImageHeight,
                     };
                     _fingerprintTemplateHandler.Handle(fingerprintTemplate);
                     return;

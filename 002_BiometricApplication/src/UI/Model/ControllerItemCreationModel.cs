@@ -1,4 +1,4 @@
-using Biometric.Application.Core.Entity.Models;
+using Biometric.Core.Enums;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -7,10 +7,10 @@ namespace Biometric.Application.UI.Model
     public sealed class ControllerItemCreationModel
     {
         /// <summary>
-        /// Unknown is left out of the choices, so the picker offers only concrete device models.
+        /// The Pincode keypad is left out of the choices, so the picker offers only device models.
         /// </summary>
         public IEnumerable<ControllerModelEnum> ControllerModels => ((ControllerModelEnum[])Enum.GetValues(typeof(ControllerModelEnum)))
-            .Where(c => c != ControllerModelEnum.Unknown);
+            .Where(c => c != ControllerModelEnum.Pincode);
         public ControllerModelEnum ControllerModel { get; set; }
         public string ControllerTitle { get; set; }
 

@@ -1,13 +1,21 @@
-using Biometric.Application.Core.DTOs;
-using Biometric.Application.Core.Entity.Models;
-using Biometric.Application.Core.Services;
-using Biometric.ApiClient;
+using Biometric.Application.Interfaces;
+using Biometric.Application.Requests.Controllers.Command.DeleteController;
+using Biometric.Application.Requests.Controllers.Command.StartController;
+using Biometric.Application.Requests.Controllers.Command.StopController;
+using Biometric.Application.Requests.Controllers.Command.SynchronizeController;
+using Biometric.Application.Requests.Controllers.Request;
+using Biometric.Application.UI.Notificators;
+using Biometric.Core.Enums;
+using Biometric.Core.Interfaces.Repositories;
+using Biometric.Core.Models;
+using Biometric.UI.Common;
+using MediatR;
 using Microsoft.Extensions.Logging;
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using Biometric.Application.Core.Entity;
+using System.Windows.Input;
 
 namespace Biometric.Application.UI.Model
 {
@@ -16,9 +24,10 @@ namespace Biometric.Application.UI.Model
         private Task _task;
         private Controller _controler;
         private readonly ILogger<ControllerItemModel> _logger;
-        private readonly ControllerManagmentService _controllerManagmentService;
-        private readonly IEntityProvider _entityProvider;
-        private readonly IClient _apiClient;
+        private readonly IControllerService _controllerService;
+        private readonly IControllerRepository _controllerRepository;
+        private readonly IMediator _mediator;
+        private readonly IControllerChangedNotificator _notificator;
 
         public Controller Controller
         {
@@ -35,8 +44,7 @@ namespace Biometric.Application.UI.Model
             get => _controler.IsEnabled;
             set
             {
-                // This changes only the in-memory controller; callers persist it through the
-                // entity provider.
+                // This changes only the in-memory controller; the commands persist it.
                 _controler.IsEnabled = value;
                 OnPropertyChanged();
             }
@@ -44,8 +52,8 @@ namespace Biometric.Application.UI.Model
 
         public bool IsActive
         {
-            get => _controllerManagmentService.IsControllerActive(_controler);
-            // The assigned value is discarded, because the getter always asks the management
+            get => _controllerService.IsControllerActive(_controler).GetAwaiter().GetResult();
+            // The assigned value is discarded, because the getter always asks the controller
             // service. Assigning anything only raises PropertyChanged so bindings re-read the live
             // status.
             set => OnPropertyChanged();
@@ -55,46 +63,41 @@ namespace Biometric.Application.UI.Model
         {
             _controler = controller;
             _logger = ServiceProvider.GetService<ILogger<ControllerItemModel>>();
-            _controllerManagmentService = ServiceProvider.GetService<ControllerManagmentService>();
-            _entityProvider = ServiceProvider.GetService<IEntityProvider>();
-            _apiClient = ServiceProvider.GetService<IClient>();
-            _controllerManagmentService.ControllerActivityStatusChanged += OnControllerStatusChanged;
+            _controllerService = ServiceProvider.GetService<IControllerService>();
+            _controllerRepository = ServiceProvider.GetService<IControllerRepository>();
+            _mediator = ServiceProvider.GetService<IMediator>();
+            _notificator = ServiceProvider.GetService<IControllerChangedNotificator>();
+            _notificator.ControllerChanged += OnControllerStatusChanged;
         }
 
         #region Commands
 
+        public ICommand StartCommand => new AsyncRelayCommand<object>(_ => StartController());
+        public ICommand StopCommand => new AsyncRelayCommand<object>(_ => StopController());
+        public ICommand SynchronizeCommand => new AsyncRelayCommand<object>(_ => SynchronizeController());
+        public ICommand DeleteCommand => new AsyncRelayCommand<object>(_ => DeleteController());
+
         public async Task StartController()
         {
             IsEnabled = true;
-            // The enabled state is saved before starting, so it persists even if starting or
-            // synchronizing throws. Exceptions here reach the caller.
-            _entityProvider.AddOrUpdate(_controler);
-            await _controllerManagmentService.StartController(_controler);
-            await _controllerManagmentService.TrySynchronizeController(_controler);
+            // The start command starts the controller, then synchronises it.
+            await _mediator.Send(new StartControllerCommand { ControllerInternalId = _controler.InternalId });
         }
 
         internal async Task StopController()
         {
             IsEnabled = false;
-            _entityProvider.AddOrUpdate(_controler);
-            await _controllerManagmentService.StopController(_controler);
+            await _mediator.Send(new StopControllerCommand { ControllerInternalId = _controler.InternalId });
         }
 
         internal async Task DeleteController()
         {
             try
             {
-                // The controller is stopped and saved as disabled before the server call. If the
-                // server returns false, it stays stored locally but disabled. Exceptions are
-                // logged, not rethrown.
-                await StopController();
-                var result = await _apiClient.DeleteController(_controler.Id);
-                if (result)
-                {
-                    _logger.LogInformation($"Controller with id {_controler.Id} was deleted or not found on server");
-                    _entityProvider.Remove(_controler);
-                    _logger.LogInformation($"Controller with id {_controler.Id} was deleted locally");
-                }
+                // The delete command stops the controller, deletes it on the server, then locally.
+                // Exceptions are logged, not rethrown.
+                await _mediator.Send(new DeleteControllerCommand { ControllerInternalId = _controler.InternalId });
+                _logger.LogInformation($"Controller with id {_controler.ExternalId} was deleted");
             }
             catch (Exception ex)
             {
@@ -106,7 +109,7 @@ namespace Biometric.Application.UI.Model
         {
             try
             {
-                await _controllerManagmentService.TrySynchronizeController(_controler);
+                await _mediator.Send(new SynchronizeControllerCommand { ControllerInternalId = _controler.InternalId });
             }
             catch (Exception ex)
             {
@@ -116,17 +119,16 @@ namespace Biometric.Application.UI.Model
 
         #endregion Commands
 
-        private void OnControllerStatusChanged(ControllerActivityStatusDto dto)
+        private void OnControllerStatusChanged(ControllerView controller, ModelChangedEventType eventType)
         {
-            // The service raises this event for every controller, so only events for this entry's
+            // The commands announce changes of every controller, so only those of this entry's
             // Id are handled.
-            if (_controler.Id != dto.Controller.Id)
+            if (_controler.InternalId != controller.InternalId)
                 return;
 
-            IsActive = dto.IsActive;
-            // This replaces the held instance, so later commands act on the controller object from
-            // the event.
-            Controller = dto.Controller;
+            IsActive = true;
+            // This replaces the held instance, so later commands act on the stored controller.
+            Controller = _controllerRepository.GetControllerByInternalId(controller.InternalId);
         }
 
         #region Member Changed Notification

@@ -1,9 +1,11 @@
-using Biometric.Application.Core.Entity;
-using Biometric.Application.Core.Entity.Models;
 using Biometric.Application.Core.Services;
+using Biometric.Core.Interfaces.Repositories;
+using Biometric.Core.Models;
+using Biometric.UI.Common;
 using Microsoft.Extensions.Logging;
 using System.ComponentModel;
 using System.Linq;
+using System.Windows.Input;
 using System.Windows.Media.Imaging;
 
 namespace Biometric.Application.UI.Model
@@ -11,14 +13,24 @@ namespace Biometric.Application.UI.Model
     public sealed class FingerprintRegistrationModel : INotifyPropertyChanged, IDisposable
     {
         private readonly ILogger<FingerprintRegistrationModel> _logger;
-        private readonly IEntityProvider _entityProvider;
+        private readonly IEmployeeRepository _employeeRepository;
         private readonly FingerprintRegistrationService _fingerprintRegistrationService;
 
         public Employee Employee { get; init; }
         /// <summary>
         /// Only this employee's non-deleted prints, queried again on every read.
         /// </summary>
-        public IEnumerable<Fingerprint> Fingerprints => _entityProvider.GetFingerprints().Where(e => !e.IsDeleted && e.Owner == Employee.Id);
+        public IEnumerable<Fingerprint> Fingerprints => _employeeRepository.GetEmployeesWithFullDataAsync(e => e.InternalId == Employee.InternalId)
+            .ToBlockingEnumerable().SelectMany(b => b).SelectMany(e => e.Fingerprints).Where(e => !e.IsDeleted);
+
+        /// <summary>
+        /// Registers the finger whose number is the parameter.
+        /// </summary>
+        public ICommand RegisterCommand => new AsyncRelayCommand<object>(async number =>
+        {
+            await RegisterTemplate(Convert.ToInt32(number), FingerprintRegistrationService.ActionMode.Register);
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Fingerprints)));
+        });
         public BitmapImage FingerprintImage => _fingerprintRegistrationService.Image;
 
         public event PropertyChangedEventHandler? PropertyChanged;
@@ -27,7 +39,7 @@ namespace Biometric.Application.UI.Model
         {
             Employee = employee;
             _logger = ServiceProvider.GetService<ILogger<FingerprintRegistrationModel>>();
-            _entityProvider = ServiceProvider.GetService<IEntityProvider>();
+            _employeeRepository = ServiceProvider.GetService<IEmployeeRepository>();
             _fingerprintRegistrationService = ServiceProvider.GetService<FingerprintRegistrationService>();
             // Each image from the service is raised as a change of FingerprintImage so the bound
             // image refreshes.

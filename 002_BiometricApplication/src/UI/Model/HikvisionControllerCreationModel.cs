@@ -1,19 +1,20 @@
-using Biometric.Application.Core.Biometric.Controllers;
-using Biometric.Application.Core.Biometric.Controllers.Services;
-using Biometric.Application.Core.DTOs;
-using Biometric.Application.Core.Entity.Models;
-using Biometric.Application.UI.Resources;
+using Biometric.Application.Requests.Controllers.Command.CreateHikvisionController;
+using Biometric.Application.UI.Extensions;
+using Biometric.Core.Enums;
+using Biometric.UI.Common;
+using Biometric.UI.Interfaces;
+using MediatR;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using System.Linq;
-using System.Windows;
+using System.Windows.Input;
 
 namespace Biometric.Application.UI.Model
 {
     public sealed class HikvisionControllerCreationModel
     {
         private readonly ILogger<HikvisionControllerCreationModel> _logger;
-        private HikvisionControllerCreator _controllerCreator;
+        private readonly IMediator _mediator;
         private readonly ILocalizationProvider _localizationProvider;
 
         public string ControllerTitle { get; set; }
@@ -29,12 +30,13 @@ namespace Biometric.Application.UI.Model
         public WorkingMode SelectedWorkingMode { get; set; }
         public string? Message { get; set; }
         public bool? IsSuccessful { get; set; }
+        public ICommand CreateCommand => new AsyncRelayCommand<object>(_ => CreateController());
 
         public HikvisionControllerCreationModel(ILogger<HikvisionControllerCreationModel> logger, ILocalizationProvider localizationProvider,
-            HikvisionControllerCreator controllerCreator)
+            IMediator mediator)
         {
             _logger = logger;
-            _controllerCreator = controllerCreator;
+            _mediator = mediator;
             _localizationProvider = localizationProvider;
 
             // Defaults for a new form: web port 80, API port 8000, login admin and the Default
@@ -46,13 +48,13 @@ namespace Biometric.Application.UI.Model
         }
 
         /// <summary>
-        /// Sends the form values to the creator and turns the returned status into a localized
+        /// Sends the form values with the create command and turns the returned status into a localized
         /// message for the view.
         /// </summary>
         public async Task CreateController()
         {
             // Copies the form fields into the DTO one to one; nothing is validated at this point.
-            CreateHikvisionControllerDto hikvisionControllerDto = new()
+            CreateHikvisionControllerCommand hikvisionControllerDto = new()
             {
                 Title = ControllerTitle,
                 Address = ControllerAddress,
@@ -62,9 +64,9 @@ namespace Biometric.Application.UI.Model
                 Password = Password,
                 WorkingMode = SelectedWorkingMode,
             };
-            var result = await _controllerCreator.CreateController(hikvisionControllerDto);
+            var result = await _mediator.Send(hikvisionControllerDto);
             _logger.LogInformation(JsonConvert.SerializeObject(result));
-            Message = result.Message;
+            IsSuccessful = result.IsSuccessful;
             Message = _localizationProvider.GetResourceByStatusCode(result.Status);
         }
     }

@@ -14,3 +14,13 @@ public sealed class EmployeeItemConverter : IValueConverter
 
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => ((EmployeeItemModel)value).Employee;
 }
+
+/// <summary>
+/// Gives each row of the controllers list its ControllerItemModel.
+/// </summary>
+public sealed class ControllerItemConverter : IValueConverter
+{
+    public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => new ControllerItemModel((Controller)value);
+
+    public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => ((ControllerItemModel)value).Controller;
+}

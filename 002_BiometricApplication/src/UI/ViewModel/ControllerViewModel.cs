@@ -2,7 +2,6 @@ using Biometric.Application.Interfaces;
 using Biometric.Application.Models;
 using Biometric.Application.Requests.Controllers.Request;
 using Biometric.Application.Requests.Licenses.Request;
-using Biometric.Application.UI.Common;
 using Microsoft.Extensions.Logging;
 
 namespace Biometric.Application.UI.ViewModel

@@ -17,7 +17,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Biometric.Core.Models;
-using Biometric.Application.Requests.Controllers.Request.Inner;
 using Biometric.Application.UI.Extensions;
 
 namespace Biometric.Application.UI.ViewModel
@@ -360,13 +359,13 @@ namespace Biometric.Application.UI.ViewModel
             if (e.PropertyName != nameof(SelectedWorkingMode))
                 return;
 
-            // Both Independent defaults use the same label and the Unlock action.
+            // Both Independent defaults use the same label and open the door.
             if (SelectedWorkingMode == WorkingMode.Independent)
             {
                 Buttons = new ObservableCollection<ButtonConfigItemViewModel>()
                 {
-                    new ButtonConfigItemViewModel { Name = _localizationProvider.GetResourceByName("UnlockFrontButtonLabel"), ActionType = ControllerEventActionType.Unlock },
-                    new ButtonConfigItemViewModel { Name = _localizationProvider.GetResourceByName("UnlockFrontButtonLabel"), ActionType = ControllerEventActionType.Unlock },
+                    new ButtonConfigItemViewModel { Name = _localizationProvider.GetResourceByName("UnlockFrontButtonLabel"), ActionType = ControllerEventActionType.OpenDoor },
+                    new ButtonConfigItemViewModel { Name = _localizationProvider.GetResourceByName("UnlockFrontButtonLabel"), ActionType = ControllerEventActionType.OpenDoor },
 
                 };
             }
@@ -393,7 +392,7 @@ namespace Biometric.Application.UI.ViewModel
         /// </summary>
         public void SetController(ControllerView controller)
         {
-            if (controller.ControllerModel != ControllerModelEnum.Hikvision)
+            if (controller.ControllerModel != ControllerModelEnum.HikVision)
                 throw new ArgumentException(nameof(controller.ControllerModel));
 
             var connectionProperties = JsonConvert.DeserializeObject<HikvisionControllerConnectionProperties>(controller.Settings);
@@ -500,8 +499,8 @@ namespace Biometric.Application.UI.ViewModel
             if (Buttons.Count() >= 5)
                 return;
 
-            Buttons.Add(new ButtonConfigItemViewModel() { Name = "Name", ActionType = ControllerEventActionType.Monitoring });
-            Buttons.Add(new ButtonConfigItemViewModel() { Name = "Name", ActionType = ControllerEventActionType.Monitoring });
+            Buttons.Add(new ButtonConfigItemViewModel() { Name = "Name", ActionType = ControllerEventActionType.None });
+            Buttons.Add(new ButtonConfigItemViewModel() { Name = "Name", ActionType = ControllerEventActionType.None });
 
             OnPropertyChanged(nameof(IsRemoveButtonVisible));
             OnPropertyChanged(nameof(IsAddButtonVisible));

@@ -9,17 +9,9 @@ using Biometric.Core.Models;
 using System;
 using Biometric.Application.Requests.Controllers.Request;
 using Biometric.Application.Models;
-using Biometric.Application.Requests.Controllers.Query.GetIronLogicControllerDetail;
-using Biometric.Application.Services.Interfaces;
 using Biometric.Core.Enums;
-using Biometric.UI.Services;
-using System.Windows.Controls;
 using Newtonsoft.Json;
 using System.Net.NetworkInformation;
-using Biometric.Application.Requests.ControllerGroups.Command.AddControllerGroup;
-using Biometric.UI.Windows;
-using Biometric.UI.Windows.ViewModel;
-using Biometric.UI.Windows.ViewModel.ControllerGroups;
 using Biometric.Application.Requests.ControllerGroups.Request.GetControllerGropList;
 using Biometric.Application.UI.Extensions;
 

@@ -1,5 +1,6 @@
 using System.Windows.Input;
 using Biometric.Application.Interfaces;
+using Biometric.Application.Requests.Controllers.Request;
 using Biometric.Application.UI.Model;
 using Biometric.Application.UI.Model.Attendances;
 using Biometric.Application.UI.Model.Employees;
@@ -75,6 +76,10 @@ namespace Biometric.Application.UI.ViewModel
         public ICommand ShowEmployeeCardCommand { get; }
         public ICommand ShowFaceRegistrationCommand { get; }
         public ICommand ShowAttendanceEditCommand { get; }
+        public ICommand ShowFingerprintRegistrationCommand { get; }
+        public ICommand ShowControllerItemCreationCommand { get; }
+        public ICommand ShowControllerCreationCommand { get; }
+        public ICommand EditControllerCommand { get; }
 
         public MainWindowViewModel(IServiceProvider services, ISettingsProvider settingsProvider, MainWindowModel model)
         {
@@ -98,6 +103,15 @@ namespace Biometric.Application.UI.ViewModel
                 edit.SetAtendance((Attendance)attendance);
                 CurrentView = edit;
             });
+            ShowFingerprintRegistrationCommand = new RelayCommand(employee =>
+            {
+                var registration = new FingerprintRegistrationModel((Employee)employee);
+                registration.TryInitialize();
+                CurrentView = registration;
+            });
+            ShowControllerItemCreationCommand = new RelayCommand(_ => CurrentView = new ControllerItemCreationModel());
+            ShowControllerCreationCommand = new RelayCommand(choice => CurrentView = CreateControllerScreen((ControllerItemCreationModel)choice));
+            EditControllerCommand = new RelayCommand(controller => CurrentView = EditControllerScreen(ControllerView.From((Controller)controller)));
             _settingsProvider.SettingUpdatedNotification += OnSettingUpdated;
             Open();
         }
@@ -114,7 +128,7 @@ namespace Biometric.Application.UI.ViewModel
                 _ => null
             };
             Screens = state >= ApplicationState.TerminalGroupSelected
-                ? [Create<AttendancesModel>(), Create<EmployeesModel>(), Create<NotificationsModel>(), Create<InformationModel>()]
+                ? [Create<AttendancesModel>(), Create<EmployeesModel>(), Create<ControllersModel>(), Create<NotificationsModel>(), Create<SettingsViewModel>(), Create<InformationModel>()]
                 : [];
             return Task.CompletedTask;
         }
@@ -133,6 +147,54 @@ namespace Biometric.Application.UI.ViewModel
         {
             if (name == SettingName.CurrentTerminalId && State == ApplicationState.NotLogedInYet && Model.IsLoggedIn)
                 ChangeState(ApplicationState.LoginCompleted);
+        }
+
+        /// <summary>
+        /// The creation screen of the model chosen, with the title given.
+        /// </summary>
+        private object? CreateControllerScreen(ControllerItemCreationModel choice)
+        {
+            switch (choice.ControllerModel)
+            {
+                case ControllerModelEnum.ZK:
+                    var zk = Create<ZKControllerCreationViewModel>();
+                    zk.ControllerTitle = choice.ControllerTitle;
+                    return zk;
+                case ControllerModelEnum.HikVision:
+                    var hikvision = Create<HikvisionControllerCreationModel>();
+                    hikvision.ControllerTitle = choice.ControllerTitle;
+                    return hikvision;
+                case ControllerModelEnum.IronLogic:
+                    var ironLogic = Create<IronlogicControllerCreationViewModel>();
+                    ironLogic.ControllerTitle = choice.ControllerTitle;
+                    return ironLogic;
+                default:
+                    return null;
+            }
+        }
+
+        /// <summary>
+        /// The edit screen of the controller's model, filled from the controller.
+        /// </summary>
+        private object? EditControllerScreen(ControllerView controller)
+        {
+            switch (controller.ControllerModel)
+            {
+                case ControllerModelEnum.ZK:
+                    var zk = Create<ZKControllerEditViewModel>();
+                    zk.SetController(controller);
+                    return zk;
+                case ControllerModelEnum.HikVision:
+                    var hikvision = Create<HikvisionControllerEditViewModel>();
+                    hikvision.SetController(controller);
+                    return hikvision;
+                case ControllerModelEnum.IronLogic:
+                    var ironLogic = Create<IronlogicControllerEditViewModel>();
+                    ironLogic.SetController(controller);
+                    return ironLogic;
+                default:
+                    return null;
+            }
         }
 
         private T Create<T>() where T : notnull => ActivatorUtilities.GetServiceOrCreateInstance<T>(_services);

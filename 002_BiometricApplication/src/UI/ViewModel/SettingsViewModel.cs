@@ -6,7 +6,6 @@ using Biometric.Application.Requests.TerminalGroupSettings.Request;
 using Biometric.Application.Requests.TerminalGroupSettings.Request.GetTerminalGroupSettings;
 using Biometric.Core.Enums;
 using Biometric.UI.Common.Localization;
-using Biometric.UI.Common.View;
 using Biometric.UI.Common.ViewModel;
 using MediatR;
 using System.Linq;
@@ -142,12 +141,12 @@ internal sealed class SettingsViewModel : DisposableViewModelBase
     {
         get
         {
-            return GetSettingValueByName(SettingName.Language);
+            return GetSettingValueByName(SettingName.SelectedLanguage);
         }
 
         set
         {
-            SetSettingValue(SettingName.Language, value);
+            SetSettingValue(SettingName.SelectedLanguage, value);
         }
     }
 
@@ -170,12 +169,12 @@ internal sealed class SettingsViewModel : DisposableViewModelBase
     {
         get
         {
-            return GetSettingValueByName(SettingName.ListenerInterfaceAddress);
+            return GetSettingValueByName(SettingName.ControllerListenerIp);
         }
 
         set
         {
-            SetSettingValue(SettingName.ListenerInterfaceAddress, value);
+            SetSettingValue(SettingName.ControllerListenerIp, value);
         }
     }
 
@@ -185,14 +184,14 @@ internal sealed class SettingsViewModel : DisposableViewModelBase
         {
             // int.Parse throws when the row is missing (null) or holds non-numeric text. The same
             // holds for every numeric setting below.
-            return int.Parse(GetSettingValueByName(SettingName.ListenerPort));
+            return int.Parse(GetSettingValueByName(SettingName.ControllerListenerPort));
         }
         
         set
         {
             // Stored as culture-formatted text with ToString and read back with int.Parse under
             // the current culture.
-            SetSettingValue(SettingName.ListenerPort, value.ToString());
+            SetSettingValue(SettingName.ControllerListenerPort, value.ToString());
         } 
     }
 

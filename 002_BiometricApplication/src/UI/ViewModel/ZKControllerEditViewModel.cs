@@ -127,7 +127,7 @@ public sealed class ZKControllerEditViewModel : DisposableViewModelBase
     {
         // Only ZKTeco controllers are accepted, since their Settings JSON is read as ZK connection
         // properties.
-        if (controller.ControllerModel != ControllerModelEnum.ZKTeco)
+        if (controller.ControllerModel != ControllerModelEnum.ZK)
             throw new ArgumentException(nameof(controller.ControllerModel));
 
         var settings = JsonConvert.DeserializeObject<ZKControllerConnectionProperties>(controller.Settings);
