@@ -259,7 +259,7 @@ public class ScreenTests
     }
 
     [Fact]
-    public async Task ZKSensorIsCreatedOnItsScreenAndRegistersAFingerInThreeScans()
+    public async Task ZKSensorIsCreatedOnItsScreenRegistersAFingerInThreeScansAndIsEdited()
     {
         var sensor = Directory.CreateTempSubdirectory("SN-ZK").FullName;
         Environment.SetEnvironmentVariable(ZKFPEngX.ScanFolderSetting, sensor);
@@ -295,6 +295,13 @@ public class ScreenTests
             Assert.Equal(3, Assert.Single(registration.Fingerprints).Number);
             Assert.Equal(3, Assert.Single(await app.Get<IClient>().GetFingerprintsAsync()).Number);
             Assert.False(app.Get<IZKControllerService>().IsRegistrationModeEnabled);
+
+            main.EditControllerCommand.Execute(controller);
+            var edit = Assert.IsType<ZKControllerEditViewModel>(main.CurrentView);
+            (edit.ControllerTitle, edit.Threshold) = ("Hall sensor", 80);
+            edit.SaveCommand.Execute(null);
+            await DesktopApp.WaitFor(() => edit.IsSuccessful == true);
+            Assert.Contains("\"Threshold\":80", Assert.Single(await app.Get<IClient>().GetControllersAsync()).ConnectionProperties);
         }
         finally
         {
