@@ -110,6 +110,8 @@ public static class BiometricServer
         app.MapGet("resto/api/employees/attendance/byEmployee/{id}", (string id, DateTime from, DateTime to, string key) => store.RestoAttendances(key, id, from, to));
         app.MapDelete("resto/api/employees/attendance/byId/{id:int}", (int id, string key) => store.RestoIssued(key) ? store.Delete("resto_attendance", id) : Results.Unauthorized());
         app.MapGet("resto/api/employees", (string key) => store.RestoIssued(key) ? store.Xml("employees", "employee", "resto_employee", _ => true) : Results.Unauthorized());
+        app.MapGet("resto/api/corporation/departments", (string key) => store.RestoIssued(key) ? store.Xml("corporateItemDtoes", "corporateItemDto", "resto_department", _ => true) : Results.Unauthorized());
+        app.MapPost("resto/api/employees/byId/{id}", (string id, string key, HttpRequest req) => store.RestoSetCard(key, id, req));
         foreach (var path in Refused)
             app.Map(path, () => Results.Json(new { detail = "No licence: this stand-in grants none." }, statusCode: 403));
 
@@ -305,6 +307,22 @@ public sealed class Store
                 return Results.NotFound();
             Update("resto_attendance", id, body);
             return Xml("attendance", Find("resto_attendance", id)!);
+        }
+    }
+
+    /// <summary>Sets the card number (form field cardNumber) of the POS employee with that id.</summary>
+    public async Task<IResult> RestoSetCard(string key, string id, HttpRequest req)
+    {
+        if (!RestoIssued(key))
+            return Results.Unauthorized();
+        var card = (await req.ReadFormAsync())["cardNumber"].ToString();
+        lock (_data)
+        {
+            if (Of("resto_employee").Find(o => (string?)o["id"] == id) is not { } employee)
+                return Results.NotFound();
+            employee["cardNumber"] = card;
+            Save();
+            return Results.Ok();
         }
     }
 

@@ -1,8 +1,8 @@
 // Stand-in for the POS front host: the program. Usage: FrontHost.exe host.json [menu button caption]
 // It creates the front plug-in that lies beside it as the host does (by its public parameterless constructor;
 // the plug-in's settings are this program's configuration file, built from Biometric.Front.dll.config), lists
-// the plug-ins menu, presses the named button, and runs until Enter is pressed or standard input ends; then it
-// disposes the plug-in.
+// the plug-ins menu, presses the named button and each caption typed on standard input, and runs until an empty
+// line or the end of standard input; then it disposes the plug-in.
 using System;
 using Biometric.Front;
 
@@ -31,20 +31,25 @@ namespace FrontHost
             using (plugin)
             {
                 Console.WriteLine("[host] plug-ins menu: " + string.Join(" | ", host.MenuButtons));
-                if (args.Length > 1)
+                var caption = args.Length > 1 ? args[1] : null;
+                while (true)
                 {
-                    Console.WriteLine($"[host] pressing \"{args[1]}\"");
-                    try
+                    if (!string.IsNullOrEmpty(caption))
                     {
-                        host.Press(args[1]);
+                        Console.WriteLine($"[host] pressing \"{caption}\"");
+                        try
+                        {
+                            host.Press(caption);
+                        }
+                        catch (Exception e)
+                        {
+                            Console.WriteLine($"[host] the button failed: {e.GetType().Name}: {e.Message}");
+                        }
                     }
-                    catch (Exception e)
-                    {
-                        Console.WriteLine($"[host] the button failed: {e.GetType().Name}: {e.Message}");
-                    }
+                    Console.WriteLine("[host] running; type a menu button caption to press it, or press Enter to close");
+                    if (string.IsNullOrEmpty(caption = Console.In.ReadLine()))
+                        break;
                 }
-                Console.WriteLine("[host] running; press Enter to close");
-                Console.In.ReadLine();
                 Console.WriteLine("[host] closing");
             }
             return 0;

@@ -13,25 +13,34 @@ using Xunit;
 namespace Biometric.Front.Tests
 {
     /// <summary>The server stand-in with the front run's data (stubs/FrontHost/server-data.json), one process
-    /// for the test class.</summary>
+    /// for the test class, or one for a test that changes the data it starts with.</summary>
     public sealed class ServerStandIn : IDisposable
     {
         private readonly Process _process;
         private readonly string _data = Path.Combine(Path.GetTempPath(), $"front-server-{Guid.NewGuid():N}.json");
 
-        public ServerStandIn()
+        public ServerStandIn() : this(null)
+        {
+        }
+
+        internal ServerStandIn(Action<JObject> change)
         {
             var listener = new TcpListener(System.Net.IPAddress.Loopback, 0);
             listener.Start();
             Port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            File.WriteAllText(_data, FrontPluginTests.AtPort(File.ReadAllText(Path.Combine(FrontPluginTests.Bin, "server-data.json")), Port));
+            var data = JObject.Parse(FrontPluginTests.AtPort(File.ReadAllText(Path.Combine(FrontPluginTests.Bin, "server-data.json")), Port));
+            change?.Invoke(data);
+            File.WriteAllText(_data, data.ToString());
             var server = typeof(ServerStandIn).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == "BiometricServer").Value;
             _process = Process.Start(new ProcessStartInfo("dotnet", $"\"{server}\" {Port} \"{_data}\"") { UseShellExecute = false, RedirectStandardOutput = true });
             _process.StandardOutput.ReadLine();
         }
 
         public int Port { get; }
+
+        /// <summary>What the server holds, as it last wrote its data file.</summary>
+        public JObject Data => JObject.Parse(File.ReadAllText(_data));
 
         public void Dispose()
         {
@@ -42,14 +51,21 @@ namespace Biometric.Front.Tests
     }
 
     /// <summary>The front plug-in in the host stand-in (stubs/FrontHost), run under Mono as its own process in a
-    /// folder of its own.</summary>
-    public class FrontPluginTests : IClassFixture<ServerStandIn>, IDisposable
+    /// folder of its own. The tests of one class run one after another: those of the windows' logic use the
+    /// plug-in's classes in this process too.</summary>
+    public partial class FrontPluginTests : IClassFixture<ServerStandIn>, IDisposable
     {
         public static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
         private readonly ServerStandIn _server;
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "front-plugin-" + Guid.NewGuid().ToString("N"));
         private readonly List<string> _output = new List<string>();
         private Process _host;
+        /// <summary>A server of the test's own, when it starts with other data.</summary>
+        private ServerStandIn _ownServer;
+        /// <summary>The host's data file (users, roles, the current user) as the test leaves it.</summary>
+        private readonly JObject _hostData = JObject.Parse(File.ReadAllText(Path.Combine(Bin, "host.json")));
+        /// <summary>Files of the plug-in's data folder as a previous run left them, by name.</summary>
+        private readonly Dictionary<string, JToken> _cached = new Dictionary<string, JToken>();
 
         public FrontPluginTests(ServerStandIn server)
         {
@@ -61,6 +77,7 @@ namespace Biometric.Front.Tests
             if (_host != null && !_host.HasExited)
                 _host.Kill();
             _host?.WaitForExit();
+            _ownServer?.Dispose();
             if (Directory.Exists(_folder))
                 Directory.Delete(_folder, true);
         }
@@ -71,12 +88,15 @@ namespace Biometric.Front.Tests
         /// the setting), in the plug-in's file and in the host program's configuration.</summary>
         private void Start(params (string Name, string Value)[] settings)
         {
-            Directory.CreateDirectory(_folder);
+            Directory.CreateDirectory(Path.Combine(_folder, "data"));
             foreach (var file in Directory.GetFiles(Bin))
-                File.Copy(file, Path.Combine(_folder, Path.GetFileName(file)));
+                File.Copy(file, Path.Combine(_folder, Path.GetFileName(file)), true);
+            File.WriteAllText(Path.Combine(_folder, "host.json"), _hostData.ToString());
+            foreach (var file in _cached)
+                File.WriteAllText(Path.Combine(_folder, "data", file.Key), file.Value.ToString());
             foreach (var configFile in new[] { "Biometric.Front.dll.config", "FrontHost.exe.config" })
             {
-                var config = AtPort(File.ReadAllText(Path.Combine(Bin, configFile)), _server.Port);
+                var config = AtPort(File.ReadAllText(Path.Combine(Bin, configFile)), Server.Port);
                 foreach (var (name, value) in settings)
                     config = new Regex($@"\s*<setting name=""{name}"" serializeAs=""String"">\s*<value>[^<]*</value>\s*</setting>")
                         .Replace(config, value == null ? "" : $@"<setting name=""{name}"" serializeAs=""String""><value>{value}</value></setting>");
@@ -84,18 +104,35 @@ namespace Biometric.Front.Tests
             }
             var start = new ProcessStartInfo("mono", "FrontHost.exe host.json") { WorkingDirectory = _folder, UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
             start.EnvironmentVariables["ZKFP_SCAN_FOLDER"] = Directory.CreateDirectory(Path.Combine(_folder, "SN-0001")).FullName;
+            lock (_output) _output.Clear();
             _host = Process.Start(start);
             _host.OutputDataReceived += (_, e) => { lock (_output) _output.Add(e.Data); };
             _host.BeginOutputReadLine();
         }
 
-        private string WaitForLine(string text)
+        private ServerStandIn Server => _ownServer ?? _server;
+
+        /// <summary>The nth line of the host's output with the text, waited for.</summary>
+        private string WaitForLine(string text, int nth = 1)
         {
             for (var i = 0; i < 300; i++, Thread.Sleep(100))
                 lock (_output)
-                    if (_output.FirstOrDefault(l => l != null && l.Contains(text)) is string line)
+                    if (_output.Where(l => l != null && l.Contains(text)).Skip(nth - 1).FirstOrDefault() is string line)
                         return line;
             throw new TimeoutException($"No line with \"{text}\" from the host");
+        }
+
+        private int Lines(string text)
+        {
+            lock (_output)
+                return _output.Count(l => l != null && l.Contains(text));
+        }
+
+        /// <summary>Presses a button of the plug-ins menu, once the plug-in has started.</summary>
+        private void Press(string caption)
+        {
+            WaitForLine("[host notification] Biometric Plugin: Plug-in version");
+            _host.StandardInput.WriteLine(caption);
         }
 
         /// <summary>Presses Enter in the host and waits for it to end.</summary>
@@ -106,7 +143,7 @@ namespace Biometric.Front.Tests
             return _host.ExitCode;
         }
 
-        private JArray Cached(string file) => JArray.Parse(File.ReadAllText(Path.Combine(_folder, "data", file)));
+        private JToken Cached(string file) => JToken.Parse(File.ReadAllText(Path.Combine(_folder, "data", file)));
 
         [Fact]
         public void StartsInTheHostAndAddsItsThreeMenuButtons()
@@ -150,11 +187,13 @@ namespace Biometric.Front.Tests
             WaitForLine("Biometric Plugin: Synchronization completed");
             Close();
 
-            var controllers = Cached("deviceCache.json");
+            var controllers = (JArray)Cached("deviceCache.json");
             Assert.Contains(controllers, c => (string)c["title"] == "Face terminal");
             Assert.All(controllers, c => Assert.Equal(1, (int)c["org_unit"]));
             Assert.Equal(new[] { 1, 2, 3 }, Cached("employeeCache.json").Select(e => (int)e["id"]));
             Assert.Equal(owner, (int)Cached(read).Single()["owner"]);
+            // the edition reported to the server: plugin type 1 (module 36050118), for this organisation only
+            Assert.Equal(new[] { 1, 0 }, Server.Data["org_auth/organization"].Select(o => (int)o["plugin_type"]));
             Assert.Empty(Cached(skipped));
         }
     }

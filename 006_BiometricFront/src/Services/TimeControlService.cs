@@ -99,7 +99,7 @@ namespace Biometric.Front.Services
                     bool isNeedToOpenAtendance = false;
                     bool isAttendanceInCache = AttendanceCache.Instance.Cache.Contains(iikoEmployee.Id);
 
-                    if (biometricEvent.BiometricType == BiometricType.Biometric)
+                    if (_biometricType == BiometricType.Biometric)
                     {
                         // Biometric events must say whether they are a clock-in or a clock-out.
                         // Card events instead toggle: a card roll opens a shift if none is cached
@@ -108,9 +108,10 @@ namespace Biometric.Front.Services
 
                         isNeedToOpenAtendance = biometricEvent.IsOpenAction.Value;
                     }
-                    if (biometricEvent.BiometricType == BiometricType.Card)
+                    if (_biometricType == BiometricType.Card)
                     {
                         isNeedToOpenAtendance = !isAttendanceInCache;
+                        biometricEvent.IsOpenAction = isNeedToOpenAtendance;
                     }
 
                     OpenOrCloseAttendance(isNeedToOpenAtendance, isAttendanceInCache, biometricEvent);
