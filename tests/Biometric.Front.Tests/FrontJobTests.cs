@@ -79,7 +79,7 @@ namespace Biometric.Front.Tests
         {
             var all = (JArray)_hostData["roles"];
             foreach (var role in roles.Where(r => all.All(a => (string)a["name"] != r)))
-                all.Add(new JObject { ["id"] = Guid.NewGuid(), ["name"] = role });
+                all.Insert(0, new JObject { ["id"] = Guid.NewGuid(), ["name"] = role });
             _hostData["users"].Single(u => (string)u["id"] == user)["roles"] = new JArray(roles.Select(r => all.Single(a => (string)a["name"] == r)["id"]));
         }
 
@@ -282,6 +282,24 @@ namespace Biometric.Front.Tests
             Close();
             Assert.Empty(CachedShifts());
             Assert.True(ShiftEnd(1) > from);
+        }
+
+        /// <summary>A scan closing a shift longer than the role's limit ends it at its start plus the limit (12
+        /// hours for the cook). Boris's first role (Waiter) has no role mode, so the hourly check leaves it.</summary>
+        [Fact]
+        public void AScanClosesAShiftPastTheRoleLimitAtTheLimit()
+        {
+            var from = Now.AddHours(-13);
+            _ownServer = new ServerStandIn(d => d["resto_attendance"] = new JArray(RestoShift(1, Boris, from, from)));
+            Roles(Boris, "Waiter", "Cook");
+            CacheShift(Boris, 1, from);
+            _cached["roleCache.json"] = Server.Data["acl/role"];
+            Start();
+            WaitForLine("ZK synchronization complete!");
+            Scan(BorisFinger);
+            WaitForLine("Attendance close was registered");
+            Close();
+            Assert.Equal(from.AddHours(12), ShiftEnd(1));
         }
 
         /// <summary>The hourly check closes a shift that has run past its role's limit (12 hours for the cook) at
