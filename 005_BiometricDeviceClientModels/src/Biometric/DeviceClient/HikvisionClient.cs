@@ -39,7 +39,13 @@ namespace Biometric.DeviceClient
             // ms for 30.
             _timeout = timeout > 10 ? timeout : 10;
 
+            // On .NET Framework the handler over HttpWebRequest, as HttpClientHandler is there; Mono's own
+            // HttpClientHandler cannot compute a digest answer.
+#if NETFRAMEWORK
+            HttpClientHandler handler = new WebRequestHandler()
+#else
             HttpClientHandler handler = new()
+#endif
             {
                 Credentials = new CredentialCache()
                 {
