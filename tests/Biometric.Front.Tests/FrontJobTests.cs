@@ -83,6 +83,22 @@ namespace Biometric.Front.Tests
             _hostData["users"].Single(u => (string)u["id"] == user)["roles"] = new JArray(roles.Select(r => all.Single(a => (string)a["name"] == r)["id"]));
         }
 
+        /// <summary>The face terminal of the organisation's unit is the terminal stand-in; the plug-in listens
+        /// for its events on a port of its own.</summary>
+        private TerminalStandIn FaceTerminal(Action<JObject> change = null)
+        {
+            var terminal = _terminal = new TerminalStandIn();
+            _ownServer = new ServerStandIn(d =>
+            {
+                d["controllers"][0]["connection_properties"] = new JObject
+                {
+                    ["Ip"] = "127.0.0.1", ["WebPort"] = terminal.Port, ["ApiPort"] = ServerStandIn.FreePort(), ["Login"] = "admin", ["Pass"] = "admin",
+                }.ToString();
+                change?.Invoke(d);
+            });
+            return terminal;
+        }
+
         /// <summary>The plug-in's own classes in this process, as its windows reach them: the host's services on
         /// this run's folder and the settings loaded from this test's server.</summary>
         private void InThisProcess()
@@ -221,6 +237,62 @@ namespace Biometric.Front.Tests
             WaitForLine("[host] Boris Cook signed in");
             Close();
             Assert.Equal(0, Lines("Attendance open"));
+        }
+
+        /// <summary>Face time control: the terminal learns the employees, the check-in and check-out keys and where
+        /// to send events; Boris Cook's check-in opens his shift, his check-out closes it; a key that is
+        /// neither is refused.</summary>
+        [Fact]
+        public void TheFaceTerminalsCheckInOpensTheShiftAndCheckOutClosesIt()
+        {
+            var terminal = FaceTerminal();
+            Start(("TimeControl", "False"), ("FaceScannerTimeControl", "True"));
+            WaitForLine("Hikvision synchronization complete!");
+            terminal.Swipe("100002", 3);
+            WaitForLine("Attendance event action not specified");
+            terminal.Swipe("100002", 1);
+            Assert.EndsWith("Attendance open was registered", WaitForLine("[host notification] Biometric Plugin: Boris Cook"));
+            terminal.Swipe("100002", 2);
+            Assert.EndsWith("Attendance close was registered", WaitForLine("[host notification] Biometric Plugin: Boris Cook", 2));
+            Close();
+            var shift = Server.Data["resto_attendance"].Single();
+            Assert.Equal((Boris, "Closed with Biometric"), ((string)shift["employeeId"], (string)shift["comment"]));
+            Assert.Empty(CachedShifts());
+        }
+
+        /// <summary>Face sign-in: the employee whose card the terminal read is signed in to the host.</summary>
+        [Fact]
+        public void TheFaceTerminalSignsTheEmployeeIn()
+        {
+            var terminal = FaceTerminal();
+            Start(("TimeControl", "False"), ("FaceScannerMain", "True"));
+            WaitForLine("Hikvision synchronization complete!");
+            terminal.Swipe("100002", 1);
+            WaitForLine("[host] Boris Cook signed in");
+            Close();
+        }
+
+        /// <summary>By event: a check-out with no open shift is already closed; a check-in while a shift is open
+        /// closes it a minute before the check-in and opens a new one at the check-in.</summary>
+        [Fact]
+        public void ACheckInOverAnOpenShiftClosesItAndOpensANewOne()
+        {
+            var from = Now.AddHours(-2);
+            var terminal = FaceTerminal(d => d["resto_attendance"] = new JArray(RestoShift(1, Boris, from, from)));
+            CacheShift(Boris, 1, from);
+            Start(("TimeControl", "False"), ("FaceScannerTimeControl", "True"));
+            WaitForLine("Hikvision synchronization complete!");
+            terminal.Swipe("100001", 2);
+            Assert.EndsWith("Attendance was already closed", WaitForLine("[host error] Biometric Plugin: Anna Admin"));
+            terminal.Swipe("100002", 1);
+            Assert.EndsWith("Attendance open was registered", WaitForLine("[host notification] Biometric Plugin: Boris Cook", 2));
+            Close();
+            var shifts = Server.Data["resto_attendance"];
+            var (closed, opened) = (shifts[0], shifts[1]);
+            Assert.Equal((from, "Closed with Biometric"), ((DateTime)closed["dateFrom"], (string)closed["comment"]));
+            Assert.Equal(((DateTime)opened["dateFrom"], "Opened with Biometric"), ((DateTime)opened["dateTo"], (string)opened["comment"]));
+            Assert.Equal(TimeSpan.FromMinutes(1), (DateTime)opened["dateFrom"] - (DateTime)closed["dateTo"]);
+            Assert.Equal(new[] { Boris }, CachedShifts());
         }
 
         /// <summary>MultiControl: an employee whose role mode is Main signs in and opens no shift; with another mode

@@ -25,16 +25,29 @@ namespace Biometric.Front.Tests
 
         internal ServerStandIn(Action<JObject> change)
         {
-            var listener = new TcpListener(System.Net.IPAddress.Loopback, 0);
-            listener.Start();
-            Port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            Port = FreePort();
             var data = JObject.Parse(FrontPluginTests.AtPort(File.ReadAllText(Path.Combine(FrontPluginTests.Bin, "server-data.json")), Port));
             change?.Invoke(data);
             File.WriteAllText(_data, data.ToString());
-            var server = typeof(ServerStandIn).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == "BiometricServer").Value;
-            _process = Process.Start(new ProcessStartInfo("dotnet", $"\"{server}\" {Port} \"{_data}\"") { UseShellExecute = false, RedirectStandardOutput = true });
-            _process.StandardOutput.ReadLine();
+            _process = Run("BiometricServer", $"{Port} \"{_data}\"");
+        }
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>Starts a stand-in program built beside the tests and waits for its first line.</summary>
+        public static Process Run(string name, string arguments)
+        {
+            var program = typeof(ServerStandIn).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == name).Value;
+            var process = Process.Start(new ProcessStartInfo("dotnet", $"\"{program}\" {arguments}") { UseShellExecute = false, RedirectStandardOutput = true });
+            process.StandardOutput.ReadLine();
+            return process;
         }
 
         public int Port { get; }
@@ -50,6 +63,33 @@ namespace Biometric.Front.Tests
         }
     }
 
+    /// <summary>The Hikvision terminal stand-in (stubs/HikvisionTerminal), its user admin:admin.</summary>
+    public sealed class TerminalStandIn : IDisposable
+    {
+        private readonly Process _process;
+        private readonly int _eventPort = ServerStandIn.FreePort();
+
+        public TerminalStandIn()
+        {
+            _process = ServerStandIn.Run("HikvisionTerminal", $"{Port} {_eventPort} admin:admin");
+        }
+
+        public int Port { get; } = ServerStandIn.FreePort();
+
+        /// <summary>A card read at the terminal after the key given was pressed (1 check-in, 2 check-out).</summary>
+        public void Swipe(string card, int key)
+        {
+            using (var web = new System.Net.WebClient())
+                web.UploadString($"http://127.0.0.1:{_eventPort}/event?card={card}&key={key}", "");
+        }
+
+        public void Dispose()
+        {
+            _process.Kill();
+            _process.WaitForExit();
+        }
+    }
+
     /// <summary>The front plug-in in the host stand-in (stubs/FrontHost), run under Mono as its own process in a
     /// folder of its own. The tests of one class run one after another: those of the windows' logic use the
     /// plug-in's classes in this process too.</summary>
@@ -62,6 +102,7 @@ namespace Biometric.Front.Tests
         private Process _host;
         /// <summary>A server of the test's own, when it starts with other data.</summary>
         private ServerStandIn _ownServer;
+        private TerminalStandIn _terminal;
         /// <summary>The host's data file (users, roles, the current user) as the test leaves it.</summary>
         private readonly JObject _hostData = JObject.Parse(File.ReadAllText(Path.Combine(Bin, "host.json")));
         /// <summary>Files of the plug-in's data folder as a previous run left them, by name.</summary>
@@ -78,6 +119,7 @@ namespace Biometric.Front.Tests
                 _host.Kill();
             _host?.WaitForExit();
             _ownServer?.Dispose();
+            _terminal?.Dispose();
             if (Directory.Exists(_folder))
                 Directory.Delete(_folder, true);
         }
@@ -119,7 +161,8 @@ namespace Biometric.Front.Tests
                 lock (_output)
                     if (_output.Where(l => l != null && l.Contains(text)).Skip(nth - 1).FirstOrDefault() is string line)
                         return line;
-            throw new TimeoutException($"No line with \"{text}\" from the host");
+            lock (_output)
+                throw new TimeoutException($"No line with \"{text}\" from the host; its last lines:\n" + string.Join("\n", _output.Skip(_output.Count - 30)));
         }
 
         private int Lines(string text)
@@ -139,7 +182,8 @@ namespace Biometric.Front.Tests
         private int Close()
         {
             _host.StandardInput.WriteLine();
-            _host.WaitForExit(30000);
+            if (!_host.WaitForExit(30000))
+                WaitForLine("the host has ended");
             return _host.ExitCode;
         }
 

@@ -186,11 +186,11 @@ namespace Biometric.Front.Services
                     result = BiometricEventType.Close;
                     // Закрываем незакрытый аттенданс
 
-                    var closeEvent = biometricEvent;
+                    var closeEvent = new BiometricEventDTO { Employee = biometricEvent.Employee, RoleMode = biometricEvent.RoleMode };
                     closeEvent.IsOpenAction = false;
                     // The forced close is stamped one minute before the scan time, so it ends
                     // before the new shift that begins at that scan.
-                    closeEvent.DateTime -= TimeSpan.FromMinutes(1);
+                    closeEvent.DateTime = biometricEvent.DateTime - TimeSpan.FromMinutes(1);
 
                     attendance = PrepareAttendance(closeEvent, attendanceFromCache.Item1);
 
