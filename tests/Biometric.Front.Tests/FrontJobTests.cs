@@ -75,6 +75,7 @@ namespace Biometric.Front.Tests
 
         private DateTime ShiftEnd(int id) => (DateTime)Server.Data["resto_attendance"].Single(a => (int)a["id"] == id)["dateTo"];
 
+        /// <summary>Gives the user these roles of the host, those it does not have yet made first in its list.</summary>
         private void Roles(string user, params string[] roles)
         {
             var all = (JArray)_hostData["roles"];
@@ -170,7 +171,7 @@ namespace Biometric.Front.Tests
             for (var i = 1; i <= 3; i++)
             {
                 Scan(Finger(4), sensor);
-                SpinWait.SpinUntil(() => captures == i, 10000);
+                Assert.True(SpinWait.SpinUntil(() => captures == i, 10000));
             }
             var fingerprint = zk.GetTemplateAsString();
             zk.EndEngine();
