@@ -12,7 +12,8 @@ namespace Biometric.Application.Services.Startup
 {
     /// <summary>
     /// Starts the app's parts when the host starts: the local store's schema, the startup services in
-    /// priority order, the background services and the terminal server on the listener port.
+    /// priority order, the background services, the terminal server on the listener port and the enabled
+    /// controllers; at stop the active controllers stop.
     /// The main window's model is created first, so a terminal that is logged in has its client ready.
     /// </summary>
     public class ApplicationStartup : IHostedService
@@ -23,11 +24,13 @@ namespace Biometric.Application.Services.Startup
         private readonly IEnumerable<IBackgroundService> _backgroundServices;
         private readonly ITerminalServer _terminalServer;
         private readonly ISettingsProvider _settingsProvider;
+        private readonly IControllerService _controllerService;
         private readonly CancellationTokenSource _stopping = new();
 
         public ApplicationStartup(ILogger<ApplicationStartup> logger, IDbContextFactory<ApplicationContext> contextFactory,
             IEnumerable<IStartupService> startupServices, IEnumerable<IBackgroundService> backgroundServices,
-            ITerminalServer terminalServer, ISettingsProvider settingsProvider, MainWindowModel mainWindowModel)
+            ITerminalServer terminalServer, ISettingsProvider settingsProvider, MainWindowModel mainWindowModel,
+            IControllerService controllerService)
         {
             _logger = logger;
             _contextFactory = contextFactory;
@@ -35,6 +38,7 @@ namespace Biometric.Application.Services.Startup
             _backgroundServices = backgroundServices;
             _terminalServer = terminalServer;
             _settingsProvider = settingsProvider;
+            _controllerService = controllerService;
         }
 
         public async Task StartAsync(CancellationToken cancellationToken)
@@ -58,12 +62,18 @@ namespace Biometric.Application.Services.Startup
                 _ = service.ExecuteAsync(_stopping.Token);
 
             await _terminalServer.StartAsync(_settingsProvider.ControllerListenerPort, cancellationToken);
+
+            // The enabled controllers start once the terminal is logged in (each start takes its licence).
+            if (_settingsProvider.IsSuccessfulInitialLogin)
+                await _controllerService.StartEnabledControllersAsync();
         }
 
-        public Task StopAsync(CancellationToken cancellationToken)
+        public async Task StopAsync(CancellationToken cancellationToken)
         {
             _stopping.Cancel();
-            return (_terminalServer as IAsyncDisposable)?.DisposeAsync().AsTask() ?? Task.CompletedTask;
+            await _controllerService.StopActiveControllersAsync();
+            if (_terminalServer is IAsyncDisposable server)
+                await server.DisposeAsync();
         }
     }
 }
