@@ -25,12 +25,13 @@ namespace Biometric.Application.Services
         private readonly IControllerRepository _controllerRepository;
         private readonly IAttendanceRepository _attendanceRepository;
         private readonly IOrganizationRepository _organizationRepository;
+        private readonly ITerminalGroupSettingsRepository _terminalGroupSettingsRepository;
         private readonly IPublisher _publisher;
 
         public DataUpdaterService(ILogger<DataUpdaterService> logger, IClient client, Mapper mapper, ISettingsProvider settingsProvider,
             IAccessRightRepository accessRightRepository, IRoleRepository roleRepository, IEmployeeRepository employeeRepository,
             IControllerRepository controllerRepository, IAttendanceRepository attendanceRepository,
-            IOrganizationRepository organizationRepository, IPublisher publisher)
+            IOrganizationRepository organizationRepository, ITerminalGroupSettingsRepository terminalGroupSettingsRepository, IPublisher publisher)
         {
             _logger = logger;
             _client = client;
@@ -42,6 +43,7 @@ namespace Biometric.Application.Services
             _controllerRepository = controllerRepository;
             _attendanceRepository = attendanceRepository;
             _organizationRepository = organizationRepository;
+            _terminalGroupSettingsRepository = terminalGroupSettingsRepository;
             _publisher = publisher;
         }
 
@@ -97,7 +99,8 @@ namespace Biometric.Application.Services
         }
 
         /// <summary>
-        /// Downloads the organisation, its terminal groups and their terminals into the local store.
+        /// Downloads the organisation, its terminal groups and their terminals into the local store, and the
+        /// settings of this terminal's group once it is chosen.
         /// </summary>
         public async Task UpdateTerminalData(bool includeDeleted = false)
         {
@@ -120,6 +123,12 @@ namespace Biometric.Application.Services
                     Id = terminal.Id, Address = terminal.Ip, Port = terminal.Port, IsMain = terminal.IsMain, ExternalId = terminal.Uuid,
                     IsDeleted = terminal.IsDeleted, TerminalGroup = groups.FirstOrDefault(g => g.Id == terminal.Group)
                 });
+            if (_settingsProvider.CurrnetTerminalGroupId is not int groupId || await _client.GetTerminalGroupSettingsAsync(groupId) is not { } groupSettings)
+                return;
+            await _terminalGroupSettingsRepository.Save(new TerminalGroupSetting { Name = TerminalGroupSetting.SettingsGroupId, Value = groupSettings.Id.ToString(), IsSynchronized = true });
+            await _terminalGroupSettingsRepository.Save(new TerminalGroupSetting { Name = TerminalGroupSetting.Revision, Value = groupSettings.Revision.ToString(), IsSynchronized = true });
+            foreach (var setting in groupSettings.Settings ?? [])
+                await _terminalGroupSettingsRepository.Save(new TerminalGroupSetting { ExternalId = setting.Id, Name = setting.Name, Value = setting.Value, IsSynchronized = true });
         }
     }
 }

@@ -95,8 +95,9 @@ public class ControllerTests
         Assert.Equal("Back gate", Assert.Single(await app.Get<IClient>().GetControllersAsync()).Title);
         Assert.Null(OpenAttendance(app, 5));
 
-        await app.Get<ITerminalGroupSettingsRepository>().Save(new TerminalGroupSetting { Name = TerminalGroupSetting.SettingsGroupId, Value = "4" });
-        await app.Get<ITerminalGroupSettingsRepository>().Save(new TerminalGroupSetting { Name = TerminalGroupSetting.SSID, Value = "cafe" });
+        app.Seed(SettingName.CurrentTerminalGroupId, "4");
+        await app.Get<IClient>().PostTerminalGroupSettingsAsync(new() { Name = TerminalGroupSetting.SSID, Value = "cafe", GroupSetting = 4 });
+        await app.Get<DataUpdaterService>().UpdateTerminalData();
         var setting = mediator.Send(new EditTerminalGroupSettingCommand { Name = TerminalGroupSetting.SSID, Value = "bar" });
         await DesktopApp.WaitFor(() => auth.IsAccessReqested);
         await Post($$"""{"id":5,"operation":"events","events":[{"event":4,"card":"C5","time":"{{DateTime.Now.AddMinutes(-4):yyyy-MM-dd HH:mm:ss}}","flag":0}]}""");

@@ -52,6 +52,7 @@ public class ScreenTests
         {
             ["organization"] = [new { id = 1, name = "Cafe", network_name = "Net" }],
             ["terminal_group/group"] = [new { id = 3, uuid = Guid.NewGuid(), name = "Hall", active = true }, new { id = 4, uuid = Guid.NewGuid(), name = "Bar", active = true }],
+            ["terminal_group/settings"] = [new { id = 7, name = "SSID", value = "bar-wifi", group_setting = 4 }],
         });
         await app.Host.StartAsync();
         var settings = app.Get<ISettingsProvider>();
@@ -81,6 +82,8 @@ public class ScreenTests
         Assert.Equal((ApplicationState.TerminalGroupSelected, null, 4), (main.State, main.CurrentView, settings.CurrnetTerminalGroupId));
         var terminals = await app.Get<IClient>().GetTerminalsAsync().ToListAsync();
         Assert.Equal(4, terminals.Single(t => t.Id == settings.CurrnetTerminalId).Group);
+        var groupSettings = app.Get<ITerminalGroupSettingsRepository>();
+        Assert.Equal(("4", "bar-wifi"), ((await groupSettings.GetTerminalGroupSettingByName(TerminalGroupSetting.SettingsGroupId)).Value, (await groupSettings.GetTerminalGroupSettingByName("SSID")).Value));
         Assert.IsType<AttendancesModel>(main.Screens[0]);
         main.ShowIconViewCommand.Execute(null);
         Assert.Equal((ApplicationState.Icon, 0), (main.State, main.Screens.Count));

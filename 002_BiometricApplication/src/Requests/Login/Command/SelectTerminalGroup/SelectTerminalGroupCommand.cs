@@ -1,4 +1,5 @@
 using Biometric.Application.Interfaces;
+using Biometric.Application.Services;
 using Biometric.Application.Services.Startup;
 using Biometric.Core.Interfaces;
 using MediatR;
@@ -7,8 +8,8 @@ using Microsoft.Extensions.DependencyInjection;
 namespace Biometric.Application.Requests.Login.Command.SelectTerminalGroup
 {
     /// <summary>
-    /// Makes the chosen group this terminal's group, registers the terminal in it when it stood in
-    /// another one, and opens the main screens.
+    /// Makes the chosen group this terminal's group, registers the terminal in it and downloads the
+    /// group's settings when it stood in another one, and opens the main screens.
     /// </summary>
     public class SelectTerminalGroupCommand : IRequest
     {
@@ -36,6 +37,7 @@ namespace Biometric.Application.Requests.Login.Command.SelectTerminalGroup
                 _settingsProvider.CurrnetTerminalId = null;
                 // A new registration run: the one of the start has already registered the terminal.
                 await ActivatorUtilities.CreateInstance<EnsureTerminalRegistred>(_services).ExecuteAsync();
+                await _services.GetRequiredService<DataUpdaterService>().UpdateTerminalData();
             }
             await _stateManager.ChangeState(ApplicationState.TerminalGroupSelected);
         }
