@@ -99,7 +99,7 @@ namespace Biometric.Front.Services
                     bool isNeedToOpenAtendance = false;
                     bool isAttendanceInCache = AttendanceCache.Instance.Cache.Contains(iikoEmployee.Id);
 
-                    if (biometricEvent.BiometricType == BiometricType.Biometric)
+                    if (_biometricType == BiometricType.Biometric)
                     {
                         // Biometric events must say whether they are a clock-in or a clock-out.
                         // Card events instead toggle: a card roll opens a shift if none is cached
@@ -108,9 +108,10 @@ namespace Biometric.Front.Services
 
                         isNeedToOpenAtendance = biometricEvent.IsOpenAction.Value;
                     }
-                    if (biometricEvent.BiometricType == BiometricType.Card)
+                    if (_biometricType == BiometricType.Card)
                     {
                         isNeedToOpenAtendance = !isAttendanceInCache;
+                        biometricEvent.IsOpenAction = isNeedToOpenAtendance;
                     }
 
                     OpenOrCloseAttendance(isNeedToOpenAtendance, isAttendanceInCache, biometricEvent);
@@ -185,11 +186,11 @@ namespace Biometric.Front.Services
                     result = BiometricEventType.Close;
                     // Закрываем незакрытый аттенданс
 
-                    var closeEvent = biometricEvent;
+                    var closeEvent = new BiometricEventDTO { Employee = biometricEvent.Employee, RoleMode = biometricEvent.RoleMode };
                     closeEvent.IsOpenAction = false;
                     // The forced close is stamped one minute before the scan time, so it ends
                     // before the new shift that begins at that scan.
-                    closeEvent.DateTime -= TimeSpan.FromMinutes(1);
+                    closeEvent.DateTime = biometricEvent.DateTime - TimeSpan.FromMinutes(1);
 
                     attendance = PrepareAttendance(closeEvent, attendanceFromCache.Item1);
 

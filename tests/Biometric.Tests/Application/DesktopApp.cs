@@ -24,6 +24,7 @@ public sealed class DesktopApp : IAsyncDisposable
 
     public IHost Host { get; }
     public int ListenerPort { get; } = TerminalServerTests.FreePort();
+    public int UpdatePort { get; } = TerminalServerTests.FreePort();
 
     public DesktopApp(Dictionary<string, object[]>? serverData = null)
     {
@@ -38,6 +39,7 @@ public sealed class DesktopApp : IAsyncDisposable
         {
             ["ConnectionString"] = Path.Combine(_directory, "app.db"),
             ["ServerAddress"] = $"http://127.0.0.1:{serverPort}/",
+            ["UpdateRepository"] = $"http://127.0.0.1:{UpdatePort}/",
         });
         builder.Services.AddApplication();
         Host = builder.Build();
@@ -45,6 +47,16 @@ public sealed class DesktopApp : IAsyncDisposable
         // A new user's start: no database file yet. The listener port is set before the start, so
         // the terminal server takes a free port.
         Seed(SettingName.ControllerListenerPort, ListenerPort.ToString());
+    }
+
+    /// <summary>Stores the settings of a terminal that is logged in (the server's admin), whose devices
+    /// send to this machine.</summary>
+    public void SeedLogin()
+    {
+        Seed(SettingName.Login, "admin");
+        Seed(SettingName.Password, "secret");
+        Seed(SettingName.IsSuccessfulInitialLogin, "True");
+        Seed(SettingName.ControllerListenerIp, "127.0.0.1");
     }
 
     public T Get<T>() where T : notnull => Host.Services.GetRequiredService<T>();
