@@ -26,7 +26,6 @@ namespace Biometric.Back.Tests
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "back-" + Guid.NewGuid().ToString("N"));
         private readonly Process _server;
-        private Process _terminal;
         private readonly string _hostFile;
         private readonly string _configFile;
         private readonly string _serverFile;
@@ -125,27 +124,14 @@ namespace Biometric.Back.Tests
             return File.Exists(file) ? File.ReadAllText(file) : "";
         }
 
-        /// <summary>Starts the Hikvision terminal stand-in (user admin:admin): its ISAPI port and its event trigger port.</summary>
-        public (int Port, int EventPort) StartTerminal()
-        {
-            int port = FreePort(), eventPort = FreePort();
-            _terminal = Process.Start(new ProcessStartInfo("dotnet", $"\"{Metadata("HikvisionTerminal")}\" {port} {eventPort} admin:admin") { UseShellExecute = false, RedirectStandardOutput = true });
-            for (var i = 0; i < 100 && !Listening(eventPort); i++)
-                Thread.Sleep(100);
-            return (port, eventPort);
-        }
-
         /// <summary>A text of the plug-in's resources.</summary>
         public static string Text(string name) =>
             new ResourceManager("Biometric.Back.Properties.Resources", typeof(BiometricPlugin).Assembly).GetString(name);
 
         public void Dispose()
         {
-            foreach (var process in new[] { _server, _terminal }.Where(p => p != null))
-            {
-                process.Kill();
-                process.WaitForExit();
-            }
+            _server.Kill();
+            _server.WaitForExit();
             Directory.Delete(_folder, true);
         }
 
@@ -156,10 +142,10 @@ namespace Biometric.Back.Tests
             return path;
         }
 
-        private static string Metadata(string key) =>
+        internal static string Metadata(string key) =>
             typeof(BackOffice).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == key).Value;
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -168,7 +154,7 @@ namespace Biometric.Back.Tests
             return port;
         }
 
-        private static bool Listening(int port)
+        internal static bool Listening(int port)
         {
             try
             {
@@ -179,6 +165,48 @@ namespace Biometric.Back.Tests
             {
                 return false;
             }
+        }
+    }
+
+    /// <summary>
+    /// The Hikvision terminal stand-in (user admin, password admin) on a port of its own, with its event trigger port.
+    /// </summary>
+    public sealed class Terminal : IDisposable
+    {
+        private readonly Process _process;
+
+        public Terminal()
+        {
+            Port = BackOffice.FreePort();
+            EventPort = BackOffice.FreePort();
+            _process = Process.Start(new ProcessStartInfo("dotnet", $"\"{BackOffice.Metadata("HikvisionTerminal")}\" {Port} {EventPort} admin:admin") { UseShellExecute = false, RedirectStandardOutput = true });
+            for (var i = 0; i < 100 && !BackOffice.Listening(EventPort); i++)
+                Thread.Sleep(100);
+        }
+
+        public int Port { get; }
+
+        public int EventPort { get; }
+
+        /// <summary>The server's record of a controller that is this terminal; its SDK port is the event port.</summary>
+        public JObject Controller(int id, string title, int model) => new JObject
+        {
+            ["id"] = id, ["controller_id"] = Guid.NewGuid(), ["title"] = title, ["controller_model"] = model, ["working_mode"] = 1, ["org_unit"] = 1, ["zone"] = 1,
+            ["connection_properties"] = new JObject { ["Ip"] = "127.0.0.1", ["WebPort"] = Port, ["ApiPort"] = EventPort, ["Login"] = "admin", ["Pass"] = "admin" },
+            ["is_deleted"] = false,
+        };
+
+        /// <summary>A card read at the terminal after the attendance key given was pressed.</summary>
+        public void Swipe(string card, int key)
+        {
+            using (var client = new WebClient())
+                client.UploadString($"http://127.0.0.1:{EventPort}/event?card={card}&key={key}", "");
+        }
+
+        public void Dispose()
+        {
+            _process.Kill();
+            _process.WaitForExit();
         }
     }
 
