@@ -205,7 +205,10 @@ namespace BackOfficeHost
 
         public void ClickButton(string tabId, string button, string[] fields)
         {
-            var tab = _opened[_tabs.TabPages[tabId]];
+            // A button clicks only while its tab shows.
+            _tabs.SelectedTab = _tabs.TabPages[tabId];
+            OpenTab(_tabs.SelectedTab);
+            var tab = _opened[_tabs.SelectedTab];
             Fill(tab, fields);
             Find(tab, button).PerformClick();
         }
