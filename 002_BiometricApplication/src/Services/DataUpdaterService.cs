@@ -99,7 +99,7 @@ namespace Biometric.Application.Services
         }
 
         /// <summary>
-        /// Downloads the organisation, its terminal groups and their terminals into the local store, and the
+        /// Downloads the organisation, its terminal groups and their terminals into the local store, then the
         /// settings of this terminal's group once it is chosen.
         /// </summary>
         public async Task UpdateTerminalData(bool includeDeleted = false)
@@ -123,6 +123,14 @@ namespace Biometric.Application.Services
                     Id = terminal.Id, Address = terminal.Ip, Port = terminal.Port, IsMain = terminal.IsMain, ExternalId = terminal.Uuid,
                     IsDeleted = terminal.IsDeleted, TerminalGroup = groups.FirstOrDefault(g => g.Id == terminal.Group)
                 });
+            await UpdateTerminalGroupSettings();
+        }
+
+        /// <summary>
+        /// Downloads the settings of this terminal's group, with their settings group id and revision.
+        /// </summary>
+        public async Task UpdateTerminalGroupSettings()
+        {
             if (_settingsProvider.CurrnetTerminalGroupId is not int groupId || await _client.GetTerminalGroupSettingsAsync(groupId) is not { } groupSettings)
                 return;
             await _terminalGroupSettingsRepository.Save(new TerminalGroupSetting { Name = TerminalGroupSetting.SettingsGroupId, Value = groupSettings.Id.ToString(), IsSynchronized = true });

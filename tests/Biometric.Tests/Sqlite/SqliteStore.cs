@@ -1,5 +1,4 @@
 using Biometric.Infrastructure.Sqlite;
-using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -22,7 +21,6 @@ public sealed class SqliteStore : IDisposable
             .AddDbContextFactory<ApplicationContext>()
             .AddRepositories()
             .BuildServiceProvider();
-        Services.GetRequiredService<IDbContextFactory<ApplicationContext>>().CreateDbContext().Database.EnsureCreated();
     }
 
     public T Get<T>() where T : notnull => Services.GetRequiredService<T>();

@@ -2,24 +2,21 @@ using Biometric.Application.Interfaces;
 using Biometric.Application.UI.Model;
 using Biometric.Core.Interfaces;
 using Biometric.Core.Interfaces.Background;
-using Biometric.Infrastructure.Sqlite;
 using Biometric.WebAPI.Terminal.Server;
-using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 
 namespace Biometric.Application.Services.Startup
 {
     /// <summary>
-    /// Starts the app's parts when the host starts: the local store's schema, the startup services in
-    /// priority order, the background services, the terminal server on the listener port and the enabled
-    /// controllers; at stop the active controllers stop.
+    /// Starts the app's parts when the host starts (the store's first context has created its schema):
+    /// the startup services in priority order, the background services, the terminal server on the
+    /// listener port and the enabled controllers; at stop the active controllers stop.
     /// The main window's model is created first, so a terminal that is logged in has its client ready.
     /// </summary>
     public class ApplicationStartup : IHostedService
     {
         private readonly ILogger<ApplicationStartup> _logger;
-        private readonly IDbContextFactory<ApplicationContext> _contextFactory;
         private readonly IEnumerable<IStartupService> _startupServices;
         private readonly IEnumerable<IBackgroundService> _backgroundServices;
         private readonly ITerminalServer _terminalServer;
@@ -27,13 +24,12 @@ namespace Biometric.Application.Services.Startup
         private readonly IControllerService _controllerService;
         private readonly CancellationTokenSource _stopping = new();
 
-        public ApplicationStartup(ILogger<ApplicationStartup> logger, IDbContextFactory<ApplicationContext> contextFactory,
+        public ApplicationStartup(ILogger<ApplicationStartup> logger,
             IEnumerable<IStartupService> startupServices, IEnumerable<IBackgroundService> backgroundServices,
             ITerminalServer terminalServer, ISettingsProvider settingsProvider, MainWindowModel mainWindowModel,
             IControllerService controllerService)
         {
             _logger = logger;
-            _contextFactory = contextFactory;
             _startupServices = startupServices;
             _backgroundServices = backgroundServices;
             _terminalServer = terminalServer;
@@ -43,9 +39,6 @@ namespace Biometric.Application.Services.Startup
 
         public async Task StartAsync(CancellationToken cancellationToken)
         {
-            using (var context = await _contextFactory.CreateDbContextAsync(cancellationToken))
-                await context.Database.EnsureCreatedAsync(cancellationToken);
-
             foreach (var service in _startupServices.OrderBy(s => s.Priority))
             {
                 try

@@ -37,7 +37,7 @@ namespace Biometric.Application.Requests.Login.Command.SelectTerminalGroup
                 _settingsProvider.CurrnetTerminalId = null;
                 // A new registration run: the one of the start has already registered the terminal.
                 await ActivatorUtilities.CreateInstance<EnsureTerminalRegistred>(_services).ExecuteAsync();
-                await _services.GetRequiredService<DataUpdaterService>().UpdateTerminalData();
+                await _services.GetRequiredService<DataUpdaterService>().UpdateTerminalGroupSettings();
             }
             await _stateManager.ChangeState(ApplicationState.TerminalGroupSelected);
         }
