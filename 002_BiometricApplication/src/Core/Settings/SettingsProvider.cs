@@ -30,7 +30,7 @@ public sealed class SettingsProvider : ISettingsProvider
 
     public string ApplicationVersion { get => Get(SettingName.ApplicationVersion, ""); set => Set(SettingName.ApplicationVersion, value); }
     public bool AutoCloseAttendance { get => Get(SettingName.AutoCloseAttendance, false); set => Set(SettingName.AutoCloseAttendance, value); }
-    public string ControllerListenerIp { get => Get(SettingName.ControllerListenerIp, DefaultAddress()); set => Set(SettingName.ControllerListenerIp, value); }
+    public string ControllerListenerIp { get => Get(SettingName.ControllerListenerIp, (string?)null) ?? DefaultAddress(); set => Set(SettingName.ControllerListenerIp, value); }
     public int ControllerListenerPort { get => Get(SettingName.ControllerListenerPort, 8000); set => Set(SettingName.ControllerListenerPort, value); }
     public int ControllersSyncronizationTimeout { get => Get(SettingName.ControllersSyncronizationTimeout, 30); set => Set(SettingName.ControllersSyncronizationTimeout, value); }
     public bool InstallOnlyRequiredUpdates { get => Get(SettingName.InstallOnlyRequiredUpdates, false); set => Set(SettingName.InstallOnlyRequiredUpdates, value); }
