@@ -21,6 +21,7 @@ public sealed class DesktopApp : IAsyncDisposable
 {
     private readonly string _directory = Directory.CreateTempSubdirectory("biometric-app").FullName;
     private readonly WebApplication _server;
+    private readonly ScreenContext _screens = new();
 
     public IHost Host { get; }
     public int ListenerPort { get; } = TerminalServerTests.FreePort();
@@ -47,6 +48,8 @@ public sealed class DesktopApp : IAsyncDisposable
         // A new user's start: no database file yet. The listener port is set before the start, so
         // the terminal server takes a free port.
         Seed(SettingName.ControllerListenerPort, ListenerPort.ToString());
+        // From here on the test and the screens it opens run in the window's stead.
+        SynchronizationContext.SetSynchronizationContext(_screens);
     }
 
     /// <summary>Stores the settings of a terminal that is logged in (the server's admin), whose devices
@@ -81,10 +84,32 @@ public sealed class DesktopApp : IAsyncDisposable
 
     public async ValueTask DisposeAsync()
     {
+        // A screen's load or save still running would meet a disposed app, and its exception would end the test run.
+        await WaitFor(() => _screens.Idle);
         await Host.StopAsync();
         Host.Dispose();
         await _server.DisposeAsync();
         Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
         Directory.Delete(_directory, true);
+    }
+
+    /// <summary>Stands for the window's dispatcher, on which WPF runs the screens' async void loads and
+    /// saves: it counts those that have started under it and not ended, and runs what is posted to it on
+    /// the thread pool.</summary>
+    private sealed class ScreenContext : SynchronizationContext
+    {
+        private int _running;
+
+        public bool Idle => Volatile.Read(ref _running) == 0;
+
+        public override void OperationStarted() => Interlocked.Increment(ref _running);
+
+        public override void OperationCompleted() => Interlocked.Decrement(ref _running);
+
+        public override void Post(SendOrPostCallback callback, object? state) => ThreadPool.QueueUserWorkItem(_ =>
+        {
+            SetSynchronizationContext(this);
+            callback(state);
+        });
     }
 }

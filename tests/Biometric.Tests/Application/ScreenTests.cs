@@ -36,7 +36,7 @@ namespace Biometric.Tests.Application;
 public class ScreenTests
 {
     /// <summary>An app that is logged in and has its terminal group: the window opens on the main screens.</summary>
-    private static async Task<(DesktopApp, MainWindowViewModel)> LoggedIn(Dictionary<string, object[]>? serverData = null)
+    private static (DesktopApp, MainWindowViewModel) LoggedIn(Dictionary<string, object[]>? serverData = null)
     {
         var app = new DesktopApp(serverData);
         app.SeedLogin();
@@ -92,7 +92,7 @@ public class ScreenTests
     [Fact]
     public async Task AttendancesAreListedByTheFilterAndACloseTimeIsEdited()
     {
-        var (app, main) = await LoggedIn();
+        var (app, main) = LoggedIn();
         await using var _ = app;
         var employee = app.SeedEmployee(5, new Role { Id = 2, Name = "Cook", AccessRights = [] });
         var attendances = app.Get<IAttendanceRepository>();
@@ -120,7 +120,7 @@ public class ScreenTests
     [Fact]
     public async Task EmployeesAreListedWithTheirCardAndFaceRegistration()
     {
-        var (app, main) = await LoggedIn();
+        var (app, main) = LoggedIn();
         await using var _ = app;
         var employee = app.SeedEmployee(5, new Role { Id = 2, Name = "Cook", AccessRights = [] });
         await app.Get<IEmployeeRepository>().SaveFingerprintByEmployee(new Fingerprint { Id = 1, Number = 3, FingerprintData = "T", EmployeeExternalId = 5 });
@@ -139,7 +139,7 @@ public class ScreenTests
     [Fact]
     public async Task NotificationsAreListed()
     {
-        var (app, main) = await LoggedIn();
+        var (app, main) = LoggedIn();
         await using var _ = app;
         app.Get<INotificationRepository>().Save(new Notification { EventType = NotificationEventType.AttendanceOpened, DateTime = DateTime.Now, AdditionalMessage = "hello" });
 
@@ -149,7 +149,7 @@ public class ScreenTests
     [Fact]
     public async Task InformationListsLicencesSynchronisesAndChecksTheUpdateRules()
     {
-        var (app, main) = await LoggedIn(new() { ["employee"] = [new { id = 5, name = "Ann", card_number = "100", role = Array.Empty<int>() }] });
+        var (app, main) = LoggedIn(new() { ["employee"] = [new { id = 5, name = "Ann", card_number = "100", role = Array.Empty<int>() }] });
         await using var _ = app;
         app.Get<ILicenseRepository>().Save(new License { Id = 1, LicenseCode = LicenseModuleId.GetIDDevice, Total = 2 });
         var rules = "{\"latest\":\"1.0.0.0\",\"versions\":{}}";
@@ -176,7 +176,7 @@ public class ScreenTests
     [Fact]
     public async Task SettingsAreListedAndEditedBehindAScan()
     {
-        var (app, main) = await LoggedIn();
+        var (app, main) = LoggedIn();
         await using var _ = app;
         SeedAdmin(app);
         var settings = Assert.IsType<SettingsViewModel>(main.Screens[4]);
@@ -199,7 +199,7 @@ public class ScreenTests
     [Fact]
     public async Task ControllersAreCreatedListedStartedStoppedEditedAndDeleted()
     {
-        var (app, main) = await LoggedIn();
+        var (app, main) = LoggedIn();
         await using var _ = app;
         var list = Assert.IsType<ControllersModel>(main.Screens[2]);
         main.ShowControllerItemCreationCommand.Execute(null);
@@ -237,7 +237,7 @@ public class ScreenTests
     [Fact]
     public async Task HikvisionTerminalIsCreatedAndEditedOnItsScreens()
     {
-        var (app, main) = await LoggedIn();
+        var (app, main) = LoggedIn();
         await using var _ = app;
         int port = TerminalServerTests.FreePort(), eventPort = TerminalServerTests.FreePort();
         await using var terminal = HikvisionTerminal.Start(port, eventPort, "admin", "12345");
@@ -268,7 +268,7 @@ public class ScreenTests
         Environment.SetEnvironmentVariable(ZKFPEngX.ScanFolderSetting, sensor);
         try
         {
-            var (app, main) = await LoggedIn();
+            var (app, main) = LoggedIn();
             await using var _ = app;
             var employee = app.SeedEmployee(5, new Role { Id = 2, Name = "Cook", AccessRights = [] });
             main.ShowControllerCreationCommand.Execute(new ControllerItemCreationModel { ControllerModel = ControllerModelEnum.ZK, ControllerTitle = "Sensor" });
