@@ -161,8 +161,11 @@ public sealed class Store
 
     private void Save()
     {
-        if (_file is not null)
-            File.WriteAllText(_file, JsonSerializer.Serialize(_data, new JsonSerializerOptions { WriteIndented = true }));
+        if (_file is null)
+            return;
+        // Written beside and renamed over the file, so a reader never sees it half written.
+        File.WriteAllText(_file + ".tmp", JsonSerializer.Serialize(_data, new JsonSerializerOptions { WriteIndented = true }));
+        File.Move(_file + ".tmp", _file, overwrite: true);
     }
 
     public void SetUser(string name, string password)
