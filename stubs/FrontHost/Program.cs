@@ -12,6 +12,14 @@ namespace FrontHost
     {
         public static int Main(string[] args)
         {
+            // Mono can wait for ever at the end of Main for its own timer and pool threads that the plug-in's timers
+            // keep busy; the host ends its process instead, as the POS host does when it closes.
+            Environment.Exit(Run(args));
+            return 0;
+        }
+
+        private static int Run(string[] args)
+        {
             if (args.Length < 1)
             {
                 Console.Error.WriteLine("usage: FrontHost.exe host.json [menu button caption]");
