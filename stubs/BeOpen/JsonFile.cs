@@ -14,7 +14,13 @@ namespace BeOpen.Common.Cache
         public static void Write(string path, object value)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
-            File.WriteAllText(path, JsonConvert.SerializeObject(value));
+            // Written beside and renamed over the file, so a reader never sees it half written.
+            var temp = path + ".tmp";
+            File.WriteAllText(temp, JsonConvert.SerializeObject(value));
+            if (File.Exists(path))
+                File.Replace(temp, path, null);
+            else
+                File.Move(temp, path);
         }
     }
 }

@@ -52,7 +52,8 @@ namespace Biometric.Back.Tests
                     Assert.Equal((Cook, "Opened with Biometric"), ((string)opened["employeeId"], (string)opened["comment"]));
                     Assert.Equal("Closeed with Biometric", (string)closed["comment"]);
                     Assert.True((DateTime)closed["dateTo"] > (DateTime)closed["dateFrom"]);
-                    Assert.Empty(CachedShifts(office));
+                    // The plug-in forgets the shift after the server has closed it.
+                    Assert.Empty(Until(() => CachedShifts(office), shifts => shifts.Length == 0));
                 }
             }
         }
