@@ -104,19 +104,31 @@ namespace BackOfficeHost
             var plugin = new BiometricPlugin();
             plugin.SetAdapter(new HostAdapter());
             var group = plugin.MenuGroup;
+            Exception failed = null;
             using (var shown = new ManualResetEventSlim())
             {
                 var thread = new Thread(() =>
                 {
-                    _window = new HostWindow(group, answerDialogs);
-                    _window.FirstTabLoaded += () => shown.Set();
-                    Application.Run(_window);
+                    try
+                    {
+                        _window = new HostWindow(group, answerDialogs);
+                        _window.FirstTabLoaded += () => shown.Set();
+                        Application.Run(_window);
+                    }
+                    catch (Exception e)
+                    {
+                        // Under the test host's policy an exception would end this thread silently.
+                        failed = e;
+                        shown.Set();
+                    }
                     _closed.Set();
                 });
                 thread.SetApartmentState(ApartmentState.STA);
                 thread.Start();
                 shown.Wait();
             }
+            if (failed != null)
+                throw new InvalidOperationException("The host's window did not start: " + failed);
         }
 
         public string[] Tabs => _window.Tabs;
