@@ -45,10 +45,20 @@ public sealed class ControllerEventHandler : IControllerEventHandler
     {
         if (controllerEvent.Id == 0)
         {
-            // An event its device does not number is numbered by its time (milliseconds), so a resent one is known.
+            // An event its device does not number is numbered by its time (milliseconds) and its employee, so a
+            // resent one is known and two employees' events in one second differ.
             if (controllerEvent.SerialNumber == 0)
-                controllerEvent.SerialNumber = (int)(controllerEvent.EventTime.ToUnixTimeMilliseconds() % int.MaxValue);
-            _controllerEventRepository.Save(controllerEvent).GetAwaiter().GetResult();
+                controllerEvent.SerialNumber = (int)((controllerEvent.EventTime.ToUnixTimeMilliseconds() * 1000 + controllerEvent.EmployeeExternalId) % int.MaxValue);
+            try
+            {
+                _controllerEventRepository.Save(controllerEvent).GetAwaiter().GetResult();
+            }
+            catch (AlreadyExistsException)
+            {
+                // A resent event that the queue already holds has been received.
+                _logger.LogInformation("Event {event} was already received", controllerEvent);
+                return;
+            }
             _eventSignal.Notify();
             return;
         }
@@ -108,22 +118,28 @@ public sealed class ControllerEventHandler : IControllerEventHandler
 }
 
 /// <summary>
-/// Wakes one waiting worker; a signal given while none waits is kept for the next wait.
+/// Wakes every waiting worker, so that a wait given up (the worker's poll won) takes no signal from the current one;
+/// a signal given while none waits is kept for the next wait.
 /// </summary>
 public sealed class EventSignal : IEventSignal
 {
-    private readonly SemaphoreSlim _signal = new(0, 1);
+    private readonly object _lock = new();
+    private TaskCompletionSource _signal = new(TaskCreationOptions.RunContinuationsAsynchronously);
 
-    public Task WaitAsync(CancellationToken token) => _signal.WaitAsync(token);
+    public Task WaitAsync(CancellationToken token)
+    {
+        lock (_lock)
+        {
+            var signal = _signal.Task;
+            if (signal.IsCompleted)
+                _signal = new(TaskCreationOptions.RunContinuationsAsynchronously);
+            return signal.WaitAsync(token);
+        }
+    }
 
     public void Notify()
     {
-        try
-        {
-            _signal.Release();
-        }
-        catch (SemaphoreFullException)
-        {
-        }
+        lock (_lock)
+            _signal.TrySetResult();
     }
 }

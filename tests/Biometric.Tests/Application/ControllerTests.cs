@@ -18,6 +18,7 @@ using Biometric.Application.Requests.TerminalGroupSettings.Command.EditTerminalG
 using Biometric.Application.Interfaces;
 using Biometric.Application.Services;
 using Biometric.Application.Services.ControllerServices;
+using Biometric.Application.UI.Model;
 using Biometric.Core.Authorization;
 using Biometric.Core.Enums;
 using Biometric.Core.Interfaces.ControllerServices;
@@ -110,6 +111,13 @@ public class ControllerTests
         await Post($$"""{"id":6,"operation":"events","events":[{"event":4,"card":"C5","time":"{{DateTime.Now.AddMinutes(-3):yyyy-MM-dd HH:mm:ss}}","flag":0}]}""");
         await DesktopApp.WaitFor(() => OpenAttendance(app, 5) is not null);
 
+        // Two employees' events in one second are both taken, and the same batch resent is taken as received.
+        var time = DateTime.Now.AddMinutes(-2).ToString("yyyy-MM-dd HH:mm:ss");
+        var batch = $$"""{"id":7,"operation":"events","events":[{"event":4,"card":"C5","time":"{{time}}","flag":0},{"event":4,"card":"C6","time":"{{time}}","flag":0}]}""";
+        Assert.Equal(2, (int)(await Post(batch))[0]!["events_success"]!);
+        Assert.Equal(2, (int)(await Post(batch))[0]!["events_success"]!);
+        await DesktopApp.WaitFor(() => OpenAttendance(app, 5) is null && OpenAttendance(app, 6) is not null);
+
         var unknown = await http.PostAsync("api/ironlogic/", new StringContent("""{"sn":44374,"messages":[{"id":7,"operation":"format_disk"}]}"""));
         Assert.Equal(HttpStatusCode.BadRequest, unknown.StatusCode);
     }
@@ -127,10 +135,15 @@ public class ControllerTests
         Assert.Equal(ControllerEditActionStatusCode.WrongTitle, (await mediator.Send(Create("", "127.0.0.1"))).Status);
         Assert.Equal(ControllerEditActionStatusCode.WrongAddress, (await mediator.Send(Create("Door", "door"))).Status);
         Assert.Equal(ControllerEditActionStatusCode.InvalidLoginOrPassword, (await mediator.Send(Create("Door", "127.0.0.1", "wrong"))).Status);
-        Assert.Equal(ControllerEditActionStatusCode.Succsess, (await mediator.Send(Create("Door", "127.0.0.1"))).Status);
+        // Created on its screen: the terminal is to be sent the app's address.
+        var form = ActivatorUtilities.CreateInstance<HikvisionControllerCreationModel>(app.Host.Services);
+        (form.ControllerTitle, form.ControllerAddress, form.WebPort, form.Password) = ("Door", "127.0.0.1", port, "12345");
+        await form.CreateController();
+        Assert.True(form.IsSuccessful);
         Assert.Equal(ControllerEditActionStatusCode.ControllerAlredyExist, (await mediator.Send(Create("Door", "127.0.0.1"))).Status);
         var controller = Assert.Single(app.Get<IControllerRepository>().GetAllControllers());
         Assert.Contains($"SN{port:D8}", controller.Settings);
+        Assert.Contains("\"IsSendAddressEnabled\":true", controller.Settings);
         var edit = new EditHikvisionControllerCommand { ControllerInternalId = controller.InternalId, Title = "Entrance", Address = "127.0.0.1", WebPort = port, ApiPort = 8000, Login = "admin", Password = "12345", IsSendAddressEnabled = true };
         Assert.Equal(ControllerEditActionStatusCode.Succsess, (await mediator.Send(edit)).Status);
         Assert.Equal("Entrance", Assert.Single(await app.Get<IClient>().GetControllersAsync()).Title);
@@ -219,6 +232,16 @@ public class ControllerTests
         {
             Environment.SetEnvironmentVariable(ZKFPEngX.ScanFolderSetting, null);
         }
+    }
+
+    [Fact]
+    public async Task TheQueueSignalWakesTheWorkersWaitAfterAnEarlierWaitWasGivenUp()
+    {
+        var signal = new EventSignal();
+        _ = signal.WaitAsync(CancellationToken.None); // the worker's poll won over this wait
+        var current = signal.WaitAsync(CancellationToken.None);
+        signal.Notify();
+        Assert.Same(current, await Task.WhenAny(current, Task.Delay(TimeSpan.FromSeconds(5))));
     }
 
     [Fact]

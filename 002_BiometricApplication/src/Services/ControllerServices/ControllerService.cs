@@ -143,10 +143,15 @@ internal sealed class ControllerService : IControllerService
         }
     }
 
+    /// <summary>
+    /// Each started controller is then synchronised, as the start command does: a ZK sensor begins to capture
+    /// in its synchronisation.
+    /// </summary>
     public async Task StartEnabledControllersAsync()
     {
         foreach (var controller in _controllerRepository.GetEnabledCoontrollers())
-            await StartControllerAsync(controller);
+            if (await StartControllerAsync(controller))
+                await SynchronizeControllerAsync(controller);
     }
 
     public async Task StopActiveControllersAsync()

@@ -44,6 +44,7 @@ namespace Biometric.Application.Requests.Controllers.Command.CreateHikvisionCont
         public int InependentSwipeInterval { get; set; }
 
         // === Отправка изображений ===
-        public bool IsSendAddressEnabled { get; set; }
+        // Unset, the terminal is sent the notification host, as the client and the edit screen take it.
+        public bool IsSendAddressEnabled { get; set; } = true;
     }
 }
