@@ -71,6 +71,7 @@ namespace Biometric.Application
             services.AddTransient<AttendanceOperationService>();
             services.AddTransient<IAttendanceOperationService>(p => p.GetRequiredService<AttendanceOperationService>());
             services.AddTransient<IAttendanceDurationLimitProcessor, AttendanceDurationLimitProcessor>();
+            services.AddTransient<IAttendanceUpdateService, AttendanceUpdateService>();
 
             services.AddSingleton<EnsureTerminalRegistred>();
             services.AddSingleton<IStartupService>(p => p.GetRequiredService<EnsureTerminalRegistred>());

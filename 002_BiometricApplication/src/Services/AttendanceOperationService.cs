@@ -1,3 +1,4 @@
+using Biometric.Application.Interfaces;
 using Biometric.Core.Enums;
 using Biometric.Core.Interfaces;
 using Biometric.Core.Interfaces.Repositories;
@@ -9,7 +10,8 @@ using Microsoft.Extensions.Logging;
 namespace Biometric.Application.Services
 {
     /// <summary>
-    /// Opens attendances and closes them as the close decision service decides.
+    /// Opens attendances and closes them as the close decision service decides; each one stored is
+    /// pushed to the Biometric server.
     /// </summary>
     public class AttendanceOperationService : IAttendanceOperationService
     {
@@ -17,14 +19,16 @@ namespace Biometric.Application.Services
         private readonly IAttendanceRepository _attendanceRepository;
         private readonly IEmployeeRepository _employeeRepository;
         private readonly IAttendanceCloseDecisionService _decisionService;
+        private readonly IAttendanceUpdateService _attendanceUpdateService;
 
         public AttendanceOperationService(ILogger<AttendanceOperationService> logger, IAttendanceRepository attendanceRepository,
-            IEmployeeRepository employeeRepository, IAttendanceCloseDecisionService decisionService)
+            IEmployeeRepository employeeRepository, IAttendanceCloseDecisionService decisionService, IAttendanceUpdateService attendanceUpdateService)
         {
             _logger = logger;
             _attendanceRepository = attendanceRepository;
             _employeeRepository = employeeRepository;
             _decisionService = decisionService;
+            _attendanceUpdateService = attendanceUpdateService;
         }
 
         public Attendance? OpenAttendance(OpenAttendanceRequest request)
@@ -61,6 +65,7 @@ namespace Biometric.Application.Services
             attendance.IsPushedToAcs = false;
             _attendanceRepository.UpdateAttendance(attendance);
             _logger.LogInformation("Attendance {attendance} closed: {reason}", attendance, attendance.CloseReason);
+            Push(attendance);
             return attendance;
         }
 
@@ -77,7 +82,15 @@ namespace Biometric.Application.Services
             };
             _attendanceRepository.SaveAttendance(attendance);
             _logger.LogInformation("Attendance {attendance} opened", attendance);
+            Push(attendance);
             return attendance;
         }
+
+        /// <summary>
+        /// Waits for the push, so that a close that follows patches the record its open posted. It runs
+        /// off the caller's context: the callers may be on the window's dispatcher, which the wait blocks.
+        /// </summary>
+        private void Push(Attendance attendance)
+            => Task.Run(() => _attendanceUpdateService.PostOrPatchAttendanceAsync(attendance)).GetAwaiter().GetResult();
     }
 }

@@ -1,5 +1,6 @@
 using Biometric.ApiClient;
 using Biometric.Application.Core.Mapping;
+using Biometric.Application.Interfaces;
 using Biometric.Core;
 using Biometric.Core.Interfaces;
 using Biometric.Core.Interfaces.Repositories;
@@ -10,8 +11,8 @@ using Microsoft.Extensions.Logging;
 namespace Biometric.Application.Services
 {
     /// <summary>
-    /// Downloads the organisation's data from the Biometric server into the local store, then announces
-    /// that the synchronization has completed.
+    /// Pushes the attendances not yet pushed, downloads the organisation's data from the Biometric server
+    /// into the local store, then announces that the synchronization has completed.
     /// </summary>
     public class DataUpdaterService
     {
@@ -27,11 +28,13 @@ namespace Biometric.Application.Services
         private readonly IOrganizationRepository _organizationRepository;
         private readonly ITerminalGroupSettingsRepository _terminalGroupSettingsRepository;
         private readonly IPublisher _publisher;
+        private readonly IAttendanceUpdateService _attendanceUpdateService;
 
         public DataUpdaterService(ILogger<DataUpdaterService> logger, IClient client, Mapper mapper, ISettingsProvider settingsProvider,
             IAccessRightRepository accessRightRepository, IRoleRepository roleRepository, IEmployeeRepository employeeRepository,
             IControllerRepository controllerRepository, IAttendanceRepository attendanceRepository,
-            IOrganizationRepository organizationRepository, ITerminalGroupSettingsRepository terminalGroupSettingsRepository, IPublisher publisher)
+            IOrganizationRepository organizationRepository, ITerminalGroupSettingsRepository terminalGroupSettingsRepository, IPublisher publisher,
+            IAttendanceUpdateService attendanceUpdateService)
         {
             _logger = logger;
             _client = client;
@@ -45,6 +48,7 @@ namespace Biometric.Application.Services
             _organizationRepository = organizationRepository;
             _terminalGroupSettingsRepository = terminalGroupSettingsRepository;
             _publisher = publisher;
+            _attendanceUpdateService = attendanceUpdateService;
         }
 
         /// <summary>
@@ -54,6 +58,10 @@ namespace Biometric.Application.Services
         public async Task UpdateData(bool includeDeleted)
         {
             _logger.LogInformation("Data update started");
+
+            // The download leaves a stored attendance not yet pushed untouched, so these go first.
+            foreach (var attendance in _attendanceRepository.GetAllAttendances().Where(a => !a.IsPushedToAcs))
+                await _attendanceUpdateService.PostOrPatchAttendanceAsync(attendance);
 
             var accessRights = _mapper.Map(await _client.GetAccessRightsAsync());
             accessRights.ForEach(_accessRightRepository.Save);

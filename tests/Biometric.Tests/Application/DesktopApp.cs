@@ -20,7 +20,9 @@ namespace Biometric.Tests.Application;
 public sealed class DesktopApp : IAsyncDisposable
 {
     private readonly string _directory = Directory.CreateTempSubdirectory("biometric-app").FullName;
-    private readonly WebApplication _server;
+    private readonly int _serverPort = TerminalServerTests.FreePort();
+    private readonly string _dataFile;
+    private WebApplication? _server;
     private readonly ScreenContext _screens = new();
 
     public IHost Host { get; }
@@ -29,17 +31,16 @@ public sealed class DesktopApp : IAsyncDisposable
 
     public DesktopApp(Dictionary<string, object[]>? serverData = null)
     {
-        var serverPort = TerminalServerTests.FreePort();
-        var dataFile = Path.Combine(_directory, "server.json");
-        File.WriteAllText(dataFile, JsonSerializer.Serialize(serverData ?? []));
-        _server = BiometricServer.Start(serverPort, dataFile, "admin:secret");
+        _dataFile = Path.Combine(_directory, "server.json");
+        File.WriteAllText(_dataFile, JsonSerializer.Serialize(serverData ?? []));
+        StartServer();
 
         var builder = Microsoft.Extensions.Hosting.Host.CreateApplicationBuilder(new HostApplicationBuilderSettings { ContentRootPath = _directory });
         builder.Logging.SetMinimumLevel(LogLevel.Warning);
         builder.Configuration.AddInMemoryCollection(new Dictionary<string, string?>
         {
             ["ConnectionString"] = Path.Combine(_directory, "app.db"),
-            ["ServerAddress"] = $"http://127.0.0.1:{serverPort}/",
+            ["ServerAddress"] = $"http://127.0.0.1:{_serverPort}/",
             ["UpdateRepository"] = $"http://127.0.0.1:{UpdatePort}/",
         });
         builder.Services.AddApplication();
@@ -61,6 +62,18 @@ public sealed class DesktopApp : IAsyncDisposable
         Seed(SettingName.IsSuccessfulInitialLogin, "True");
         Seed(SettingName.ControllerListenerIp, "127.0.0.1");
     }
+
+    /// <summary>Takes the server stand-in down, as when the server cannot be reached. A new run of it
+    /// (StartServer, on the same port and data) knows no token of the last, so take it down before the app's
+    /// client first logs in.</summary>
+    public async Task StopServer()
+    {
+        await _server!.StopAsync();
+        await _server.DisposeAsync();
+        _server = null;
+    }
+
+    public void StartServer() => _server = BiometricServer.Start(_serverPort, _dataFile, "admin:secret");
 
     public T Get<T>() where T : notnull => Host.Services.GetRequiredService<T>();
 
@@ -88,7 +101,8 @@ public sealed class DesktopApp : IAsyncDisposable
         await WaitFor(() => _screens.Idle);
         await Host.StopAsync();
         Host.Dispose();
-        await _server.DisposeAsync();
+        if (_server is not null)
+            await _server.DisposeAsync();
         Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
         Directory.Delete(_directory, true);
     }

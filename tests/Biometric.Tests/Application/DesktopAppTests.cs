@@ -1,11 +1,14 @@
 using System.Net;
 using System.Net.Http.Json;
+using System.Text;
 using Biometric.ApiClient;
 using Biometric.Application.Requests.Attendances.Command.EditAttendanceCloseTime;
 using Biometric.Application.Requests.Attendances.Request.GetAttendance;
 using Biometric.Application.Requests.Attendances.Request.GetAttendanceList;
 using Biometric.Application.Requests.Login.Command.Login;
 using Biometric.Application.Requests.TerminalGroupSettings.Request.GetTerminalGroupSettings;
+using Biometric.Application.Services;
+using Biometric.Application.Services.ControllerServices;
 using Biometric.Core.Enums;
 using Biometric.Core.Interfaces;
 using Biometric.Core.Interfaces.Repositories;
@@ -130,6 +133,52 @@ public class DesktopAppTests
         Assert.Equal((opened.AddMinutes(30), AttendanceCloseReason.MobileEvent), (closed.CloseTime!.Value, closed.CloseReason));
 
         Assert.Equal(HttpStatusCode.BadRequest, (await http.PostAsJsonAsync("api/mobile/processevent", Event(Guid.NewGuid(), null))).StatusCode);
+    }
+
+    [Fact]
+    public async Task DeviceEventsPushTheirAttendanceAndOneMadeWhileTheServerWasDownGoesWithTheNextSynchronisation()
+    {
+        await using var app = new DesktopApp(new()
+        {
+            ["role"] = [new { id = 2, name = "Cook", access_modes = Array.Empty<int>() }],
+            ["employee"] = [new { id = 5, name = "Ann", card_number = "C5", base_role = 2, role = new[] { 2 } }],
+        });
+        app.SeedLogin();
+        app.SeedEmployee(5, new Role { Id = 2, Name = "Cook", AccessRights = [] });
+        await app.StopServer();
+        await app.Host.StartAsync();
+        var controller = new Controller { ExternalId = 7, Title = "Gate", ControllerModel = ControllerModelEnum.IronLogic, Settings = """{"Ip":"127.0.0.5"}""" };
+        controller.InternalId = app.Get<IControllerRepository>().Save(controller);
+        await app.Get<ControllerService>().Activate(controller);
+        using var http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{app.ListenerPort}/") };
+        Task Post(string message) => http.PostAsync("api/ironlogic/", new StringContent($$"""{"sn":1,"messages":[{{message}}]}""", Encoding.UTF8, "application/json"));
+        await Post("""{"id":1,"operation":"power_on","controller_ip":"127.0.0.5"}""");
+        var minutes = 10;
+        // A read of the card opens the employee's attendance or closes the open one; the queue's worker has then handled it.
+        async Task Read()
+        {
+            await Post($$"""{"id":2,"operation":"events","events":[{"event":4,"card":"C5","time":"{{DateTime.Now.AddMinutes(-minutes--):yyyy-MM-dd HH:mm:ss}}","flag":0}]}""");
+            await DesktopApp.WaitFor(() => !app.Get<IControllerEventRepository>().GetPendingEventsForController(controller.InternalId).Result.Any());
+        }
+        var attendances = app.Get<IAttendanceRepository>();
+        Attendance Last() => attendances.GetAttendancesByEmployeeId(5).MaxBy(a => a.InternalId)!;
+        async Task<List<int>> Server() => await app.Get<IClient>().GetAttendancesPartialAsync(false).Select(a => a.Id).ToListAsync();
+
+        await Read();
+        Assert.Equal((0, false), (Last().Id, Last().IsPushedToAcs));
+        app.StartServer();
+        await app.Get<DataUpdaterService>().UpdateData(true);
+        var posted = Assert.Single(attendances.GetAttendancesByEmployeeId(5));
+        Assert.True(posted.IsPushedToAcs);
+        Assert.Equal([posted.Id], await Server());
+
+        await Read();
+        var closed = (await app.Get<IClient>().GetAttendancesPartialAsync(false).SingleAsync()).Closed;
+        Assert.Equal((posted.Id, Last().CloseTime, true), (Last().Id, closed, Last().IsPushedToAcs));
+
+        await Read();
+        Assert.Equal((null, true), (Last().CloseTime, Last().IsPushedToAcs));
+        Assert.Equal([posted.Id, Last().Id], await Server());
     }
 
     [Fact]

@@ -1,3 +1,4 @@
+using Biometric.Application.Interfaces;
 using Biometric.Core.Interfaces;
 using Biometric.Core.Interfaces.EventProcessors;
 using Biometric.Core.Interfaces.Repositories;
@@ -19,6 +20,7 @@ namespace Biometric.Application.UI.Model.Attendances
         private readonly IAttendanceRepository _attendanceRepository;
         private readonly IInternalAuthService _authService;
         private readonly ISettingsProvider _settingsProvider;
+        private readonly IAttendanceUpdateService _attendanceUpdateService;
 
         public Attendance Attendance { get; private set; }
         public string EmployeeName => Attendance.Employee.Name;
@@ -32,12 +34,14 @@ namespace Biometric.Application.UI.Model.Attendances
             ILogger<AttendanceItemEditModel> logger,
             IAttendanceRepository attendanceRepository,
             IInternalAuthService authService,
-            ISettingsProvider settingsProvider)
+            ISettingsProvider settingsProvider,
+            IAttendanceUpdateService attendanceUpdateService)
         {
             _logger = logger;
             _attendanceRepository = attendanceRepository;
             _authService = authService;
             _settingsProvider = settingsProvider;
+            _attendanceUpdateService = attendanceUpdateService;
         }
 
         /// <summary>
@@ -76,6 +80,8 @@ namespace Biometric.Application.UI.Model.Attendances
             _attendanceRepository.UpdateAttendance(Attendance);
 
             _logger.LogInformation($"Attendance {Attendance} was changed manually");
+            // Run off the window's dispatcher, which this wait blocks.
+            Task.Run(() => _attendanceUpdateService.PostOrPatchAttendanceAsync(Attendance)).GetAwaiter().GetResult();
         }
     }
 }
