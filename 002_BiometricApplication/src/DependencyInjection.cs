@@ -93,6 +93,7 @@ namespace Biometric.Application
             services.AddSingleton<IBackgroundService, ControllerEventQueueProcessingWorker>();
             services.AddSingleton<IBackgroundService, ControllerRestartService>();
             services.AddSingleton<IBackgroundService, ControllerSynchronizationService>();
+            services.AddSingleton<IBackgroundService, DataSynchronizationService>();
             services.AddHostedService<ApplicationStartup>();
             return services;
         }

@@ -300,7 +300,8 @@ public sealed class Mapper
             Employee = attendanceModel.Employee.ExternalId,
             Role = attendanceModel.Role?.Id,
             Opened = attendanceModel.OpenTime,
-            Closed = attendanceModel.CloseTime
+            Closed = attendanceModel.CloseTime,
+            Pmid = attendanceModel.Pmid
         };
     }
 
