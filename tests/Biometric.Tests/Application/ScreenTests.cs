@@ -21,6 +21,8 @@ using Biometric.Tests.WebApi;
 using Biometric.UI.Common;
 using MediatR;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using System.IO.Compression;
 using SixLabors.ImageSharp;
 using SixLabors.ImageSharp.PixelFormats;
 using ZKFPEngXControl;
@@ -147,30 +149,56 @@ public class ScreenTests
     }
 
     [Fact]
-    public async Task InformationListsLicencesSynchronisesAndChecksTheUpdateRules()
+    public async Task InformationListsLicencesSynchronisesChecksTheUpdateRulesAndDownloadsTheUpdate()
     {
-        var (app, main) = LoggedIn(new() { ["employee"] = [new { id = 5, name = "Ann", card_number = "100", role = Array.Empty<int>() }] });
-        await using var _ = app;
-        app.Get<ILicenseRepository>().Save(new License { Id = 1, LicenseCode = LicenseModuleId.GetIDDevice, Total = 2 });
-        var rules = "{\"latest\":\"1.0.0.0\",\"versions\":{}}";
-        var repository = WebApplication.Create();
-        repository.Urls.Add($"http://127.0.0.1:{app.UpdatePort}");
-        repository.MapGet("rules.json", () => rules);
-        await repository.StartAsync();
-        await using var __ = repository;
-        var information = Assert.IsType<InformationModel>(main.Screens[5]);
+        // The updates folder lies in the user's application data, here a folder of this test's own.
+        var xdgConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+        var config = Directory.CreateTempSubdirectory("biometric-config").FullName;
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+        var updates = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Biometric", "updates");
+        try
+        {
+            var (app, main) = LoggedIn(new() { ["employee"] = [new { id = 5, name = "Ann", card_number = "100", role = Array.Empty<int>() }] });
+            await using var _ = app;
+            app.Get<ILicenseRepository>().Save(new License { Id = 1, LicenseCode = LicenseModuleId.GetIDDevice, Total = 2 });
+            var rules = "{\"latest\":\"1.0.0.0\",\"versions\":{}}";
+            // The package of the latest build holds this build's assembly: it is unpacked, and not installed over the same version.
+            using var package = new MemoryStream();
+            using (var zip = new ZipArchive(package, ZipArchiveMode.Create, true))
+            {
+                zip.CreateEntryFromFile(typeof(InformationModel).Assembly.Location, "Biometric.Application.dll");
+                using var updater = new StreamWriter(zip.CreateEntry("Biometric.Updater.exe").Open());
+                updater.Write("updater");
+            }
+            var repository = WebApplication.Create();
+            repository.Urls.Add($"http://127.0.0.1:{app.UpdatePort}");
+            repository.MapGet("rules.json", () => rules);
+            repository.MapGet("Biometric.Application-1.0.1.0.zip", () => Results.Bytes(package.ToArray(), "application/zip"));
+            await repository.StartAsync();
+            await using var __ = repository;
+            var information = Assert.IsType<InformationModel>(main.Screens[5]);
 
-        Assert.Equal((LicenseModuleId.GetIDDevice, 2), (Assert.Single(information.Licenses).LicenseCode, information.Licenses.Single().Total));
-        Assert.Equal(DateTime.MinValue, information.LastSynchronizationDateTime);
-        await ((AsyncRelayCommand<object>)information.SynchronizeCommand).ExecuteAsync(null!);
-        Assert.NotEqual(DateTime.MinValue, information.LastSynchronizationDateTime);
-        Assert.Equal("Ann", app.Get<IEmployeeRepository>().GetEmployeeByExternalId(5).Name);
+            Assert.Equal((LicenseModuleId.GetIDDevice, 2), (Assert.Single(information.Licenses).LicenseCode, information.Licenses.Single().Total));
+            Assert.Equal(DateTime.MinValue, information.LastSynchronizationDateTime);
+            await ((AsyncRelayCommand<object>)information.SynchronizeCommand).ExecuteAsync(null!);
+            Assert.NotEqual(DateTime.MinValue, information.LastSynchronizationDateTime);
+            Assert.Equal("Ann", app.Get<IEmployeeRepository>().GetEmployeeByExternalId(5).Name);
 
-        await information.CheckForUpdates();
-        Assert.False(information.IsUpdateAvaible);
-        rules = "{\"latest\":\"1.0.1.0\",\"versions\":{\"1.0.0.0\":\"required\"}}";
-        await information.CheckForUpdates();
-        Assert.True(information.IsUpdateAvaible);
+            await information.CheckForUpdates();
+            Assert.False(information.IsUpdateAvaible);
+            rules = "{\"latest\":\"1.0.1.0\",\"versions\":{\"1.0.0.0\":\"required\"}}";
+            await information.CheckForUpdates();
+            Assert.True(information.IsUpdateAvaible);
+            // The second press, on a new install: the app's version is recorded, the package downloaded and unpacked.
+            await information.CheckForUpdates();
+            Assert.Equal("1.0.0.0", app.Get<ISettingsProvider>().ApplicationVersion);
+            Assert.Equal(["Biometric.Application.dll", "Biometric.Updater.exe"], Directory.GetFiles(updates).Select(Path.GetFileName).Order());
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", xdgConfig);
+            Directory.Delete(config, true);
+        }
     }
 
     [Fact]
@@ -187,13 +215,21 @@ public class ScreenTests
         Assert.DoesNotContain(list, s => s.Name is nameof(SettingName.Login) or nameof(SettingName.Password));
         Assert.Equal((app.ListenerPort, true), (settings.ListenerPort, settings.IsNotificationsOn));
 
+        // The window shows the prompt while the edit waits for a scan; the scan's answer closes it.
         var auth = app.Get<IInternalAuthService>();
         settings.NotificationsTimeout = 9;
+        await DesktopApp.WaitFor(() => main.IsAccessRequested);
         await Scan(auth, 6);
+        Assert.False(main.IsAccessRequested);
         settings.NotificationsTimeout = 9;
         await Scan(auth, 5);
         await DesktopApp.WaitFor(() => settings.NotificationsTimeout == 9);
         Assert.Equal(9, app.Get<ISettingsProvider>().NotificationsTimeout);
+        // Its Back cancels the edit: the next scan is an attendance again.
+        settings.NotificationsTimeout = 7;
+        await DesktopApp.WaitFor(() => main.IsAccessRequested);
+        main.CancelAccessRequestCommand.Execute(null);
+        Assert.Equal((false, false), (main.IsAccessRequested, auth.IsAccessReqested));
     }
 
     [Fact]

@@ -28,7 +28,7 @@ public sealed class SettingsProvider : ISettingsProvider
 
     public Action<SettingName> SettingUpdatedNotification { get; set; } = _ => { };
 
-    public string ApplicationVersion { get => Get(SettingName.ApplicationVersion, ""); set => Set(SettingName.ApplicationVersion, value); }
+    public string ApplicationVersion { get => Get(SettingName.ApplicationVersion, "0.0.0.0"); set => Set(SettingName.ApplicationVersion, value); }
     public bool AutoCloseAttendance { get => Get(SettingName.AutoCloseAttendance, false); set => Set(SettingName.AutoCloseAttendance, value); }
     public string ControllerListenerIp { get => Get(SettingName.ControllerListenerIp, (string?)null) ?? DefaultAddress(); set => Set(SettingName.ControllerListenerIp, value); }
     public int ControllerListenerPort { get => Get(SettingName.ControllerListenerPort, 8000); set => Set(SettingName.ControllerListenerPort, value); }

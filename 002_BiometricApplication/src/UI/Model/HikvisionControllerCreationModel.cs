@@ -11,11 +11,12 @@ using System.Windows.Input;
 
 namespace Biometric.Application.UI.Model
 {
-    public sealed class HikvisionControllerCreationModel
+    public sealed class HikvisionControllerCreationModel : PropertyChangedNotificator
     {
         private readonly ILogger<HikvisionControllerCreationModel> _logger;
         private readonly IMediator _mediator;
         private readonly ILocalizationProvider _localizationProvider;
+        private string? _message;
 
         public string ControllerTitle { get; set; }
         public string ControllerAddress { get; set; }
@@ -28,7 +29,15 @@ namespace Biometric.Application.UI.Model
         /// </summary>
         public IEnumerable<WorkingMode> WorkingModes => ((WorkingMode[])Enum.GetValues(typeof(WorkingMode))).Where(wm => wm != WorkingMode.MultiControl);
         public WorkingMode SelectedWorkingMode { get; set; }
-        public string? Message { get; set; }
+        public string? Message
+        {
+            get => _message;
+            set
+            {
+                _message = value;
+                OnPropertyChanged(nameof(Message));
+            }
+        }
         public bool? IsSuccessful { get; set; }
         public ICommand CreateCommand => new AsyncRelayCommand<object>(_ => CreateController());
 

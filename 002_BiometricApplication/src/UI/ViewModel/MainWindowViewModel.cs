@@ -8,6 +8,7 @@ using Biometric.Application.UI.Model.Information;
 using Biometric.Application.UI.ViewModel.Login;
 using Biometric.Core.Enums;
 using Biometric.Core.Interfaces;
+using Biometric.Core.Interfaces.EventProcessors;
 using Biometric.Core.Models;
 using Biometric.UI.Common;
 using Biometric.UI.Common.ViewModel;
@@ -27,6 +28,7 @@ namespace Biometric.Application.UI.ViewModel
         private ApplicationState _state;
         private object? _currentView;
         private IReadOnlyList<object> _screens = [];
+        private bool _isAccessRequested;
 
         public MainWindowModel Model { get; }
 
@@ -70,6 +72,20 @@ namespace Biometric.Application.UI.ViewModel
             }
         }
 
+        /// <summary>
+        /// True while an operation waits for the scan of an employee allowed to do it: the window shows
+        /// the prompt over the screens until the scan answers or the prompt's Back cancels the request.
+        /// </summary>
+        public bool IsAccessRequested
+        {
+            get => _isAccessRequested;
+            private set
+            {
+                _isAccessRequested = value;
+                OnPropertyChanged(nameof(IsAccessRequested));
+            }
+        }
+
         public ICommand ShowIconViewCommand { get; }
         public ICommand OpenCommand { get; }
         public ICommand BackCommand { get; }
@@ -80,8 +96,9 @@ namespace Biometric.Application.UI.ViewModel
         public ICommand ShowControllerItemCreationCommand { get; }
         public ICommand ShowControllerCreationCommand { get; }
         public ICommand EditControllerCommand { get; }
+        public ICommand CancelAccessRequestCommand { get; }
 
-        public MainWindowViewModel(IServiceProvider services, ISettingsProvider settingsProvider, MainWindowModel model)
+        public MainWindowViewModel(IServiceProvider services, ISettingsProvider settingsProvider, MainWindowModel model, IInternalAuthService authService)
         {
             ServiceProvider.Current = services;
             _services = services;
@@ -112,6 +129,13 @@ namespace Biometric.Application.UI.ViewModel
             ShowControllerItemCreationCommand = new RelayCommand(_ => CurrentView = new ControllerItemCreationModel());
             ShowControllerCreationCommand = new RelayCommand(choice => CurrentView = CreateControllerScreen((ControllerItemCreationModel)choice));
             EditControllerCommand = new RelayCommand(controller => CurrentView = EditControllerScreen(ControllerView.From((Controller)controller)));
+            CancelAccessRequestCommand = new RelayCommand(_ =>
+            {
+                authService.CancelAllAccessRequests();
+                IsAccessRequested = false;
+            });
+            authService.AccessRequsted += _ => IsAccessRequested = true;
+            authService.AccessEvent += _ => IsAccessRequested = false;
             _settingsProvider.SettingUpdatedNotification += OnSettingUpdated;
             Open();
         }

@@ -119,16 +119,23 @@ public sealed class ApplicationUpdater : IApplicationUpdater
             });
 
             _logger.LogInformation("Shutdown the application to update it...");
-            await System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
-            {
-                System.Windows.Application.Current.Shutdown();
-            }));
+            await ShutdownApplication();
         }
         catch (Exception e)
         {
             _logger.LogError($"Error occured while trying to install update. Error details: {e}");
             throw;
         }
+    }
+
+    // Apart from the install, so that WPF's assembly loads only when the app shuts down: the unpacking and
+    // the version check run where there is no WPF (the tests on Linux).
+    private static async Task ShutdownApplication()
+    {
+        await System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+        {
+            System.Windows.Application.Current.Shutdown();
+        }));
     }
 
     private async Task DownloadUpdateIfRequired(UpdateRules rules, bool isManualUpdate)
