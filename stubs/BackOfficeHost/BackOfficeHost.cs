@@ -79,11 +79,15 @@ namespace BackOfficeHost
         /// <summary>Waits until the user closes the window.</summary>
         public void WaitClosed() => _session.WaitClosed();
 
+        /// <summary>Closes the window (each opened tab is told) and leaves the plug-in loaded, as the back office
+        /// does before it ends its process.</summary>
+        public void Close() => _session.Close();
+
         public void Dispose()
         {
             try
             {
-                _session.Close();
+                Close();
             }
             finally
             {

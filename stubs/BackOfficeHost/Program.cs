@@ -4,7 +4,7 @@
 // shows and the dialogs it closed, and closes the window. Steps play the user in the order given, then the
 // host closes: open:TAB prints what the tab shows; click:TAB:BUTTON fills the tab's fields given after it
 // (NAME=TEXT) and clicks the button (by name or caption); answer:FORM:BUTTON fills such a dialog with the
-// fields after it and clicks its button whenever one opens; wait:SECONDS lets the plug-in work.
+// fields after it and clicks its button whenever one opens; wait:SECONDS lets the plug-in work. Closed, it ends its process.
 using System;
 using System.Linq;
 
@@ -14,6 +14,15 @@ namespace BackOfficeHost
     {
         [STAThread]
         public static int Main(string[] args)
+        {
+            // The back office ends its process when it closes and never unloads the plug-in, whose services (timers,
+            // the SDK's alarm thread, the UI dispatcher) run until then; under Mono the unload of the plug-in's domain
+            // could wait for ever after the face scanner's steps. The host ends its process instead.
+            Environment.Exit(Run(args));
+            return 0;
+        }
+
+        private static int Run(string[] args)
         {
             if (args.Length < 2)
             {
@@ -32,7 +41,7 @@ namespace BackOfficeHost
                 Console.Error.WriteLine($"[host] the plug-in did not start: {e}");
                 return 1;
             }
-            using (host)
+            try
             {
                 Console.WriteLine("[host] tabs: " + string.Join(" | ", host.Tabs));
                 for (var i = 0; i < steps.Count; i++)
@@ -64,6 +73,10 @@ namespace BackOfficeHost
                 foreach (var dialog in host.Dialogs)
                     Console.WriteLine($"[host] dialog closed: {dialog}");
                 Console.WriteLine("[host] closing");
+            }
+            finally
+            {
+                host.Close();
             }
             return 0;
         }

@@ -1,8 +1,9 @@
 // Stand-in for a Hikvision face terminal, a device that cannot be had here. It speaks ISAPI over HTTP with
 // digest authentication as Biometric.DeviceClient's HikvisionClient calls it: device info, time, the access
 // settings, users, cards and faces, which it stores and serves back, the HTTP hosts to notify and its event log.
-// On its second port, without authentication, POST /event?card=<number>[&key=<1..6>] makes it read that card
-// (the key pressed before sets the attendance status) and POST the access event to the hosts configured on it.
+// On its second port, without authentication, POST /event?card=<number>[&key=<1..6>] makes it read that card,
+// POST /event?employee=<employee number>[&key=<1..6>] makes it recognise the face of that user (the key pressed
+// before sets the attendance status), and it POSTs the access event to the hosts configured on it.
 // Start: dotnet run --project stubs/HikvisionTerminal -- <port> <event-port> <user>:<password>
 using System.Net.Sockets;
 using System.Security.Cryptography;
@@ -56,12 +57,20 @@ public static class HikvisionTerminal
             if (onEventPort != (ctx.Request.Path == "/event"))
                 ctx.Response.StatusCode = 404;
             else if (onEventPort || digest.Accepts(ctx.Request))
+            {
+                // The terminal takes a body whatever content type it comes with (curl -d sends a form's): its
+                // JSON routes read it as JSON.
+                if (ctx.Request.ContentType?.StartsWith("multipart/") != true)
+                    ctx.Request.ContentType = "application/json";
                 await next();
+            }
             else
                 await digest.Challenge(ctx.Response);
         });
+        // Routes are matched after that, so that they see the content type set there.
+        app.UseRouting();
 
-        app.MapPost("event", (string card, int? key) => device.Swipe(card, key));
+        app.MapPost("event", (string? card, string? employee, int? key) => device.Swipe(card, employee, key));
         app.MapGet("ISAPI/Security/userCheck", () => Xml(new XElement(Isapi + "userCheck",
             new XElement(Isapi + "statusValue", 200), new XElement(Isapi + "statusString", "OK"))));
         app.MapGet("ISAPI/System/deviceInfo", () => Xml(device.Info()));
@@ -444,23 +453,27 @@ public sealed class HikvisionDevice(string serialNumber, int port)
     }
 
     /// <summary>A card read at the terminal: a known card (major 5, minor 1: card authenticated) names its user,
-    /// an unknown one gives minor 9 (no such card). The attendance status is that of the key given, as set in
-    /// its key settings. The event is logged and POSTed (multipart, as the terminal does) to each host URL once.</summary>
-    public async Task<IResult> Swipe(string card, int? key)
+    /// an unknown one gives minor 9 (no such card). Without a card, the face of the user with that employee number
+    /// is recognised when the terminal holds the user and a face of it (minor 75: face authenticated, else 76),
+    /// the event carrying no card. The attendance status is that of the key given, as set in its key settings.
+    /// The event is logged and POSTed (multipart, as the terminal does) to each host URL once.</summary>
+    public async Task<IResult> Swipe(string? card, string? employee, int? key)
     {
         JsonObject accessEvent;
         List<string> urls;
         lock (_lock)
         {
-            var user = _cards.TryGetValue(card, out var held) ? User(held.EmployeeNo) : null;
+            var user = card is not null ? (_cards.TryGetValue(card, out var held) ? User(held.EmployeeNo) : null)
+                : _faces.Keys.Any(f => f.Id == employee) ? User(employee) : null;
+            var (minor, mode) = card is not null ? (user is null ? 9 : 1, "card") : (user is null ? 76 : 75, "face");
             var attendance = key is { } k && _settings.TryGetValue($"/ISAPI/AccessControl/keyCfg/{k}/attendance", out var s) ? s["Attendance"] : null;
             var time = new DateTimeOffset(DateTime.SpecifyKind(Now, DateTimeKind.Unspecified), Offset).ToString("yyyy-MM-ddTHH:mm:sszzz");
             var serial = _events.Count + 1;
             _events.Add(new JsonObject
             {
-                ["major"] = 5, ["minor"] = user is null ? 9 : 1, ["time"] = time, ["cardNo"] = card, ["cardType"] = 1,
+                ["major"] = 5, ["minor"] = minor, ["time"] = time, ["cardNo"] = card, ["cardType"] = 1,
                 ["name"] = (string?)user?["name"], ["cardReaderNo"] = 1, ["doorNo"] = 1, ["employeeNoString"] = (string?)user?["employeeNo"],
-                ["serialNo"] = serial, ["userType"] = "normal", ["currentVerifyMode"] = "card",
+                ["serialNo"] = serial, ["userType"] = "normal", ["currentVerifyMode"] = mode,
                 ["attendanceStatus"] = (string?)attendance?["attendanceStatus"] ?? "undefined", ["label"] = (string?)attendance?["label"],
             });
             accessEvent = new JsonObject
@@ -470,10 +483,10 @@ public sealed class HikvisionDevice(string serialNumber, int port)
                 ["eventDescription"] = "Access Controller Event",
                 ["AccessControllerEvent"] = new JsonObject
                 {
-                    ["deviceName"] = DeviceName, ["majorEventType"] = 5, ["subEventType"] = user is null ? 9 : 1,
+                    ["deviceName"] = DeviceName, ["majorEventType"] = 5, ["subEventType"] = minor,
                     ["cardNo"] = card, ["cardType"] = 1, ["name"] = (string?)user?["name"], ["cardReaderKind"] = 1, ["cardReaderNo"] = 1,
                     ["verifyNo"] = serial, ["employeeNoString"] = (string?)user?["employeeNo"], ["serialNo"] = serial,
-                    ["userType"] = "normal", ["currentVerifyMode"] = "card", ["currentEvent"] = true, ["frontSerialNo"] = serial - 1,
+                    ["userType"] = "normal", ["currentVerifyMode"] = mode, ["currentEvent"] = true, ["frontSerialNo"] = serial - 1,
                     ["attendanceStatus"] = (string?)attendance?["attendanceStatus"] ?? "undefined", ["label"] = (string?)attendance?["label"],
                     ["statusValue"] = 0, ["mask"] = "unknown", ["helmet"] = "unknown", ["picturesNumber"] = 0, ["purePwdVerifyEnable"] = true,
                 },

@@ -242,13 +242,24 @@ namespace Biometric.Front.Tests
 
         /// <summary>Face time control: the terminal learns the employees, the check-in and check-out keys and where
         /// to send events; Boris Cook's check-in opens his shift, his check-out closes it; a key that is
-        /// neither is refused.</summary>
+        /// neither is refused; a card the terminal does not hold is nobody's, not that of Vera Waiter, who has none.</summary>
         [Fact]
         public void TheFaceTerminalsCheckInOpensTheShiftAndCheckOutClosesIt()
         {
-            var terminal = FaceTerminal();
+            // (no faces: the synchronisation fails on a terminal face that a card-less employee's search finds)
+            var terminal = FaceTerminal(d =>
+            {
+                d["acl/face"] = new JArray();
+                ((JArray)d["acl/employee"]).Add(new JObject
+                {
+                    ["id"] = 4, ["card"] = null, ["ext_id"] = Vera, ["default_unit_id"] = Restaurant, ["org"] = 1,
+                    ["allowed_units"] = new JArray(1), ["allowed_zones"] = new JArray(1), ["is_deleted"] = false,
+                });
+            });
             Start(("TimeControl", "False"), ("FaceScannerTimeControl", "True"));
             WaitForLine("Hikvision synchronization complete!");
+            terminal.Swipe("999999", 1);
+            WaitForLine("User with card  not found in front api!");
             terminal.Swipe("100002", 3);
             WaitForLine("Attendance event action not specified");
             terminal.Swipe("100002", 1);

@@ -130,7 +130,7 @@ namespace Biometric.Front.Controllers
                 var user = PluginContext
                     .Operations
                     .GetUsers()
-                    .FirstOrDefault(u => u.Card == acsEvent.AccessControllerEvent.EmployeeNoString);
+                    .FirstOrDefault(u => acsEvent.AccessControllerEvent.EmployeeNoString != null && u.Card == acsEvent.AccessControllerEvent.EmployeeNoString);
                 if (user == null)
                 {
                     throw new Exception($"User with card {acsEvent.AccessControllerEvent.EmployeeNoString} not found in front api!");
