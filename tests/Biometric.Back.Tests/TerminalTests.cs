@@ -114,11 +114,17 @@ namespace Biometric.Back.Tests
             }
         }
 
+        /// <summary>An employee record without a card (as the fingerprint enrolment makes for a user without one)
+        /// has no face on the terminal and is passed over.</summary>
         [Fact]
         public void FacesFromTerminals_GoToTheServerForEmployeesWithoutOne()
         {
             using (var terminal = new Terminal())
-            using (var office = new BackOffice(server: d => d["controllers"] = new JArray(terminal.Controller(1, "Hall", Csmae1r))))
+            using (var office = new BackOffice(server: d =>
+                   {
+                       d["controllers"] = new JArray(terminal.Controller(1, "Hall", Csmae1r));
+                       ((JArray)d["acl/employee"]).Add(new JObject { ["id"] = 2, ["card"] = null, ["ext_id"] = Guid.NewGuid(), ["org"] = 1, ["is_deleted"] = false });
+                   }))
             using (var host = office.Start("admin"))
             {
                 var sent = host.Run(port =>

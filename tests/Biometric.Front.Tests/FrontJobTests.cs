@@ -240,16 +240,15 @@ namespace Biometric.Front.Tests
             Assert.Equal(0, Lines("Attendance open"));
         }
 
-        /// <summary>Face time control: the terminal learns the employees, the check-in and check-out keys and where
-        /// to send events; Boris Cook's check-in opens his shift, his check-out closes it; a key that is
-        /// neither is refused; a card the terminal does not hold is nobody's, not that of Vera Waiter, who has none.</summary>
+        /// <summary>Face time control: the terminal learns the employees, Anna Admin's face, the check-in and
+        /// check-out keys and where to send events, past Vera Waiter's record, which has no card and so no face
+        /// there; Boris Cook's check-in opens his shift, his check-out closes it; a key that is neither is
+        /// refused; a card the terminal does not hold is nobody's, not that of Vera Waiter.</summary>
         [Fact]
         public void TheFaceTerminalsCheckInOpensTheShiftAndCheckOutClosesIt()
         {
-            // (no faces: the synchronisation fails on a terminal face that a card-less employee's search finds)
             var terminal = FaceTerminal(d =>
             {
-                d["acl/face"] = new JArray();
                 ((JArray)d["acl/employee"]).Add(new JObject
                 {
                     ["id"] = 4, ["card"] = null, ["ext_id"] = Vera, ["default_unit_id"] = Restaurant, ["org"] = 1,

@@ -130,6 +130,9 @@ namespace Biometric.Back.Employees
             // небольшой буст, т.к. всех людей, введенных с карты, должно было залить и лицо (в админке)
             foreach (var employee in employees)
             {
+                // A face is held under its employee's card, so an employee without one has none there.
+                if (string.IsNullOrEmpty(employee.Card)) continue;
+
                 // One lookup per employee, by card number in face library "1". Only the first
                 // match (up to 30) is used for both the template and the photo.
                 var img = new Img

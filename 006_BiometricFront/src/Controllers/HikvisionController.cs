@@ -583,6 +583,9 @@ namespace Biometric.Front.Controllers
 
             foreach (var employee in employees)
             {
+                // A face is held under its employee's card, so an employee without one has none there.
+                if (string.IsNullOrEmpty(employee.Card)) continue;
+
                 var imgRequest = new Img
                 {
                     SearchResultPosition = 0,
