@@ -70,9 +70,7 @@ public class Client : IClient
 
 	public async Task<AttendanceModel> PostAttendanceAsync(AttendanceModel attendance)
     {
-		// Disposes the shared client when the block ends, so the same client cannot send further
-		// requests afterwards.
-		using (_client)
+		// Leaves the shared client open, so the same client can send further requests afterwards.
         {
             var response = await _client.PostAsJsonAsync("/v2/attendance/", attendance);
             await response.ThrowIfNotSuccsessStatusCode();
@@ -82,7 +80,6 @@ public class Client : IClient
 
     public async Task<AttendanceModel> PatchAttendanceAsync(int attendanceId, AttendanceModel attendance)
     {
-		using (_client)
         {
             var response = await _client.PatchAsJsonAsync($"/v2/attendance/{attendanceId}/", attendance);
             await response.ThrowIfNotSuccsessStatusCode();
@@ -104,9 +101,9 @@ public class Client : IClient
             var query = includeDeleted ? "/v2/attendance/?include_deleted=true" : "/v2/attendance/";
 
             // With include_deleted off the base query has no question mark, so the appended next
-            // link follows an ampersand.
+            // link follows a question mark instead of an ampersand.
             if (!string.IsNullOrEmpty(nextPage))
-                query += $"&{nextPage}";
+                query += includeDeleted ? $"&{nextPage}" : $"?{nextPage}";
 
             var response = await _client.GetFromJsonAsync<PartialResult<AttendanceModel>>(query);
 
@@ -137,7 +134,7 @@ public class Client : IClient
             var query = includeDeleted ? "/v2/employees/?include_deleted=true" : "/v2/employees/";
 
             if (!string.IsNullOrEmpty(nextPage))
-                query += $"&{nextPage}";
+                query += includeDeleted ? $"&{nextPage}" : $"?{nextPage}";
 
 			var response = await _client.GetFromJsonAsync<PartialResult<EmployeeModel>>(query);
 
@@ -176,7 +173,7 @@ public class Client : IClient
             var query = includeDeleted ? "/v2/faces/?include_deleted=true" : "/v2/faces/";
 
             if (!string.IsNullOrEmpty(nextPage))
-                query += $"&{nextPage}";
+                query += includeDeleted ? $"&{nextPage}" : $"?{nextPage}";
 
 			var response = await _client.GetFromJsonAsync<PartialResult<FaceModel>>(query);
 
@@ -207,7 +204,6 @@ public class Client : IClient
     /// </summary>
     public async Task<FaceModel> GetFaceAsync(int id, bool includeDeleted = false)
     {
-		using (_client)
 		{
 			var response = await _client.GetAsync($"/v2/faces/{id}/");
 			await response.ThrowIfNotSuccsessStatusCode();
@@ -217,7 +213,6 @@ public class Client : IClient
 
     public async Task<List<int>> GetDeletedFaceIdsList()
     {
-		using (_client)
 		{
 			var response = await _client.GetAsync("/v2/faces/ids/");
 			await response.ThrowIfNotSuccsessStatusCode();
@@ -234,7 +229,6 @@ public class Client : IClient
 
 	public async Task<FaceModel> PostFaceAsync(FaceModel face)
     {
-		using (_client)
 		{
 			var response = await _client.PostAsJsonAsync("/v2/faces/", face);
 			await response.ThrowIfNotSuccsessStatusCode();
@@ -244,7 +238,6 @@ public class Client : IClient
 
 	public async Task<FaceModel> PatchFaceAsync(FaceModel face)
     {
-		using (_client)
 		{
 			var response = await _client.PatchAsJsonAsync($"/v2/faces/{face.Id}/", face);
 			await response.ThrowIfNotSuccsessStatusCode();
@@ -257,7 +250,6 @@ public class Client : IClient
     /// </summary>
     public async Task<bool> DeleteFaceAsync(FaceModel face)
     {
-		using (_client)
 		{
 			var response = await _client.DeleteAsync($"/v2/faces/{face.Id}/");
 			await response.ThrowIfNotSuccsessStatusCode();
@@ -276,7 +268,7 @@ public class Client : IClient
             var query = includeDeleted ? "/v2/fingers/?include_deleted=true" : "/v2/fingers/";
 
             if (!string.IsNullOrEmpty(nextPage))
-                query += $"&{nextPage}";
+                query += includeDeleted ? $"&{nextPage}" : $"?{nextPage}";
 
 			var response = await _client.GetFromJsonAsync<PartialResult<FingerprintModel>>(query);
 
@@ -304,7 +296,6 @@ public class Client : IClient
 
     public async Task<FingerprintModel> GetFingerprintAsync(int id, bool includeDeleted = false)
     {
-		using (_client)
 		{
 			var response = await _client.GetAsync($"/v2/fingers/{id}/");
 			await response.ThrowIfNotSuccsessStatusCode();
@@ -314,7 +305,6 @@ public class Client : IClient
 
     public async Task<List<int>> GetDeletedFingerprintIdsList()
     {
-		using (_client)
 		{
 			var response = await _client.GetAsync("/v2/fingers/ids/");
 			await response.ThrowIfNotSuccsessStatusCode();
@@ -325,7 +315,6 @@ public class Client : IClient
 
 	public async Task<FingerprintModel> PostFingerprintAsync(FingerprintModel fingerprint)
     {
-		using (_client)
 		{
 			var response = await _client.PostAsJsonAsync("/v2/fingers/", fingerprint);
 			await response.ThrowIfNotSuccsessStatusCode();
@@ -335,7 +324,6 @@ public class Client : IClient
 
 	public async Task<FingerprintModel> PatchFingerprintAsync(FingerprintModel fingerprint)
     {
-		using (_client)
 		{
 			var response = await _client.PatchAsJsonAsync($"/v2/fingers/{fingerprint.Id}/", fingerprint);
 			await response.ThrowIfNotSuccsessStatusCode();
@@ -345,7 +333,6 @@ public class Client : IClient
 
 	public async Task<bool> DeleteFingerprintAsync(FingerprintModel fingerprint)
     {
-		using (_client)
 		{
 			var response = await _client.DeleteAsync($"/v2/fingers/{fingerprint.Id}/");
 			await response.ThrowIfNotSuccsessStatusCode();
@@ -365,7 +352,7 @@ public class Client : IClient
 			var query = includeDeleted ? "/v2/faces/unconfirmed?include_deleted=true" : "/v2/faces/unconfirmed";
 
 			if (!string.IsNullOrEmpty(nextPage))
-				query += $"&{nextPage}";
+				query += includeDeleted ? $"&{nextPage}" : $"?{nextPage}";
 
 			var response = await _client.GetFromJsonAsync<PartialResult<UnconfirmedFaceModel>>(query);
 
@@ -385,7 +372,6 @@ public class Client : IClient
 
 	public async Task<List<UnconfirmedFaceModel>> GetUnconfirmedFacesAsync(bool includeDeleted = false)
 	{
-		using (_client)
 		{
 			var unconfirmed = new List<UnconfirmedFaceModel>();
 
@@ -408,7 +394,6 @@ public class Client : IClient
 
 	public async Task<List<RoleModel>> GetRolesAsync(bool includeDeleted = false)
     {
-		using (_client)
 		{
 			// GetFromJsonAsync throws on a non-success status by itself, so no separate check is
 			// needed.
@@ -420,7 +405,6 @@ public class Client : IClient
 
     public async Task<List<AccessRightModel>> GetAccessRightsAsync()
     {
-		using (_client)
 		{
 			var response = _client.GetFromJsonAsync<List<AccessRightModel>>($"/v2/access/rights/");
 			return await response ?? throw new NullReferenceException();
@@ -429,7 +413,6 @@ public class Client : IClient
 
     public async Task<List<ControllerModel>> GetControllersAsync(bool includeDeleted = false)
     {
-		using (_client)
 		{
 			var response = _client.GetFromJsonAsync<List<ControllerModel>>($"/v2/devices/controllers/");
 			return await response ?? throw new NullReferenceException();
@@ -438,7 +421,6 @@ public class Client : IClient
 
     public async Task<ControllerModel> PostControllerAsync(ControllerModel controller)
     {
-		using (_client)
 		{
 			var response = await _client.PostAsJsonAsync("/v2/devices/controllers/", controller);
 			await response.ThrowIfNotSuccsessStatusCode();
@@ -448,7 +430,6 @@ public class Client : IClient
 
     public async Task<ControllerModel> PatchControllerAsync(ControllerModel controller)
     {
-		using (_client)
 		{
 			var response = await _client.PatchAsJsonAsync($"/v2/devices/controllers/{controller.Id}/", controller);
 			await response.ThrowIfNotSuccsessStatusCode();
@@ -458,7 +439,6 @@ public class Client : IClient
 
 	public async Task<bool> DeleteController(int id)
     {
-		using (_client)
 		{
 			var response = await _client.DeleteAsync($"/v2/devices/controllers/{id}/");
 			await response.ThrowIfNotSuccsessStatusCode();
@@ -469,7 +449,6 @@ public class Client : IClient
 
     public async Task<List<DeviceLicenseModel>> GetLicensesAsync()
     {
-		using (_client)
 		{
 			// This path uses device, while the controller paths use devices.
 			var response = _client.GetFromJsonAsync<List<DeviceLicenseModel>>("/v2/device/licenses/");
@@ -479,7 +458,6 @@ public class Client : IClient
 
     public async Task TakeLicenseForController(int controllerId)
     {
-		using (_client)
 		{
 			// A PATCH with no body; the path alone picks the action.
 			var response = await _client.PatchAsync($"/v2/devices/controllers/{controllerId}/take/", null);
@@ -489,7 +467,6 @@ public class Client : IClient
 
     public async Task<ControllerModel> FreeLicenseByController(int controllerId)
     {
-		using (_client)
 		{
 			var response = await _client.PatchAsync($"/v2/devices/controllers/{controllerId}/free/", null);
 			await response.ThrowIfNotSuccsessStatusCode();
@@ -499,7 +476,6 @@ public class Client : IClient
 
     public async Task<ControllerGroupModel> PostControllerGroupAsync(ControllerGroupModel controllerGroup)
     {
-		using (_client)
 		{
 			var response = await _client.PostAsJsonAsync("/v2/devices/controllers/groups/", controllerGroup);
 			await response.ThrowIfNotSuccsessStatusCode();
@@ -509,7 +485,6 @@ public class Client : IClient
 
     public async Task<ControllerGroupModel> PatchControllerGroupAsync(ControllerGroupModel controllerGroup)
     {
-		using (_client)
 		{
 			var response = await _client.PatchAsJsonAsync($"/v2/devices/controllers/groups/{controllerGroup.Id}/", controllerGroup);
 			await response.ThrowIfNotSuccsessStatusCode();
@@ -519,7 +494,6 @@ public class Client : IClient
 
 	public async Task<bool> DeleteControllerGroupAsync(int id)
     {
-		using (_client)
 		{
 			var response = await _client.DeleteAsync($"/v2/devices/controllers/groups/{id}/");
 			await response.ThrowIfNotSuccsessStatusCode();
@@ -561,7 +535,6 @@ public class Client : IClient
 
     public async Task<OrganizationModel> GetOrganizationAsync(int id)
     {
-		using (_client)
 		{
 			// An id the server does not know throws from GetFromJsonAsync.
 			var response = await _client.GetFromJsonAsync<OrganizationModel>($"/v2/org/organizations/{id}/");
@@ -571,7 +544,6 @@ public class Client : IClient
 
     public async Task<OrganizationSettingModel> GetOrganizationSettingsAsync()
     {
-		using (_client)
 		{
 			// Reads the single setting group of the organisation, with its settings list.
 			var response = await _client.GetFromJsonAsync<OrganizationSettingModel>("/v2/org/settings/");
@@ -581,7 +553,6 @@ public class Client : IClient
 
     public async Task<SettingModel> GetSettingsAsync(int id)
     {
-		using (_client)
 		{
 			var response = await _client.GetFromJsonAsync<SettingModel>($"/v2/org/settings/{id}/");
 			return response ?? throw new NullReferenceException();
@@ -590,7 +561,6 @@ public class Client : IClient
 
 	public async Task<SettingModel> PostSettingsAsync(int orgSettingsGroupId, SettingModel settingModel)
     {
-		using (_client)
 		{
 			// A new setting is created inside the given setting group.
 			var response = await _client.PostAsJsonAsync($"/v2/org/settings/{orgSettingsGroupId}/settings/", settingModel);
@@ -601,7 +571,6 @@ public class Client : IClient
 
     public async Task<SettingModel> PatchSettingsAsync(int orgSettingsGroupId, SettingModel settingModel)
     {
-		using (_client)
 		{
 			var response = await _client.PatchAsJsonAsync($"/v2/org/settings/{orgSettingsGroupId}/settings/{settingModel.Id}/", settingModel);
 			await response.ThrowIfNotSuccsessStatusCode();
@@ -622,7 +591,7 @@ public class Client : IClient
 			var query = includeDeleted ? "/v2/terminals/groups/?include_deleted=true" : "/v2/terminals/groups/";
 
 			if (!string.IsNullOrEmpty(nextPage))
-				query += $"&{nextPage}";
+				query += includeDeleted ? $"&{nextPage}" : $"?{nextPage}";
 
 			var response = await _client.GetFromJsonAsync<PartialResult<TerminalGroupModel>>(query);
 
@@ -673,7 +642,6 @@ public class Client : IClient
 
 	public async Task<TerminalModel> PostTerminalAsync(TerminalModel terminalModel)
     {
-		using (_client)
 		{
 			var response = await _client.PostAsJsonAsync("/v2/terminals/devices/", terminalModel);
 			await response.ThrowIfNotSuccsessStatusCode();
@@ -686,7 +654,6 @@ public class Client : IClient
     /// </summary>
     public async Task<TerminalGroupSettingModel> GetTerminalGroupSettingsAsync(int terminalGropupId)
     {
-		using (_client)
 		{
 			var response = await _client.GetFromJsonAsync<TerminalGroupSettingModel>($"/v2/terminals/groups/{terminalGropupId}/settings/");
 			return response ?? throw new NullReferenceException();
@@ -695,7 +662,6 @@ public class Client : IClient
 
     public async Task<TerminalGroupSettingItemModel> PostTerminalGroupSettingsAsync(TerminalGroupSettingItemModel model)
     {
-		using (_client)
 		{
 			var response = await _client.PostAsJsonAsync("/v2/terminals/groups/settings/", model);
 			await response.ThrowIfNotSuccsessStatusCode();
@@ -705,7 +671,6 @@ public class Client : IClient
 
     public async Task<TerminalGroupSettingItemModel> PatchTerminalGroupSettingsAsync(TerminalGroupSettingItemModel model)
     {
-		using (_client)
 		{
 			var response = await _client.PatchAsJsonAsync($"/v2/terminals/groups/settings/{model.Id}/", model);
 			await response.ThrowIfNotSuccsessStatusCode();
@@ -715,7 +680,6 @@ public class Client : IClient
 
     public async Task<EventLogModel> PostEventLogAsync(EventLogModel eventLog)
     {
-		using (_client)
 		{
 			var response = await _client.PostAsJsonAsync("/v2/logs/events/", eventLog);
 			await response.ThrowIfNotSuccsessStatusCode();
