@@ -342,7 +342,7 @@ namespace Biometric.ApiClient
 
         public async Task<ControllerGroupModel> PatchControllerGroupAsync(ControllerGroupModel controllerGroup)
         {
-            string requestUri = $"{_url}controller_group/{controllerGroup.Id}";
+            string requestUri = $"{_url}controller_group/{controllerGroup.Id}/";
             string stringJson = await PatchRequestAsync(requestUri, controllerGroup);
             return JsonConvert.DeserializeObject<ControllerGroupModel>(stringJson);
         }
