@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Biometric.Application.Core.Entity.Models;
 
@@ -19,11 +20,12 @@ public class Role: IEntity
     {
         if (entity.GetType() != typeof(Role)) throw new ArgumentException("Wrong entity type");
         var role = (Role)entity;
-        // AccessRights is not compared here but is copied in ApplyChanges, so a change to rights
-        // alone is not detected.
+        // AccessRights is compared by their ids here and copied in ApplyChanges, so a change to rights
+        // alone is detected.
         return  role.Id == Id
             && (role.Name != Name
-            || role.MaxAttendanceDuration != MaxAttendanceDuration); 
+            || role.MaxAttendanceDuration != MaxAttendanceDuration
+            || !(role.AccessRights ?? new List<AccessRight>()).Select(a => a.Id).SequenceEqual((AccessRights ?? new List<AccessRight>()).Select(a => a.Id))); 
     }
 
     public IEntity ApplyChanges(IEntity entity)
