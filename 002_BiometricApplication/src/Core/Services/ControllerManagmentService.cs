@@ -196,13 +196,13 @@ namespace Biometric.Application.Core.Services;
 
 	public async Task<bool> TrySynchronize(bool isUnscheduled=false)
 	{
-		if (_entityProvider.GetControllers().Count() <= 1)
+		if (_entityProvider.GetControllers().Count() == 0)
 		{
 			_logger.LogWarning("No one configured controller was found in db!");
 			return false;
 		}
 
-		if (_controllers.Count() <=1)
+		if (_controllers.Count() == 0)
 		{
 			_logger.LogWarning("No one started controller was found!");
 			return false;
