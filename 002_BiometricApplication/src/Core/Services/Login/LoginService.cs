@@ -63,6 +63,15 @@ public sealed class LoginService
                 this._settingsProvider.Password = password;
                 this._settingsProvider.IsSuccessfulInitialLogin = true;
             }
+            else
+            {
+                return new LoginCommandResult()
+                {
+                    IsSuccessful = false,
+                    Message = "User with given login and password not found",
+                    Status = LoginStatusCode.WrongLoginOrPassword,
+                };
+            }
         }
         catch (HttpRequestException ex)
         {
