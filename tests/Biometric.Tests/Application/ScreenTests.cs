@@ -173,7 +173,8 @@ public class ScreenTests
             var repository = WebApplication.Create();
             repository.Urls.Add($"http://127.0.0.1:{app.UpdatePort}");
             repository.MapGet("rules.json", () => rules);
-            repository.MapGet("Biometric.Application-1.0.1.0.zip", () => Results.Bytes(package.ToArray(), "application/zip"));
+            byte[]? served = null;
+            repository.MapGet("Biometric.Application-1.0.1.0.zip", () => served is null ? Results.NotFound() : Results.Bytes(served, "application/zip"));
             await repository.StartAsync();
             await using var __ = repository;
             var information = Assert.IsType<InformationModel>(main.Screens[5]);
@@ -190,6 +191,9 @@ public class ScreenTests
             await information.CheckForUpdates();
             Assert.True(information.IsUpdateAvaible);
             // The second press, on a new install: the app's version is recorded, the package downloaded and unpacked.
+            // A press while the repository lacks the package keeps nothing of the answer, so the next press downloads it.
+            await information.CheckForUpdates();
+            served = package.ToArray();
             await information.CheckForUpdates();
             Assert.Equal("1.0.0.0", app.Get<ISettingsProvider>().ApplicationVersion);
             Assert.Equal(["Biometric.Application.dll", "Biometric.Updater.exe"], Directory.GetFiles(updates).Select(Path.GetFileName).Order());

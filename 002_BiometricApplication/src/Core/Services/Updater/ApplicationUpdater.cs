@@ -279,6 +279,7 @@ public sealed class ApplicationUpdater : IApplicationUpdater
 
         using var response = await httpClient.GetAsync($"{this._url}{this._assemblyName}-{version}.zip");
         this._logger.LogDebug($"status code: {response.StatusCode}");
+        response.EnsureSuccessStatusCode();
 
         using Stream streamAsync = await response.Content.ReadAsStreamAsync();
         this._logger.LogDebug($"file size: {streamAsync.Length}");
