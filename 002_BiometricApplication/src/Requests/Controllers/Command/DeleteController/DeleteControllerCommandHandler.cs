@@ -73,16 +73,22 @@ namespace Biometric.Application.Requests.Controllers.Command.DeleteController
                 await _controllerService.StopControllerAsync(controller, false);
                 bool result = await _client.DeleteController(controller.ExternalId);
                 // The local row is removed only when the server call returns true; on false it
-                // stays locally, yet events, group and notification still go ahead.
+                // stays locally and events, group and notification are left untouched.
                 if (result)
                 {
                     _logger.LogInformation("Controller {controller} was deleted or not found on server", controller);
                     _controllerRepository.DeleteControllerByInternalId(controller.InternalId);
                     _logger.LogInformation("Controller {controller} was deleted locally", controller);
                 }
+                else
+                {
+                    _logger.LogWarning("Failed to delete controller {controller} on server", controller);
+                    _notificationService.SendNotification(NotificationEventType.ControllerRemovalError);
+                    return;
+                }
 
                 // Events are keyed by the external id, not the internal one, and are cleared
-                // whatever the server result.
+                // once the server delete succeeded.
                 await _controllerEventRepository.DeleteEventsByController(controller.ExternalId);
 
                 // Only the group model with a group attached has a group to remove.
@@ -106,7 +112,7 @@ namespace Biometric.Application.Requests.Controllers.Command.DeleteController
                     _logger.LogInformation("Controller group {groupId} was deleted locally", controller.ControllerGroup);
                 }
                 _logger.LogTrace("Delete controller command completed");
-                // Subscribers get the removal event even if the local row was kept.
+                // Subscribers get the removal event once the local row was removed.
                 var notification = new ControllerChangedNotification() { EventType=ModelChangedEventType.Deleted, Controller=controller };
                 await _mediator.Publish(notification);
 
