@@ -226,7 +226,14 @@ namespace Biometric.Application.Requests.Controllers.Command.EditIronLogicContro
                 controller.Title = request.Title;
 
                 _logger.LogInformation(
-                    $"Controller constructed: {JsonConvert.SerializeObject(controller, 
+                    $"Controller constructed: {JsonConvert.SerializeObject(new
+                        {
+                            controller.ExternalId,
+                            controller.Title,
+                            controller.ControllerModel,
+                            controller.WorkingMode,
+                            controller.IsDeleted
+                        },
                         new JsonSerializerSettings{ReferenceLoopHandling = ReferenceLoopHandling.Ignore})}");
 
                 // The remote model is built from the updated entity, so the server gets the same
