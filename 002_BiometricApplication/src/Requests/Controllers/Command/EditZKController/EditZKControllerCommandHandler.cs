@@ -124,7 +124,7 @@ namespace Biometric.Application.Requests.Controllers.Command.EditZKController
 
                 // With no authorized employee the change is attributed to id 0.
                 var authorizedEmployeeId = _internalAuthService.LastAuthorizedEmployee?.ExternalId ?? 0;
-                _mediator.Publish(new ControllerEditEvent(authorizedEmployeeId, controller.ExternalId, changeLogger));
+                await _mediator.Publish(new ControllerEditEvent(authorizedEmployeeId, controller.ExternalId, changeLogger));
 
                 return new ControllerEditCommandResult
                 {

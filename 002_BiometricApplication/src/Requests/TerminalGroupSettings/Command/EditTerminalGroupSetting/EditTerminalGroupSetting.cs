@@ -96,8 +96,8 @@ namespace Biometric.Application.Requests.TerminalGroupSettings.Command.EditTermi
 #pragma warning restore CS4014 // Because this call is not awaited, execution of the current method continues before the call is completed
                 // With no authorized employee on record the event uses employee id 0.
                 var employeeId = _internalAuthService.LastAuthorizedEmployee?.ExternalId ?? 0;
-                // Publish is not awaited either, so handler errors are not caught by this try.
-                _mediator.Publish(new SettingEditEvent(employeeId, setting.Name, oldValue, setting.Value));
+                // Publish is awaited, so handler errors are caught by this try.
+                await _mediator.Publish(new SettingEditEvent(employeeId, setting.Name, oldValue, setting.Value));
             }
             catch (Exception e)
             {
