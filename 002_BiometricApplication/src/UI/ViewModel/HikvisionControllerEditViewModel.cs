@@ -419,12 +419,11 @@ namespace Biometric.Application.UI.ViewModel
             IsFineTuningEnabled = connectionProperties.IsCustomAddressEnabled;
             // A missing value in older settings counts as enabled.
             IsSendAddressEnabled = connectionProperties.IsSendAddressEnabled ?? true;
-            // The list is always replaced, so the defaults just loaded are dropped. If the
-            // settings hold no Buttons, the list stays empty.
-            Buttons = new ObservableCollection<ButtonConfigItemViewModel>();
-
+            // When the settings hold Buttons, the list is replaced and the defaults just loaded
+            // are dropped. Otherwise the defaults stay.
             if (connectionProperties.Buttons != null)
             {
+                Buttons = new ObservableCollection<ButtonConfigItemViewModel>();
                 foreach (var button in connectionProperties.Buttons)
                 {
                     Buttons.Add(
@@ -507,14 +506,16 @@ namespace Biometric.Application.UI.ViewModel
         }
 
         /// <summary>
-        /// async void means exceptions from the mediator are not caught here. If Send throws,
-        /// Status stays Running.
+        /// async void, so exceptions from the mediator are caught here. If Send throws, the save
+        /// is marked unsuccessful and Status returns to Stopped.
         /// </summary>
         private async void ExecuteSaveCommand(object obj)
         {
             Status = CommandStatus.Running;
             // Runs off the UI thread. The property setters below raise PropertyChanged from a
             // worker thread.
+            try
+            {
             await Task.Run(async () =>
             {
                 var buttons = new List<(string Name, ControllerEventActionType ActionType)>
@@ -562,6 +563,13 @@ namespace Biometric.Application.UI.ViewModel
                 Message = _localizationProvider.GetResourceByStatusCode(result.Status);
                 Status = CommandStatus.Stopped;
             });
+            }
+            catch (Exception ex)
+            {
+                IsSuccessful = false;
+                Message = ex.Message;
+                Status = CommandStatus.Stopped;
+            }
         }
 
         public override void Dispose()
