@@ -54,6 +54,7 @@ internal sealed class SettingsViewModel : DisposableViewModelBase
 
     private void UpdateUiSettings()
     {
+        OnPropertyChanged(nameof(SelectedLanguage));
         OnPropertyChanged(nameof(SelectedAddress));
         OnPropertyChanged(nameof(ListenerPort));
         OnPropertyChanged(nameof(NotificationsTimeout));
