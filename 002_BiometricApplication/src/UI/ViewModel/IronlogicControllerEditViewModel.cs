@@ -216,7 +216,7 @@ public class IronlogicControllerEditViewModel : DisposableViewModelBase
 
     /// <summary>
     /// The async void handler lets the button fire and forget; an exception thrown inside the
-    /// awaited task is not caught here.
+    /// awaited task is caught here, and the save is marked unsuccessful.
     /// </summary>
     private async void ExecuteSaveCommand(object obj)
     {
@@ -225,6 +225,8 @@ public class IronlogicControllerEditViewModel : DisposableViewModelBase
         Status = CommandStatus.Running;
         // Properties are set from a pool thread; this relies on WPF bindings marshalling scalar
         // PropertyChanged notifications.
+        try
+        {
         await Task.Run(async () =>
         {
             var command = new EditIronLogicControllerCommand
@@ -246,6 +248,13 @@ public class IronlogicControllerEditViewModel : DisposableViewModelBase
             Message = _localizationProvider.GetResourceByStatusCode(result.Status);
             Status = CommandStatus.Stopped;
         });
+        }
+        catch (Exception ex)
+        {
+            IsSuccessful = false;
+            Message = ex.Message;
+            Status = CommandStatus.Stopped;
+        }
     }
 
     public override void Dispose()

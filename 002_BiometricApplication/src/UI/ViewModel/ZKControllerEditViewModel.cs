@@ -147,8 +147,10 @@ public sealed class ZKControllerEditViewModel : DisposableViewModelBase
     private async void ExecuteSaveCommand(object obj)
     {
         Status = CommandStatus.Running;
-        // Like creation, the send runs on a pool thread and Status returns to Stopped only after a
-        // result arrives.
+        // Like creation, the send runs on a pool thread and Status returns to Stopped after a
+        // result arrives or the send fails.
+        try
+        {
         await Task.Run(async () =>
         {
             var command = new EditZKControllerCommand
@@ -164,6 +166,16 @@ public sealed class ZKControllerEditViewModel : DisposableViewModelBase
             Message = _localizationProvider.GetResourceByStatusCode(result.Status);
             Status = CommandStatus.Stopped;
         });
+        }
+        catch (Exception ex)
+        {
+            IsSuccessful = false;
+            Message = ex.Message;
+        }
+        finally
+        {
+            Status = CommandStatus.Stopped;
+        }
     }
 
     public override void Dispose()
