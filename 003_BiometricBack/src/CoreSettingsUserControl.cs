@@ -998,6 +998,7 @@ namespace Biometric.Back
             catch (Exception)
             {
             }
+            Controls.Clear();
             InitializeComponent();
             UpdatePage();
             // This runs after every save attempt, including one that threw.
