@@ -20,6 +20,7 @@ namespace Biometric.Back.Employees
     {
         private BiometricApiClient _apiClient;
         private OrgUnit _orgUnit;
+        private static readonly object _sendFacesLock = new object();
 
         public ControllerDataLoader(OrgUnit orgUnit)
         {
@@ -74,7 +75,7 @@ namespace Biometric.Back.Employees
                     }
 
                     // отправляем лица в асс
-                    Task.Run(() => SendFacesListToAcs(action, facesFromController, controller.ControllerId));
+                    Task.Run(() => { lock (_sendFacesLock) SendFacesListToAcs(action, facesFromController, controller.ControllerId); });
                 }
             }
             catch (Exception e)
@@ -145,9 +146,9 @@ namespace Biometric.Back.Employees
                 };
 
                 var response = client.GetImg(img);
-                // A null response or no match list means the terminal holds no face for this card;
+                // A null response or a missing or empty match list means the terminal holds no face for this card;
                 // the employee is skipped.
-                if (response == null || response.MatchList == null) continue;
+                if (response == null || response.MatchList == null || !response.MatchList.Any()) continue;
 
                 NLogger.Log.Info("[ControllerDataLoader:GetFacesFromController] Found image for employee with card " + employee.Card);
                 var imgResponse = client.DownloadImg(response.MatchList[0].FaceURL);

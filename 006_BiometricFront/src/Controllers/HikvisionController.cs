@@ -597,7 +597,7 @@ namespace Biometric.Front.Controllers
 
                 var imgResult = client.GetImg(imgRequest);
 
-                if (imgResult == null || imgResult.MatchList == null) continue;
+                if (imgResult == null || imgResult.MatchList == null || !imgResult.MatchList.Any()) continue;
 
                 PluginContext.Log.Info($"[HikvisionController:GetFacesFromController] Found image for employee with card {employee.Card}");
 
