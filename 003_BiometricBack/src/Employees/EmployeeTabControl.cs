@@ -325,8 +325,8 @@ namespace Biometric.Back.Employees
                 return;
             try
             {
-                LockTab();
-                var userId = _employeesMap[e.RowIndex];
+                Invoke(new Action(LockTab));
+                var userId = (Guid)Invoke(new Func<Guid>(() => _employeesMap[e.RowIndex]));
                 // The user is re-read so that one deleted since the grid was filled, or no longer
                 // an employee, is reported through the catch.
                 var user = EntityManager.INSTANCE.GetAll<User>().FirstOrDefault(u => !u.Deleted && u.UserType == UserType.EMPLOYEE && u.Id == userId);
@@ -347,7 +347,7 @@ namespace Biometric.Back.Employees
                     var employeeRegistrationService = new EmployeeRegistrationService(_apiClient, organization.Id);
                     employeeRegistrationService.RegisterEmployeeWithFace(() =>
                         {
-                            MarkEmployeeAsCreatedOnController(user, true);
+                            Invoke(new Action(() => MarkEmployeeAsCreatedOnController(user, true)));
                         }, user);
                 }
 
@@ -367,7 +367,7 @@ namespace Biometric.Back.Employees
                     var employeeRegistrationService = new EmployeeRegistrationService(_apiClient, organization.Id);
                     employeeRegistrationService.DeleteEmployeeWithFace(() =>
                     {
-                        MarkEmployeeAsCreatedOnController(user, false);
+                        Invoke(new Action(() => MarkEmployeeAsCreatedOnController(user, false)));
                     }, user);
                 }
             }
@@ -378,7 +378,7 @@ namespace Biometric.Back.Employees
             }
             finally
             {
-                UnlockTab();
+                Invoke(new Action(UnlockTab));
             }
         }
 
@@ -429,6 +429,8 @@ namespace Biometric.Back.Employees
 
         public void MarkEmployeeAsCreatedOnController(User user, bool isOnController)
         {
+            if (!_employeesMap.Any(x => x.Value == user.Id))
+                return;
             var index = _employeesMap.FirstOrDefault(x => x.Value == user.Id).Key;
             // Server state is passed as false, so the row shows ↓ or blank. user.AuthCard must be
             // set.
@@ -440,6 +442,8 @@ namespace Biometric.Back.Employees
         {
             // The server employee is linked to the local user through ExtId.
             User user = EntityManager.INSTANCE.GetAll<User>().FirstOrDefault(u => !u.Deleted && u.Id == employee.ExtId);
+            if (user == null || !_employeesMap.Any(x => x.Value == user.Id))
+                return;
             var index = _employeesMap.FirstOrDefault(x => x.Value == user.Id).Key;
             // Controller state is passed as false, so the row shows ✔ or blank.
             FillRow(index , isFaceOnAcs, false, user.NameLocal, user.AuthCard.Slip);
