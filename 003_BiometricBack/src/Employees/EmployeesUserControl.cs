@@ -145,10 +145,10 @@ namespace Biometric.Back.Employees
             // The grid is filled before the handlers are attached, so clicks cannot reach a
             // half-built grid.
             await Task.Run(() => FillGrid(), BiometricPlugin.CancelTokenSource.Token);
-            // Cell clicks, filtering and fingerprint work run on pool threads under the plugin's
-            // cancellation token. They share the lock on _grid with FillGrid.
-            _grid.CellContentClick += (s, e) => Task.Run(() => grid_CellContentClick(s, e), BiometricPlugin.CancelTokenSource.Token);
-            filterButton.Click += (s, e) => Task.Run(() => UpdateRowsVisibility(), BiometricPlugin.CancelTokenSource.Token);
+            // Cell clicks, filtering and fingerprint work run on the UI thread, which owns the
+            // controls. They share the lock on _grid with FillGrid.
+            _grid.CellContentClick += (s, e) => grid_CellContentClick(s, e);
+            filterButton.Click += (s, e) => UpdateRowsVisibility();
             // Refresh calls FillGrid directly on the UI thread, not through Task.Run.
             refreshButton.Click += (s, e) =>
             {
@@ -394,8 +394,7 @@ namespace Biometric.Back.Employees
                     }
                     else if (isDelBtn && employee.IsOnServer)
                     {
-                        // The owner form is TopMost so the prompt stays above other windows when
-                        // it is raised off the UI thread.
+                        // The owner form is TopMost so the prompt stays above other windows.
                         if (MessageBox.Show(new Form { TopMost = true }, $"{Resources.DeleteEmployeeFP} {employee}?", Resources.Deleting,
                                 MessageBoxButtons.YesNo) == DialogResult.Yes)
                         {
