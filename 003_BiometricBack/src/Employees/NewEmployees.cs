@@ -171,7 +171,12 @@ namespace Biometric.Back.Employees
         {
             try
             {
-                _employee = EmployeeDataLoader.Instance.Employees.FirstOrDefault(e => !e.IsDeleted && e.Card == employee.Card);
+                var serverEmployee = EmployeeDataLoader.Instance.Employees.FirstOrDefault(e => !e.IsDeleted && e.Card == employee.Card);
+                if (serverEmployee == null)
+                {
+                    return;
+                }
+                _employee = serverEmployee;
                 var deletingFaces = EmployeeDataLoader.Instance.Fingers.Where(f => !f.IsDeleted && f.Owner == _employee.Id);
                 foreach (FingerprintModel finger in deletingFaces)
                 {
