@@ -29,9 +29,9 @@ namespace Biometric.Back.Helpers
         {
             try
             {
-                // This variable exists only in a 32-bit process on 64-bit Windows, so x64 is
-                // reported only in that case.
-                var is64 = !string.IsNullOrEmpty(Environment.GetEnvironmentVariable("PROCESSOR_ARCHITEW6432"));
+                // A 64-bit process implies 64-bit Windows; this variable exists only in a 32-bit
+                // process on 64-bit Windows, so x64 is reported in either case.
+                var is64 = IntPtr.Size == 8 || !string.IsNullOrEmpty(Environment.GetEnvironmentVariable("PROCESSOR_ARCHITEW6432"));
 
                 if (is64)
                    return OSType.x64;
