@@ -49,10 +49,18 @@ namespace Biometric.Back.Mods
             Initialize();
             _apiClient = new BiometricApiClient(Settings.SettingsLoader.Instance.ServerAddress, Settings.SettingsLoader.Instance.Timeout, Settings.SettingsLoader.Instance.Login, Settings.SettingsLoader.Instance.Pas);
             _rolesMap = new Dictionary<int, Guid>();
-            // Must run before FillRoleModes: every active role gets a server record first, because
-            // FillRoleModes reads rbm.Mode without a null check. An exception thrown here, such as
-            // a missing organization, is not caught in the constructor.
-            UpdateRolesOnBiometricServer();
+            // Must run before FillRoleModes: every active role gets a server record first, and
+            // FillRoleModes skips roles that still have none. An exception thrown here, such as
+            // a missing organization, is logged and shown.
+            try
+            {
+                UpdateRolesOnBiometricServer();
+            }
+            catch (Exception ex)
+            {
+                NLogger.Log.Error($"[ModsUserControl] Error: {ex}");
+                MessageBox.Show(ex.Message, "Biometric");
+            }
             FillRoleModes();
             NLogger.Log.Info("[ModsUserControl] Created!");
         }
@@ -134,6 +142,7 @@ namespace Biometric.Back.Mods
                 NLogger.Log.Info("[ModsUserControl:ClickOnSaveButton] Trying to save role modes");
                 var rolesOnBiometricServer = _apiClient.GetRoles(false);
                 var allRoles = EntityManager.INSTANCE.GetAll<Role>().Where(u => !u.Deleted);
+                bool anyFailed = false;
                 // _rolesMap maps each row index to a role id. Both are filled together in
                 // FillRoleModes, so rows must not be added, removed or reordered in between.
                 for (int rowIndex = 0; rowIndex < _grid.Rows.Count; rowIndex++)
@@ -159,14 +168,20 @@ namespace Biometric.Back.Mods
                         Mode = modeCell.Value.ToString() == "TimeControl" ? Mode.TimeControl : Mode.Main,
                     };
                     bool success = _apiClient.TryPatchRole(oldModel.Id, model);
-                    // A failed patch is logged and skipped, and the success message below is still
-                    // shown.
+                    // A failed patch is logged and skipped, and the user is told that not all
+                    // roles were saved.
                     if (!success)
                     {
                         NLogger.Log.Error($"[ModsUserControl:ClickOnSaveButton] Failed to update role " + JsonConvert.SerializeObject(model));
+                        anyFailed = true;
                         continue;
                     }
                     NLogger.Log.Info($"[ModsUserControl:ClickOnSaveButton] Role with id {model.ExtId} was updated!");
+                }
+                if (anyFailed)
+                {
+                    MessageBox.Show(Properties.Resources.ErrorSend);
+                    return;
                 }
                 NLogger.Log.Info("[ModsUserControl:ClickOnSaveButton] Changes saved!");
                 MessageBox.Show(Properties.Resources.SettingsApplied);
@@ -235,6 +250,11 @@ namespace Biometric.Back.Mods
                 foreach (var role in allRoles)
                 {
                     var rbm = rolesOnBiometricServer.FirstOrDefault(r => r.ExtId == role.Id);
+                    if (rbm == null)
+                    {
+                        NLogger.Log.Error($"[ModsUserControl:FillRoleModes] Role with id {role.Id} is missing on server");
+                        continue;
+                    }
                     var rowIndex = _grid.Rows.Add();
                     var row = _grid.Rows[rowIndex];
                     var modeComboBox = (DataGridViewComboBoxCell)row.Cells["Mode"];
