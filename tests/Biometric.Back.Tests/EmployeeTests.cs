@@ -71,7 +71,9 @@ namespace Biometric.Back.Tests
                    {
                        ((JArray)d["user"]).Add(new JObject { ["id"] = 9, ["username"] = "old", ["password"] = "123", ["is_deleted"] = false });
                        d["old/employees"] = new JArray(new JObject { ["id"] = 1, ["employeeId"] = Manager, ["card"] = "300003", ["pin"] = 0, ["is_deleted"] = false });
-                       d["old/fingerprints"] = new JArray(new JObject { ["id"] = 1, ["number"] = 3, ["fingerprint"] = "T0xE", ["employeeId"] = Manager, ["is_deleted"] = false });
+                       // The first fingerprint's employee is not on the old server: it is passed over, and the next keeps its own owner.
+                       d["old/fingerprints"] = new JArray(new JObject { ["id"] = 2, ["number"] = 5, ["fingerprint"] = "VU5L", ["employeeId"] = Guid.Empty.ToString(), ["is_deleted"] = false },
+                           new JObject { ["id"] = 1, ["number"] = 3, ["fingerprint"] = "T0xE", ["employeeId"] = Manager, ["is_deleted"] = false });
                    }))
             using (var host = office.Start("admin"))
             {

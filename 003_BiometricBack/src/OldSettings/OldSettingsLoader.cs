@@ -94,6 +94,8 @@ namespace Biometric.Back.OldSettings
 		public static void GetEmployeesData()
 		{
 			var config = GetCurrentConfig();
+			if (config == null)
+				return;
 
 			var boo = new api(config.NameServerBD, "123", 10000);
 			var Employees = boo.GetEmployees();
@@ -131,12 +133,13 @@ namespace Biometric.Back.OldSettings
 			var Cards = emloyeesServer.Select(info => info.Card).ToList();
 
 			
-			var emploId = new List<int> { };
+			var emploId = new List<int?> { };
 
 			try
 			{
 				foreach (var fp in Fingerprints)
 				{
+					emploId.Add(null);
 					var emlGuid = emloyeesServer.Select(gui => gui.ExtId).ToList();
 					for (int i = 0; i < emlGuid.Count; i++)
 					{
@@ -150,7 +153,7 @@ namespace Biometric.Back.OldSettings
 							// the inner search.
 							if (fp.EmployeeId == emlGuid[i])
 							{
-								emploId.Add(testes[i]);
+								emploId[emploId.Count - 1] = testes[i];
 								break;
 							}
 						}
@@ -166,11 +169,11 @@ namespace Biometric.Back.OldSettings
 
 			for (int i = 0; i < Fingerprints.Count; i++)
 			{
-				// Matches by index: the fingerprint at position i is posted with emploId[i], so
-				// this assumes exactly one owner was found for every fingerprint, in the same
-				// order as Fingerprints; a fingerprint whose employee was not matched shifts all
-				// later owners and ends with an index out of range.
-				var fp = new Biometric.ApiClient.Models.FingerprintModel {Number = FingerId[i], Fingerprint = CardId[i],Owner = emploId[i]};
+				// Matches by index: emploId[i] holds the owner found for the fingerprint at
+				// position i, or null when none was found; such fingerprints are skipped.
+				if (i >= emploId.Count || emploId[i] == null)
+					continue;
+				var fp = new Biometric.ApiClient.Models.FingerprintModel {Number = FingerId[i], Fingerprint = CardId[i],Owner = emploId[i].Value};
 				APIp.TryPostFingerprint(fp);
 			}
 		}
@@ -197,7 +200,7 @@ namespace Biometric.Back.OldSettings
 				{
 					config = Newtonsoft.Json.JsonConvert.DeserializeObject<OldSettingsData>(str);
 				}
-				catch (InvalidOperationException)
+				catch (Newtonsoft.Json.JsonException)
 				{
 					// Handles settings stored as a JSON string wrapped in quotes with escaped
 					// inner quotes: drops the first and last character and every backslash, then
