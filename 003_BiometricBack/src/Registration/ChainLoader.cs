@@ -292,7 +292,7 @@ namespace Biometric.Back.Registration
                 {
                     data = JsonConvert.DeserializeObject<ChainData>(value);
                 }
-                catch (InvalidOperationException)
+                catch (JsonException)
                 {
                     // Fallback for a value saved as a quoted JSON string. It drops the first and
                     // last characters and every backslash, so "{\"PortReg\":8080}" in quotes
