@@ -215,9 +215,10 @@ namespace Biometric.Back.Registration
                 }
                 catch (Exception exception)
                 {
-                    // Errors are logged and the form still closes below, with no message to the
-                    // user.
+                    // Errors are logged and shown to the user, and the form still closes below:
+                    // RegisterServer reports its own failures, so what reaches here came after it.
                     NLogger.Log.Error($"[RegInputBox:CheckApplyData] Error: {exception}");
+                    MessageBox.Show(exception.Message, Properties.Resources.ProductName);
                 }
                 // Short pause before closing, reached after the info dialog closes or after an
                 // error.
