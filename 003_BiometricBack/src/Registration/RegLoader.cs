@@ -138,6 +138,7 @@ namespace Biometric.Back.Registration
 				{
 					NLogger.Log.Error(
 						$"[RegLoader:RegisterServer] Failed to save settings to acs");
+					throw new Exception("Failed to save settings to acs");
 				}
 
 				SettingsLoader.Instance.LoadSettings();
@@ -164,6 +165,10 @@ namespace Biometric.Back.Registration
 					AccessLevel = AccessLevel.Web
 				};
 				var createOrgAccess = apiClient.TryPostOrgAccess(orgAccess);
+				if (!createOrgAccess)
+				{
+					throw new Exception("Failed to create organization access");
+				}
 			}
 			catch (Exception e)
 			{
