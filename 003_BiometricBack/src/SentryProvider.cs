@@ -16,6 +16,8 @@ namespace Biometric.Back
         /// </summary>
         static SentryProvider()
         {
+            try
+            {
             var assebly = Assembly.GetExecutingAssembly();
             var fvi = FileVersionInfo.GetVersionInfo(assebly.Location);
 
@@ -41,6 +43,11 @@ namespace Biometric.Back
                    options.DefaultTags.Add("org_id", organizationId.ToString());
                    options.Debug = false;
                });
+            }
+            catch (Exception initException)
+            {
+                NLogger.Log.Error($"[SentryProvider] Initialization failed: {initException}");
+            }
         }
         /// <summary>
         /// Reporting failures are logged, never rethrown, so error handlers that call this cannot

@@ -17,6 +17,8 @@ namespace Biometric.Front
     {
         static SentryProvider()
         {
+            try
+            {
             var assembly = Assembly.GetExecutingAssembly();
             var fvi = FileVersionInfo.GetVersionInfo(assembly.Location);
             // A separate API client is built here only to look up the organization id for tagging.
@@ -41,6 +43,11 @@ namespace Biometric.Front
                 options.DefaultTags.Add("org_id", organizationId.ToString());
                 options.Debug = false;
             });
+            }
+            catch (Exception initException)
+            {
+                PluginContext.Log.Error($"[SentryProvider] Initialization failed: {initException}");
+            }
         }
 
         /// <summary>
