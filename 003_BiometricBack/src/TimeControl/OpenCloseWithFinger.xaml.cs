@@ -430,6 +430,12 @@ namespace Biometric.Back.TimeControl
                 cbRegTmp = 0;
                 iFid = 1;
 
+                List<FingerprintModel> listFinger = _apiClient.GetFingerprint();
+                foreach (var fingerprintModel in listFinger)
+                {
+                    byte[] fingerInByte = Convert.FromBase64String(fingerprintModel.Fingerprint);
+                    zkfp2.DBAdd(mDBHandle, fingerprintModel.Id, fingerInByte);
+                }
 
                 for (int i = 0; i < 3; i++)
                 {
@@ -594,7 +600,8 @@ namespace Biometric.Back.TimeControl
                     attendance.Comment = "Closeed with Biometric";
                     // Uses the first role whose NameLocal is not "ACS", then matches the server
                     // role whose ExtId equals that role's Id.
-                    var role = _apiClient.GetRoles().FirstOrDefault(rm => rm.ExtId == user.Roles.FirstOrDefault(r => r.NameLocal != "ACS").Id);
+                    var mainRole = user.Roles.FirstOrDefault(r => r.NameLocal != "ACS");
+                    var role = mainRole == null ? null : _apiClient.GetRoles().FirstOrDefault(rm => rm.ExtId == mainRole.Id);
                     // The cap applies only when the role exists, is not deleted, has
                     // LimitAttendanceDuration set and has a non-zero MaxAttendanceDuration. A
                     // maximum of 0 means no cap. For example, with a 12-hour maximum, a shift
