@@ -148,6 +148,28 @@ public static class CHCNetSDK
         return true;
     }
 
+    public static bool NET_DVR_CloseAlarmChan_V30(int lAlarmHandle)
+    {
+        lock (_logins)
+            return _logins.ContainsKey(lAlarmHandle);
+    }
+
+    public static bool NET_DVR_Logout(int lUserID)
+    {
+        lock (_logins)
+        {
+            if (!_logins.TryGetValue(lUserID, out var client))
+                return false;
+            client.Dispose();
+            return _logins.Remove(lUserID);
+        }
+    }
+
+    public static bool NET_DVR_Cleanup()
+    {
+        return true;
+    }
+
     private static void WatchAlarms()
     {
         var folder = ConfigurationManager.AppSettings["HikvisionAlarmFolder"];
@@ -182,7 +204,7 @@ public static class CHCNetSDK
         {
             Marshal.StructureToPtr(info, buffer, false);
             var alarmer = new NET_DVR_ALARMER { lUserID = _logins.Count - 1 };
-            _callback(COMM_ALARM_ACS, ref alarmer, buffer, info.dwSize, IntPtr.Zero);
+            _callback?.Invoke(COMM_ALARM_ACS, ref alarmer, buffer, info.dwSize, IntPtr.Zero);
         }
         finally
         {

@@ -18,6 +18,7 @@ namespace Biometric.Back.TimeControl
     public class ScanerWorker : IDisposable
     {
         private int m_lUserID = -1;
+        private int m_lAlarmHandle = -1;
         /// <summary>
         /// Kept in a field so the delegate handed to native code is not garbage-collected while the
         /// SDK can still call it.
@@ -75,6 +76,7 @@ namespace Biometric.Back.TimeControl
                 }
 
                 NLogger.Log.Info("[ScannerWorker:ConnectListener] Setup alarm chan succeed");
+                m_lAlarmHandle = result;
 
                 // The delegate is rebuilt and stored again right before registration, so the field
                 // holds the instance the SDK actually got.
@@ -240,6 +242,18 @@ namespace Biometric.Back.TimeControl
 
         public void Dispose()
         {
+            if (m_lAlarmHandle >= 0)
+            {
+                CHCNetSDK.NET_DVR_CloseAlarmChan_V30(m_lAlarmHandle);
+                m_lAlarmHandle = -1;
+            }
+            CHCNetSDK.NET_DVR_SetDVRMessageCallBack_V50(0, null, IntPtr.Zero);
+            if (m_lUserID >= 0)
+            {
+                CHCNetSDK.NET_DVR_Logout(m_lUserID);
+                m_lUserID = -1;
+            }
+            CHCNetSDK.NET_DVR_Cleanup();
             NLogger.Log.Info("[ScannerWorker] Disposed");
         }
     }
