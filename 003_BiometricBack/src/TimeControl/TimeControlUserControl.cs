@@ -311,11 +311,11 @@ namespace Biometric.Back.TimeControl
                 int i = 0;
                 foreach (var item in attendances)
                 {
-                    // If the employee id is not found, employee is null and the whole refresh
-                    // stops at the catch, leaving the rows added so far partly filled.
+                    // If the employee id is not found, employee is null and the name cell is left
+                    // empty.
                     var employee = EntityManager.INSTANCE.GetAll<User>().FirstOrDefault(u => u.IdString == item.Item1.EmployeeId);
 
-                    _openedAttendancesGrid.Rows[i].Cells["EmployeeName"].Value = employee.NameLocal;
+                    _openedAttendancesGrid.Rows[i].Cells["EmployeeName"].Value = employee?.NameLocal;
                     _openedAttendancesGrid.Rows[i].Cells["OpenTime"].Value = item.Item1.DateFrom;
 
                     // The plain text cell is replaced with a button cell per row, which gives this
@@ -533,10 +533,10 @@ namespace Biometric.Back.TimeControl
                 // properties it was built with.
                 if (BiometricPlugin.ScanerWorker == null)
                 BiometricPlugin.ScanerWorker = new ScanerWorker(properties);
-                // The handler is added on every save, while the worker is created only once.
-                // Saving twice subscribes OnCardRolled twice, and unchecking the box removes only
-                // one subscription. The worker keeps the properties of the first controller saved,
-                // even if a different one is saved later.
+                // The handler is removed before it is added, so it is subscribed only once. The
+                // worker keeps the properties of the first controller saved, even if a different
+                // one is saved later.
+                BiometricPlugin.ScanerWorker.CardRolled -= BiometricPlugin.TimeControlService.OnCardRolled;
                 BiometricPlugin.ScanerWorker.CardRolled += BiometricPlugin.TimeControlService.OnCardRolled;
             }
             catch (Exception exception)
@@ -576,9 +576,8 @@ namespace Biometric.Back.TimeControl
                 openCloseWithFingerWindow.ShowDialog();
             });
 
-            // This is called from the pool thread, not the UI thread, so it touches the grid
-            // across threads.
-            UpdateOpenedAttendancesGrid();
+            // This runs on the pool thread, so the grid refresh is marshalled to the UI thread.
+            BeginInvoke(new Action(UpdateOpenedAttendancesGrid));
         }
 
         private void CloseAttendanceByFingerClick()
@@ -610,8 +609,8 @@ namespace Biometric.Back.TimeControl
                 openCloseWithFingerWindow.ShowDialog();
             });
 
-            // As in the open path, the grid refresh runs on the pool thread.
-            UpdateOpenedAttendancesGrid();
+            // As in the open path, the grid refresh is marshalled to the UI thread.
+            BeginInvoke(new Action(UpdateOpenedAttendancesGrid));
         }
     }
 }
