@@ -243,7 +243,7 @@ namespace Biometric.Back.iikoApi
         /// <summary>
         /// Fetches today's shifts for the employee, deletes every one that ends after now, then
         /// opens the new shift again. It returns false with a null result when today has no shifts,
-        /// or on any exception.
+        /// when no blocking shift was deleted, or on any exception.
         /// </summary>
         private bool ConflictRequest(string employeeId, string responseBody, IikoAttendance attendance, out IikoAttendance resultOpening)
         {
@@ -286,13 +286,14 @@ namespace Biometric.Back.iikoApi
                     res = (Attendances)xss.Deserialize(sr);
                 }
 
+                bool anyDeleted = false;
                 if (res.Attendance.Count != 0)
                 {
                     foreach (var item in res.Attendance)
                     {
                         // Only shifts ending after the current moment count as blocking; shifts
-                        // already finished are kept. The delete result is ignored, so a failed
-                        // delete still leads to the retry.
+                        // already finished are kept. The retry runs only if at least one
+                        // delete succeeded.
                         if (item.DateTo > timeNow)
                         {
                             IikoAttendance att = new IikoAttendance
@@ -304,14 +305,18 @@ namespace Biometric.Back.iikoApi
                                 DateTo = item.DateTo
                             };
                             var res1 = DeleteAttendance(att);
+                            anyDeleted |= res1;
                         }
                     }
-                    // DeleteAttendance logs out in its finally block, which clears the token. The
-                    // retry therefore logs in again only when at least one delete ran. If none
-                    // ran, the current token is used. A second 409 can come back here again.
-                    bool isOpen = OpenAttendance(attendance, out IikoAttendance resultOpen, _token == null);
-                    resultOpening = resultOpen;
-                    return isOpen;
+                    // DeleteAttendance logs out in its finally block, which clears the token, so
+                    // the retry logs in again unless that logout failed. A second 409 can come
+                    // back here again.
+                    if (anyDeleted)
+                    {
+                        bool isOpen = OpenAttendance(attendance, out IikoAttendance resultOpen, _token == null);
+                        resultOpening = resultOpen;
+                        return isOpen;
+                    }
                 }
                 resultOpening = null;
                 return false;
@@ -355,6 +360,7 @@ namespace Biometric.Back.iikoApi
                 NLogger.Log.Info("========================================");
                 var deleteAttendanceResponse = (HttpWebResponse)deleteAttendance.GetResponse();
                 var deleteAttendanceResponseStream = deleteAttendanceResponse.GetResponseStream();
+                deleteAttendanceResponse.Close();
                 return true;
             }
             catch (WebException exception)
@@ -624,6 +630,8 @@ namespace Biometric.Back.iikoApi
             }
             finally
             {
+                try
+                {
                 //do logout
                 var prms = new Dictionary<string, object> { { "key", body } };
                 string urlAuth = (prms.Count > 0 ? "?" + string.Join("&", prms.Select(prm => prm.Key + "=" + prm.Value?.ToString())) : "");
@@ -649,6 +657,11 @@ namespace Biometric.Back.iikoApi
                 NLogger.Log.Info("ContentType: " + authResponse.ContentType);
                 NLogger.Log.Info("Body: " + responseBody);
                 NLogger.Log.Info("========================================");
+                }
+                catch (WebException logoutEx)
+                {
+                    NLogger.Log.Error(logoutEx.Message);
+                }
             }
             return result;
         }
