@@ -47,7 +47,7 @@ public class Employee
     /// </summary>
     public bool HasRight(string right)
     {
-        return Roles.Any(r => r.AccessRights.Any(ar => ar.Mode == right));
+        return Roles.Any(r => r.AccessRights != null && r.AccessRights.Any(ar => ar.Mode == right));
     }
 
     public override string ToString() => $"{Name} ({ExternalId})";
