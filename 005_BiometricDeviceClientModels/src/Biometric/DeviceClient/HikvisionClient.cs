@@ -246,8 +246,8 @@ namespace Biometric.DeviceClient
             // same employee list.
             int maxResults = 30;
             int searchPosition = 0;
-            // totalMatches stays 0 and searchPosition stays 0, so the loop condition is false
-            // after the first pass and only the first page, up to 30 cards, is returned.
+            // Each reply gives the terminal's totalMatches and moves searchPosition past its
+            // cards, so pages are read until every match is in.
             int totalMatches = 0;
             IEnumerable<Models.CardInfo.CardInfo> results = new List<Models.CardInfo.CardInfo>();
 
@@ -274,12 +274,14 @@ namespace Biometric.DeviceClient
                 // A null CardInfo list in the response makes Concat throw once results is
                 // enumerated.
                 results = results.Concat(result.CardInfoSearch.CardInfo);
+                searchPosition += result.CardInfoSearch.CardInfo.Count;
+                totalMatches = result.CardInfoSearch.TotalMatches;
             }
             while (results.Count() < totalMatches);
 
-            // ToDictionary throws if two cards share an employee number, so an employee holding
-            // several cards fails the whole call.
-            return results.ToDictionary(e => e.EmployeeNo, e => e.CardNo);
+            // Cards are grouped by employee number, so an employee holding several cards is
+            // mapped to the first card returned.
+            return results.GroupBy(e => e.EmployeeNo).ToDictionary(g => g.Key, g => g.First().CardNo);
         }
 
         /// <summary>
@@ -318,7 +320,7 @@ namespace Biometric.DeviceClient
             string dispositionHeaderTemplate
                         = "Content-Disposition: form-data; name=\"FaceDataRecord\";\r\n"
                         + "Content-Type: application/json\r\n"
-                        + "Content-Length: " + request.Length.ToString() + "\r\n\r\n";
+                        + "Content-Length: " + System.Text.Encoding.UTF8.GetByteCount(request).ToString() + "\r\n\r\n";
 
             byte[] headerTemplateBytes = System.Text.Encoding.UTF8.GetBytes(dispositionHeaderTemplate);
             byte[] requestBytes = System.Text.Encoding.UTF8.GetBytes(request);
@@ -472,7 +474,7 @@ namespace Biometric.DeviceClient
             var time = new Time
             {
                 LocalTime = DateTime.Now.ToString("s"),
-                TimeZone = $"CST-{DateTimeOffset.Now.Offset}",
+                TimeZone = $"CST{(DateTimeOffset.Now.Offset < TimeSpan.Zero ? "+" : "-")}{DateTimeOffset.Now.Offset.Duration()}",
                 TimeMode = "manual"
             };
             var url = $"http://{_ip}:{_port}/ISAPI/System/time";
