@@ -455,10 +455,11 @@ namespace Biometric.Back.BioWpf
                                 Fingerprint = finger,
                                 Owner = id
                             };
-                            _apiClient.TryPostFingerprint(_finger);
+                            if (!_apiClient.TryPostFingerprint(_finger))
+                                continue;
                             NLogger.Log.Info(string.Format(" Отправка отпечатка сотрудника на сервер {0}", _finger.Owner));
                             fingerStatus = true;
-                            // This marks the finger green only after a post was attempted. It also
+                            // This marks the finger green only after a post succeeded. It also
                             // clears the selection.
                             GreenButton(fingerNumber);
                         }

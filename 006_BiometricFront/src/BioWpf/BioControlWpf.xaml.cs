@@ -50,14 +50,6 @@ namespace Biometric.Front.BioWpf
             InitializeComponent();
             InitScaner();
 
-            if (fingerprints != null)
-            {
-                foreach (var finger in fingerprints)
-                {
-                    GreenButton(finger.Number);
-                }
-            }
-
             UserIiko = userIiko;
             Topmost = true;
 
@@ -84,6 +76,14 @@ namespace Biometric.Front.BioWpf
             Finger8Green.Visibility = Visibility.Hidden;
             Finger9Green.Visibility = Visibility.Hidden;
             Finger10Green.Visibility = Visibility.Hidden;
+
+            if (fingerprints != null)
+            {
+                foreach (var finger in fingerprints)
+                {
+                    GreenButton(finger.Number);
+                }
+            }
         }
 
         /// <summary>
@@ -335,6 +335,11 @@ namespace Biometric.Front.BioWpf
                 PluginContext.Log.Info($"[BioControlWpf:DataBaseSend] Sending fingerprints {fingerprint}");
                 var result1 = _apiClient.TryPostFingerprint(fingerprint);
                 PluginContext.Log.Info($"[BioControlWpf:DataBaseSend] Sending fingerprints result - {result1}");
+
+                if (!result1)
+                {
+                    return;
+                }
 
                 GreenButton(fingerNumber);
             }
