@@ -72,9 +72,9 @@ namespace Biometric.Front.BioWpf
             }
             else
             { //найден юзер
-                // This list still includes fingerprints marked deleted and is what the enrollment
+                // This list excludes fingerprints marked deleted and is what the enrollment
                 // dialog receives.
-                _fingerprints = _apiClient.GetFingerprint(false).Where(f => f.Owner == foundEmployee.Id);
+                _fingerprints = _apiClient.GetFingerprint(false).Where(f => !f.IsDeleted && f.Owner == foundEmployee.Id);
                 // Yes and No are always shown or hidden together, and only when the employee has
                 // fingerprints.
                 if (_fingerprints == null || _fingerprints.Count() == 0) //отпечатков нет
