@@ -306,7 +306,7 @@ namespace Biometric.Front.Controllers
                 {
                     PluginContext.Log.Info($"[HikvisionController:PushFacesFromAcsToController] Failed to sent face of empoloyee with card: {employee.Card} from org with id {employee.Org}. Error: {we}");
 
-                    var res = new System.IO.StreamReader(we.Response.GetResponseStream()).ReadToEnd();
+                    var res = we.Response == null ? null : new System.IO.StreamReader(we.Response.GetResponseStream()).ReadToEnd();
                 }
             }
 
