@@ -93,8 +93,12 @@ namespace Biometric.Front.Controllers
         {
             PluginContext.Log.Info("[ZKController:TrySynchronize] ZK Sync started!");
             InitializeZK(_settings);
-            // The handle is created after InitializeZK, which frees the previous handle; if
-            // InitializeZK failed and set _ZK to null, this line throws.
+            if (_ZK == null)
+            {
+                PluginContext.Log.Error("[ZKController:TrySynchronize] FP engine is not initiated, synchronization skipped");
+                return;
+            }
+            // The handle is created after InitializeZK, which frees the previous handle.
             _zkDBHandle = _ZK.CreateFPCacheDB();
             var employees = _cacheProvider.GetEmployees().Where(e => !e.IsDeleted);
             foreach (var employee in employees)
