@@ -144,6 +144,12 @@ namespace Biometric.Front.Services
 
             Organization organization = apiClient.GetOrganization().FirstOrDefault(o => o.ExtId == _settings.GuidOrg);
 
+            if (organization == null)
+            {
+                PluginContext.Log.Error($"[{nameof(SynchronizationService)}:{nameof(SyncControllers)}] Failed to get organization with external id " + _settings.GuidOrg);
+                return;
+            }
+
             OrgUnit orgUint = apiClient.GetOrgUnit().FirstOrDefault(o => o.Org == organization.Id);
 
             // Only controllers belonging to the first org unit of this organization are kept.
