@@ -35,6 +35,12 @@ namespace Biometric.Front.WebBiometricApiClient
         /// </summary>
         private static string _token;
 
+        /// <summary>
+        /// Set while a conflict retry is running, so a second conflict does not start another one.
+        /// </summary>
+        [ThreadStatic]
+        private static bool _conflictRetrying;
+
 
         /// <summary>
         /// Loads credentials and checks them by signing in to the chain server and at once signing
@@ -272,7 +278,7 @@ namespace Biometric.Front.WebBiometricApiClient
             catch (WebException exс)
             {
                 var errorCode = (exс.Response as HttpWebResponse)?.StatusCode;
-                Stream responseStream = exс.Response.GetResponseStream();
+                Stream responseStream = exс.Response?.GetResponseStream();
                 string responseStatus = (exс.Response as HttpWebResponse)?.StatusDescription;
                 if (responseStream != null)
                 {
@@ -343,7 +349,7 @@ namespace Biometric.Front.WebBiometricApiClient
             catch (WebException exс)
             {
                 var errorCode = (exс.Response as HttpWebResponse)?.StatusCode;
-                Stream responseStream = exс.Response.GetResponseStream();
+                Stream responseStream = exс.Response?.GetResponseStream();
                 string responseStatus = (exс.Response as HttpWebResponse)?.StatusDescription;
                 if (responseStream != null)
                 {
@@ -425,7 +431,7 @@ namespace Biometric.Front.WebBiometricApiClient
                 result = attendance;
 
                 HttpStatusCode? errorCode = (exc.Response as HttpWebResponse)?.StatusCode;
-                Stream responseStream = exc.Response.GetResponseStream();
+                Stream responseStream = exc.Response?.GetResponseStream();
                 string responseStatus = (exc.Response as HttpWebResponse)?.StatusDescription;
 
                 string errorResponse = null;
@@ -444,7 +450,7 @@ namespace Biometric.Front.WebBiometricApiClient
                 // records for the day and retry. The retry runs inside this catch, before the
                 // finally below. So _token is still the current session when ConflictRequest
                 // builds its query.
-                if (errorCode == HttpStatusCode.Conflict && Settings.SettingsLoader.Instance.Settings.TimeControlCheck)
+                if (errorCode == HttpStatusCode.Conflict && Settings.SettingsLoader.Instance.Settings.TimeControlCheck && !_conflictRetrying)
                     return ConflictRequest(attendance.EmployeeId, errorResponse, attendance, out result);
 
                 return false;
@@ -529,7 +535,17 @@ namespace Biometric.Front.WebBiometricApiClient
 
                     // Runs once after all deletions, whether or not any record matched the DateTo
                     // test.
-                    var response2 = OpenAttendance(attendance, out var result);
+                    bool response2;
+                    IikoAttendance result;
+                    try
+                    {
+                        _conflictRetrying = true;
+                        response2 = OpenAttendance(attendance, out result);
+                    }
+                    finally
+                    {
+                        _conflictRetrying = false;
+                    }
                     resultOpening = result;
                     return response2;
                 }
@@ -579,7 +595,7 @@ namespace Biometric.Front.WebBiometricApiClient
             catch (WebException exc)
             {
                 var errorCode = (exc.Response as HttpWebResponse)?.StatusCode;
-                Stream responseStream = exc.Response.GetResponseStream();
+                Stream responseStream = exc.Response?.GetResponseStream();
                 string responseStatus = (exc.Response as HttpWebResponse)?.StatusDescription;
                 if (responseStream != null)
                 {
@@ -654,7 +670,7 @@ namespace Biometric.Front.WebBiometricApiClient
             catch (WebException exc)
             {
                 var errorCode = (exc.Response as HttpWebResponse)?.StatusCode;
-                Stream responseStream = exc.Response.GetResponseStream();
+                Stream responseStream = exc.Response?.GetResponseStream();
                 string responseStatus = (exc.Response as HttpWebResponse)?.StatusDescription;
                 if (responseStream != null)
                 {
@@ -725,7 +741,7 @@ namespace Biometric.Front.WebBiometricApiClient
             catch (WebException exc)
             {
                 var errorCode = (exc.Response as HttpWebResponse)?.StatusCode;
-                Stream responseStream = exc.Response.GetResponseStream();
+                Stream responseStream = exc.Response?.GetResponseStream();
                 string responseStatus = (exc.Response as HttpWebResponse)?.StatusDescription;
                 string responseBody;
                 if (responseStream != null)
@@ -797,7 +813,7 @@ namespace Biometric.Front.WebBiometricApiClient
             catch (WebException exc)
             {
                 var errorCode = (exc.Response as HttpWebResponse)?.StatusCode;
-                Stream responseStream = exc.Response.GetResponseStream();
+                Stream responseStream = exc.Response?.GetResponseStream();
                 string responseStatus = (exc.Response as HttpWebResponse)?.StatusDescription;
                 if (responseStream != null)
                 {
