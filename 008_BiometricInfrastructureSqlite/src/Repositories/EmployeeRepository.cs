@@ -46,7 +46,7 @@ public class EmployeeRepository : IEmployeeRepository
         // template data and the external id match.
         var existingFingerprint = employee.Fingerprints
             .FirstOrDefault(f => f.FingerprintData == fingerprint.FingerprintData
-                                 && f.EmployeeExternalId == fingerprint.EmployeeExternalId);
+                                 && f.EmployeeExternalId == employee.ExternalId);
 
         if (existingFingerprint is null)
         {
