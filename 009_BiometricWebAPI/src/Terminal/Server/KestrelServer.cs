@@ -32,8 +32,17 @@ namespace Biometric.WebAPI.Terminal.Server;
         {
             if(_host != null)
                 await StopInternalAsync();
-            _host = BuildWebHost(port);
-            await _host.StartAsync(cancellation);
+            var host = BuildWebHost(port);
+            try
+            {
+                await host.StartAsync(cancellation);
+            }
+            catch
+            {
+                host.Dispose();
+                throw;
+            }
+            _host = host;
             CurrentPort = port;
             _logger.LogInformation("Server started on port {Port}", port);
         }
