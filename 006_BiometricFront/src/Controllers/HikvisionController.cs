@@ -306,7 +306,7 @@ namespace Biometric.Front.Controllers
                 {
                     PluginContext.Log.Info($"[HikvisionController:PushFacesFromAcsToController] Failed to sent face of empoloyee with card: {employee.Card} from org with id {employee.Org}. Error: {we}");
 
-                    var res = new System.IO.StreamReader(we.Response.GetResponseStream()).ReadToEnd();
+                    var res = we.Response == null ? null : new System.IO.StreamReader(we.Response.GetResponseStream()).ReadToEnd();
                 }
             }
 
@@ -597,7 +597,7 @@ namespace Biometric.Front.Controllers
 
                 var imgResult = client.GetImg(imgRequest);
 
-                if (imgResult == null || imgResult.MatchList == null) continue;
+                if (imgResult == null || imgResult.MatchList == null || !imgResult.MatchList.Any()) continue;
 
                 PluginContext.Log.Info($"[HikvisionController:GetFacesFromController] Found image for employee with card {employee.Card}");
 
