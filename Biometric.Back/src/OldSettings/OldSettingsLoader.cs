@@ -97,63 +97,61 @@ namespace Biometric.Back.OldSettings
 			if (config == null)
 				return;
 
-			var boo = new api(config.NameServerBD, "123", 10000);
-			var Employees = boo.GetEmployees();
+			var oldServer = new OldServerClient(config.NameServerBD, "123", 10000);
+			var oldEmployees = oldServer.GetEmployees();
 
-			var token = boo.Token();
+			oldServer.Token();
 
-			var DEPs = EntityManager.INSTANCE.GetAll<Department>();
-			var depGuids = DEPs.Select(s => s.Id).ToList();
+			var departments = EntityManager.INSTANCE.GetAll<Department>();
+			var departmentIds = departments.Select(d => d.Id).ToList();
 			// Every migrated employee gets the first department as its default unit; an empty
 			// department list throws here.
-			Guid depGuid = depGuids[0];
+			Guid defaultDepartmentId = departmentIds[0];
 
 
 
-			foreach (Employee Employee in Employees)
+			foreach (Employee oldEmployee in oldEmployees)
 			{
-				var card = Employee.Card;
-				var gu = Employee.EmployeeId;
+				var card = oldEmployee.Card;
+				var externalId = oldEmployee.EmployeeId;
 				var zonesList = new List<int> { 1 };
 				var unitsList = new List<int> { 20};
-				var employee = new Biometric.ApiClient.Models.Employee { Card = card, ExtId = gu, Org = config.NumberBD, DefaultUnitId = depGuid, AllowedUnits = unitsList, AllowedZones = zonesList };
+				var employee = new Biometric.ApiClient.Models.Employee { Card = card, ExtId = externalId, Org = config.NumberBD, DefaultUnitId = defaultDepartmentId, AllowedUnits = unitsList, AllowedZones = zonesList };
 				// Each employee is posted independently, so one failed post does not stop the
 				// rest.
 				var api = new BiometricApiClient(ServerAddress, 10000, Settings.SettingsLoader.Instance.Login, Settings.SettingsLoader.Instance.Pas);
 				api.TryPostEmployee(employee);
 			}
 
-			var APIp = new BiometricApiClient(ServerAddress, 10000, Settings.SettingsLoader.Instance.Login, Settings.SettingsLoader.Instance.Pas);
-			var emloyeesServer = APIp.GetEmployee(false);
-			var Fingerprints = boo.GetFingerprints();
+			var biometricApiClient = new BiometricApiClient(ServerAddress, 10000, Settings.SettingsLoader.Instance.Login, Settings.SettingsLoader.Instance.Pas);
+			var serverEmployees = biometricApiClient.GetEmployee(false);
+			var oldFingerprints = oldServer.GetFingerprints();
 
-			var CardId = Fingerprints.Select(info => info.Fingerprint).ToList();
-			var FingerId = Fingerprints.Select(info => info.Number).ToList();
-
-			var Cards = emloyeesServer.Select(info => info.Card).ToList();
+			var templates = oldFingerprints.Select(info => info.Fingerprint).ToList();
+			var fingerNumbers = oldFingerprints.Select(info => info.Number).ToList();
 
 			
-			var emploId = new List<int?> { };
+			var ownerIds = new List<int?> { };
 
 			try
 			{
-				foreach (var fp in Fingerprints)
+				foreach (var oldFingerprint in oldFingerprints)
 				{
-					emploId.Add(null);
-					var emlGuid = emloyeesServer.Select(gui => gui.ExtId).ToList();
-					for (int i = 0; i < emlGuid.Count; i++)
+					ownerIds.Add(null);
+					var serverExternalIds = serverEmployees.Select(e => e.ExtId).ToList();
+					for (int i = 0; i < serverExternalIds.Count; i++)
 					{
-						var depnew = emloyeesServer.Select(dkd => dkd.DefaultUnitId).ToList();
-						var testes = emloyeesServer.Select(info => info.Id).ToList();
-						var departmentFinderEmployee = DEPs.FirstOrDefault(le => le.Id == depnew[i]);
-						if (departmentFinderEmployee != null)
+						var serverDefaultUnitIds = serverEmployees.Select(e => e.DefaultUnitId).ToList();
+						var serverIds = serverEmployees.Select(info => info.Id).ToList();
+						var employeeDepartment = departments.FirstOrDefault(d => d.Id == serverDefaultUnitIds[i]);
+						if (employeeDepartment != null)
 						{
 							// Only server employees whose default unit is a department known to
 							// this restaurant can own a fingerprint; the first match wins and ends
 							// the inner search.
-							if (fp.EmployeeId == emlGuid[i])
+							if (oldFingerprint.EmployeeId == serverExternalIds[i])
 							{
-								emploId[emploId.Count - 1] = testes[i];
+								ownerIds[ownerIds.Count - 1] = serverIds[i];
 								break;
 							}
 						}
@@ -167,14 +165,14 @@ namespace Biometric.Back.OldSettings
 
 
 
-			for (int i = 0; i < Fingerprints.Count; i++)
+			for (int i = 0; i < oldFingerprints.Count; i++)
 			{
-				// Matches by index: emploId[i] holds the owner found for the fingerprint at
+				// Matches by index: ownerIds[i] holds the owner found for the fingerprint at
 				// position i, or null when none was found; such fingerprints are skipped.
-				if (i >= emploId.Count || emploId[i] == null)
+				if (i >= ownerIds.Count || ownerIds[i] == null)
 					continue;
-				var fp = new Biometric.ApiClient.Models.FingerprintModel {Number = FingerId[i], Fingerprint = CardId[i],Owner = emploId[i].Value};
-				APIp.TryPostFingerprint(fp);
+				var fingerprint = new Biometric.ApiClient.Models.FingerprintModel {Number = fingerNumbers[i], Fingerprint = templates[i],Owner = ownerIds[i].Value};
+				biometricApiClient.TryPostFingerprint(fingerprint);
 			}
 		}
 

@@ -12,14 +12,14 @@ namespace Biometric.Back.OldSettings
     /// Client of the old server the employees and fingerprints move from: a token from its
     /// password (taken at the first list asked for, when not taken before), then the lists with that token.
     /// </summary>
-    public class api
+    public class OldServerClient
     {
         private readonly Uri _server;
         private readonly string _password;
         private readonly int _timeout;
         private string _access;
 
-        public api(string server, string password, int timeout)
+        public OldServerClient(string server, string password, int timeout)
         {
             _server = new Uri(server.EndsWith("/") ? server : server + "/");
             _password = password;
