@@ -304,8 +304,7 @@ namespace Biometric.Back.iikoApi
                                 DateFrom = item.DateFrom,
                                 DateTo = item.DateTo
                             };
-                            var res1 = DeleteAttendance(att);
-                            anyDeleted |= res1;
+                            anyDeleted |= DeleteAttendance(att);
                         }
                     }
                     // DeleteAttendance logs out in its finally block, which clears the token, so
@@ -359,7 +358,6 @@ namespace Biometric.Back.iikoApi
                 NLogger.Log.Info("ContentType: " + deleteAttendance.ContentType);
                 NLogger.Log.Info("========================================");
                 var deleteAttendanceResponse = (HttpWebResponse)deleteAttendance.GetResponse();
-                var deleteAttendanceResponseStream = deleteAttendanceResponse.GetResponseStream();
                 deleteAttendanceResponse.Close();
                 return true;
             }

@@ -333,10 +333,10 @@ namespace Biometric.Front.BioWpf
                 };
                 
                 PluginContext.Log.Info($"[BioControlWpf:DataBaseSend] Sending fingerprints {fingerprint}");
-                var result1 = _apiClient.TryPostFingerprint(fingerprint);
-                PluginContext.Log.Info($"[BioControlWpf:DataBaseSend] Sending fingerprints result - {result1}");
+                var isPosted = _apiClient.TryPostFingerprint(fingerprint);
+                PluginContext.Log.Info($"[BioControlWpf:DataBaseSend] Sending fingerprints result - {isPosted}");
 
-                if (!result1)
+                if (!isPosted)
                 {
                     return;
                 }

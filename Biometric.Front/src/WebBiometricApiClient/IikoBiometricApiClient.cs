@@ -529,25 +529,25 @@ namespace Biometric.Front.WebBiometricApiClient
                             // DeleteAttendance logs out in its finally, which clears _token. The
                             // OpenAttendance below then signs in again because _token is null.
                             // Deletion failures are not checked, so the reopen is tried anyway.
-                            var response = DeleteAttendance(closeAttendance);
+                            DeleteAttendance(closeAttendance);
                         }
                     }
 
                     // Runs once after all deletions, whether or not any record matched the DateTo
                     // test.
-                    bool response2;
+                    bool reopened;
                     IikoAttendance result;
                     try
                     {
                         _conflictRetrying = true;
-                        response2 = OpenAttendance(attendance, out result);
+                        reopened = OpenAttendance(attendance, out result);
                     }
                     finally
                     {
                         _conflictRetrying = false;
                     }
                     resultOpening = result;
-                    return response2;
+                    return reopened;
                 }
 
                 resultOpening = null;
