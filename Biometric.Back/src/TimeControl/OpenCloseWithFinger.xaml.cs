@@ -201,9 +201,16 @@ namespace Biometric.Back.TimeControl
                 Log.Error($"[TimeControlUserControl:OpenCloseWithFinger] Error: {ex}");
             }
 
-            // Loads every template from the server into the SDK's in-memory database. Each
-            // fingerprint Id becomes the fid that DBIdentify returns, and DefWndProc later uses it
-            // to fetch the fingerprint record back from the server.
+            LoadTemplatesFromServer();
+        }
+
+        /// <summary>
+        /// Loads every template from the server into the SDK's in-memory database. Each
+        /// fingerprint Id becomes the fid that DBIdentify returns, and DefWndProc later uses it
+        /// to fetch the fingerprint record back from the server.
+        /// </summary>
+        private void LoadTemplatesFromServer()
+        {
             List<FingerprintModel> listFinger = _apiClient.GetFingerprint();
             foreach (var fingerprintModel in listFinger)
             {
@@ -430,12 +437,7 @@ namespace Biometric.Back.TimeControl
                 cbRegTmp = 0;
                 iFid = 1;
 
-                List<FingerprintModel> listFinger = _apiClient.GetFingerprint();
-                foreach (var fingerprintModel in listFinger)
-                {
-                    byte[] fingerInByte = Convert.FromBase64String(fingerprintModel.Fingerprint);
-                    zkfp2.DBAdd(mDBHandle, fingerprintModel.Id, fingerInByte);
-                }
+                LoadTemplatesFromServer();
 
                 for (int i = 0; i < 3; i++)
                 {
