@@ -522,11 +522,11 @@ namespace Biometric.ApiClient
             // token endpoint reads.
             string body = JsonConvert.SerializeObject(new { username = user.Login, password = user.Password });
             byte[] Data = Encoding.UTF8.GetBytes(body);
+            AddHeaders(loginRequest);
             using (Stream stream = loginRequest.GetRequestStream())
             {
                 stream.Write(Data, 0, Data.Length);
             }
-            AddHeaders(loginRequest);
             HttpWebResponse loginSessionId = (HttpWebResponse)loginRequest.GetResponse();
             string response = new StreamReader(loginSessionId.GetResponseStream()).ReadToEnd();
             Token t = JsonConvert.DeserializeObject<Token>(response);
@@ -583,11 +583,11 @@ namespace Biometric.ApiClient
             loginRequest.Headers.Add($"Authorization", token ?? "");
             string body = JsonConvert.SerializeObject(user);
             byte[] data = Encoding.UTF8.GetBytes(body);
+            AddHeaders(loginRequest);
             using (Stream stream = loginRequest.GetRequestStream())
             {
                 stream.Write(data, 0, data.Length);
             }
-            AddHeaders(loginRequest);
             logMessage.AppendLine("---------------------------------------");
             logMessage.AppendLine("            ****REQUEST****");
             logMessage.AppendLine($"Request method: {loginRequest.Method}");
@@ -852,13 +852,11 @@ namespace Biometric.ApiClient
             loginRequest.Headers.Add($"Authorization", "Bearer " + TokenStorage.GetToken(this, _login, _pas));
             string json = JsonConvert.SerializeObject(body);
             byte[] data = Encoding.UTF8.GetBytes(json);
+            AddHeaders(loginRequest);
             using (Stream stream = loginRequest.GetRequestStream())
             {
                 stream.Write(data, 0, data.Length);
             }
-            // Called after the request stream is opened, so headers that can no longer be changed
-            // are rejected and dropped inside AddHeaders.
-            AddHeaders(loginRequest);
             logMessage.AppendLine("---------------------------------------");
             logMessage.AppendLine("            ****REQUEST****");
             logMessage.AppendLine($"Request method: {loginRequest.Method}");

@@ -102,14 +102,14 @@ namespace Biometric.Back
 
                 var loginSystemType = OSHelper.Check();
                 NLogger.Log.Info($"os {loginSystemType.Value}");
-                // Matches the current login to a User entity. If nothing matches, _user is null,
-                // the department lookup below throws again inside its catch, and the outer handler
-                // ends start-up.
+                // Matches the current login to a User entity. If nothing matches, _user is null and
+                // the user gets no departments.
                 _user =
                 EntityManager.INSTANCE.GetAll<Resto.Data.User>().FirstOrDefault(u => u.LoginName == Resto.Data.User.GetCurrentLogin());
                 var allDepartments = EntityManager.INSTANCE.GetAll<DepartmentEntity>();
                 UserDepartments = new List<Guid>();
 
+                if (_user != null)
                 try {
                     // With no responsibility departments, the department is found by exact name
                     // from the text. If no name matches, department.Id throws and control moves to
@@ -127,11 +127,10 @@ namespace Biometric.Back
 
                         foreach (var de in allDepartments)
                         {
-                                // Takes a department when its name appears in the text, or when
-                                // the text is one of the localized "all departments" values.
-                                // Contains works on substrings, so a short name can match inside a
-                                // longer one.
-                                if (_user.ResponsibilityDepartmentsText.Contains(de.Name) || _user.ResponsibilityDepartmentsText == "Все подразделения" ||
+                                // Takes a department when it is one of the user's responsibility
+                                // departments, or when the text is one of the localized "all
+                                // departments" values.
+                                if (_user.ResponsibilityDepartments.Any(d => d.Id == de.Id) || _user.ResponsibilityDepartmentsText == "Все подразделения" ||
                                 _user.ResponsibilityDepartmentsText == "All subdivisions" || _user.ResponsibilityDepartmentsText == "Visi padaliniai")
                             {
                                 UserDepartments.Add(de.Id);
@@ -161,7 +160,7 @@ namespace Biometric.Back
 
                 // && binds tighter than ||. This is true when fingerprint auth is on and either
                 // the settings flag marks an admin or the user is not an administrator.
-                if (_isAdmin && _useAuthUserByFP || !user.IsAdministrator && _useAuthUserByFP)
+                if (_isAdmin && _useAuthUserByFP || user?.IsAdministrator != true && _useAuthUserByFP)
                 {
                     NLogger.Log.Info($"UseAuthUserByFP = {_useAuthUserByFP}");
                 }
@@ -265,9 +264,7 @@ namespace Biometric.Back
                     {
                         NLogger.Log.Info($"User role: {role}, role code: {role.Code}, role name: {role.Name}, role creatiion date: {role.Created}");
                     }
-                    // Reads MainRole members directly, so a null MainRole throws out of the
-                    // getter.
-                    NLogger.Log.Info($"User MainRole: {_user.MainRole}, MainRole code: {_user.MainRole.Code}, MainRole name: {_user.MainRole.Name}, MainRole creatiion date: {_user.MainRole.Created}");
+                    NLogger.Log.Info($"User MainRole: {_user.MainRole}, MainRole code: {_user.MainRole?.Code}, MainRole name: {_user.MainRole?.Name}, MainRole creatiion date: {_user.MainRole?.Created}");
                 }
 
                 if (_user != null

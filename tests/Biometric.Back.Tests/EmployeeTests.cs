@@ -6,6 +6,7 @@ using Biometric.ApiClient;
 using Biometric.ApiClient.Models;
 using Biometric.Back.Helpers;
 using Biometric.Back.OldSettings;
+using Biometric.Back.Registration;
 using Biometric.Back.Settings;
 using libzkfpcsharp;
 using Newtonsoft.Json.Linq;
@@ -89,6 +90,12 @@ namespace Biometric.Back.Tests
                 Assert.Equal((Manager, 1), ((string)moved["ext_id"], (int)moved["org"]));
                 var finger = office.Records("acl/fingerprint").Single();
                 Assert.Equal(((int)moved["id"], 3, "T0xE"), ((int)finger["owner"], (int)finger["number"], (string)finger["fingerprint"]));
+                // The chain's registration data, saved after, leave the transfer's alone.
+                Assert.Equal($"http://127.0.0.1:{office.Port}/old/", host.Run(_ =>
+                {
+                    ChainLoader.SaveSettings(new ChainData { LoginReg = "chain" });
+                    return OldSettingsLoader.GetCurrentConfig().NameServerBD;
+                }));
             }
         }
 

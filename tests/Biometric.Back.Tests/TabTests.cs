@@ -1,4 +1,5 @@
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using Xunit;
 using static Biometric.Back.Tests.BackOffice;
 
@@ -54,10 +55,25 @@ namespace Biometric.Back.Tests
         [Fact]
         public void Start_SetsTheOrganisationsPluginTypeToThisEditions()
         {
-            using (var office = new BackOffice(server: d => d["org_auth/organization"][0]["plugin_type"] = 2))
-            using (office.Start("cook"))
+            var bar = new JObject { ["Id"] = "5b0a7e30-0000-4000-8000-000000000003", ["Name"] = "Test restaurant 2", ["NameLocal"] = "Test restaurant 2" };
+            using (var office = new BackOffice(server: d => d["org_auth/organization"][0]["plugin_type"] = 2, host: d =>
+                   {
+                       ((JArray)d["Departments"]).Add(bar);
+                       var cook = d["Users"].Single(u => (string)u["LoginName"] == "cook");
+                       cook["MainRole"] = null;
+                       cook["ResponsibilityDepartments"] = new JArray(bar);
+                       cook["ResponsibilityDepartmentsText"] = "Test restaurant 2";
+                   }))
             {
-                Assert.Equal(1, (int)office.Records("org_auth/organization").Single()["plugin_type"]);
+                // also for a login that matches no POS user
+                using (office.Start("nobody"))
+                    Assert.Equal(1, (int)office.Records("org_auth/organization").Single()["plugin_type"]);
+                // A user without a main role gets time control, and of the departments only those he answers for.
+                using (var host = office.Start("cook"))
+                {
+                    Assert.Equal(new[] { "BiometricTimeControl" }, host.Tabs.Select(t => t.Substring(0, t.IndexOf(':'))));
+                    Assert.Equal((string)bar["Id"], host.Run(_ => string.Join(",", BiometricPlugin.UserDepartments)));
+                }
             }
         }
     }

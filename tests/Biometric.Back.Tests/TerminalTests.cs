@@ -54,6 +54,10 @@ namespace Biometric.Back.Tests
                     Assert.True((DateTime)closed["dateTo"] > (DateTime)closed["dateFrom"]);
                     // The plug-in forgets the shift after the server has closed it.
                     Assert.Empty(Until(() => CachedShifts(office), shifts => shifts.Length == 0));
+                    // A user whose only role is ACS gets his shift too.
+                    terminal.Swipe("200002", 1);
+                    office.Drop("alarms", "3", "200002");
+                    Assert.Equal(Acs, (string)Until(() => office.Records("resto_attendance"), a => a.Length == 2).Last()["employeeId"]);
                 }
             }
         }

@@ -203,10 +203,10 @@ namespace Biometric.Back.BioWpf
                 bIsTimeToDie = true;
                 // Reconnecting repeats the constructor's full open sequence. Every handle and
                 // buffer is rebuilt from the newly opened device.
-                zkfp2.Terminate();
                 cbRegTmp = 0;
                 Thread.Sleep(1000);
                 zkfp2.CloseDevice(mDevHandle);
+                zkfp2.Terminate();
                 int ret = zkfperrdef.ZKFP_ERR_OK;
                 if ((ret = zkfp2.Init()) == zkfperrdef.ZKFP_ERR_OK)
                 {
@@ -325,14 +325,14 @@ namespace Biometric.Back.BioWpf
             /// отключение сканера при закрытии окна
             try
             {
-                // The same stop order as in InitScaner is used: stop the loop, wait, then close
-                // the device.
+                // The same stop order as in InitScaner is used: stop the loop, wait, close the
+                // device, then release the SDK.
                 bIsTimeToDie = true;
-                zkfp2.Terminate();
                 cbRegTmp = 0;
                 RegisterCount = 0;
                 Thread.Sleep(1000);
                 zkfp2.CloseDevice(mDevHandle);
+                zkfp2.Terminate();
             }
             catch(Exception ex)
             {

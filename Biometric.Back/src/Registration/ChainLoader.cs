@@ -24,7 +24,7 @@ namespace Biometric.Back.Registration
     public static class ChainLoader
     {
         public static Guid AssemblyId = new Guid("47bb7fbc-a521-48e0-8bab-c0fde49d1e30");
-        public static Guid SettingId = new Guid("47bb7fbc-a521-48e0-8bab-c0fde49d1e33");
+        public static Guid SettingId = new Guid("47bb7fbc-a521-48e0-8bab-c0fde49d1e34");
         /// <summary>
         /// This is parsed once, when the type initialises. An invalid address setting makes the
         /// type initializer throw, so every member of this class then fails.

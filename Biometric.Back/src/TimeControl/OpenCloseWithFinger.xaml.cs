@@ -340,12 +340,12 @@ namespace Biometric.Back.TimeControl
             {
                 // The capture loop checks this flag. The one-second sleep below is longer than the
                 // loop's 200 ms pause, which lets the loop see the flag before the device is
-                // closed.
+                // closed and the SDK released.
                 bIsTimeToDie = true;
-                zkfp2.Terminate();
                 cbRegTmp = 0;
                 Thread.Sleep(1000);
                 zkfp2.CloseDevice(mDevHandle);
+                zkfp2.Terminate();
             }
             catch (Exception ex)
             {
@@ -391,10 +391,10 @@ namespace Biometric.Back.TimeControl
                 // Reconnect tears down the SDK and device the same way as closing the window, then
                 // runs the same initialization steps the constructor uses.
                 bIsTimeToDie = true;
-                zkfp2.Terminate();
                 cbRegTmp = 0;
                 Thread.Sleep(1000);
                 zkfp2.CloseDevice(mDevHandle);
+                zkfp2.Terminate();
 
                 int ret = zkfperrdef.ZKFP_ERR_OK;
                 if ((ret = zkfp2.Init()) == zkfperrdef.ZKFP_ERR_OK)

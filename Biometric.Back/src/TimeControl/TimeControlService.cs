@@ -44,10 +44,9 @@ namespace Biometric.Back.TimeControl
                 var client = new BiometricApiClient(SettingsLoader.Instance.ServerAddress, SettingsLoader.Instance.Timeout, SettingsLoader.Instance.Login, SettingsLoader.Instance.Pas);
                 List<RoleModel> roleModes = client.GetRoles(false);
                 // The role is taken from the user's first role not named "ACS". If the user has no
-                // such role, reading .Id throws, and the catch below ends the swipe with nothing
-                // opened or closed. This must run before CloseAttendance, which reads the field
-                // for the duration cap.
-                roleMode = roleModes.FirstOrDefault(rm => rm.ExtId == user.Roles.FirstOrDefault(r => r.NameLocal != "ACS").Id);
+                // such role, no role mode is found and the shift has no duration cap. This must run
+                // before CloseAttendance, which reads the field for the duration cap.
+                roleMode = roleModes.FirstOrDefault(rm => rm.ExtId == user.Roles.FirstOrDefault(r => r.NameLocal != "ACS")?.Id);
                 var cacheAnswer = AttendanceCache.Instance.Cache.TryGetById(user.Id, out Tuple<IikoAttendance, bool> attendanceCache);
                 var iikoBiometricApiClient = new IikoBiometricApiClient();
                 string orgId = SettingsLoader.Instance.GuidOrg;

@@ -529,13 +529,11 @@ namespace Biometric.Back.TimeControl
 
                 var properties =
                     JsonConvert.DeserializeObject<HikvisonControllerConnectionProperties>(Convert.ToString(controller.ConnectionProperties));
-                // An existing worker is reused, so choosing a new controller does not change the
-                // properties it was built with.
-                if (BiometricPlugin.ScanerWorker == null)
+                // An existing worker is released and replaced, so the worker listens to the
+                // controller saved last.
+                BiometricPlugin.ScanerWorker?.Dispose();
                 BiometricPlugin.ScanerWorker = new ScanerWorker(properties);
-                // The handler is removed before it is added, so it is subscribed only once. The
-                // worker keeps the properties of the first controller saved, even if a different
-                // one is saved later.
+                // The handler is removed before it is added, so it is subscribed only once.
                 BiometricPlugin.ScanerWorker.CardRolled -= BiometricPlugin.TimeControlService.OnCardRolled;
                 BiometricPlugin.ScanerWorker.CardRolled += BiometricPlugin.TimeControlService.OnCardRolled;
             }

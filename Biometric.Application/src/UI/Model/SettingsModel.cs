@@ -278,6 +278,8 @@ namespace Biometric.Application.UI.Model
             // Goes through the property setters rather than the provider, so each property's own
             // notification behaviour applies. Names not listed fall through to default and are
             // ignored.
+            try
+            {
             switch (settingName)
             {
                 case SettingName.SelectedLanguage:
@@ -287,7 +289,7 @@ namespace Biometric.Application.UI.Model
                 case SettingName.NotificationsTimeout:
                     // Numeric settings must hold text that int.Parse accepts and flag settings
                     // text that bool.Parse accepts ("true" or "false" in any case). Anything else
-                    // throws after access was already granted.
+                    // leaves the setting unchanged.
                     NotificationsTimeout = int.Parse(value);
                     break;
 
@@ -345,6 +347,10 @@ namespace Biometric.Application.UI.Model
 
                 default:
                     break;
+            }
+            }
+            catch (Exception e) when (e is FormatException or OverflowException)
+            {
             }
         }
     }

@@ -190,7 +190,8 @@ namespace Biometric.Application.UI.ViewModel
         }
 
         /// <summary>
-        /// async void: an exception from Send is not observed, and Status then stays Running.
+        /// async void: a failed send is shown as an unsuccessful result with its message, and Status
+        /// returns to Stopped.
         /// </summary>
         private async void ExecuteSaveCommand(object obj)
         {
@@ -198,6 +199,8 @@ namespace Biometric.Application.UI.ViewModel
 
             // The result properties are set on a worker thread, and change notices are raised from
             // that thread.
+            try
+            {
             await Task.Run(async () =>
             {
                 var command = new CreateIronLogicControllerCommand()
@@ -218,6 +221,13 @@ namespace Biometric.Application.UI.ViewModel
                 Message = _localizationProvider.GetResourceByStatusCode(result.Status);
                 Status = CommandStatus.Stopped;
             });
+            }
+            catch (Exception ex)
+            {
+                IsSuccessful = false;
+                Message = ex.Message;
+                Status = CommandStatus.Stopped;
+            }
         }
 
         public override void Dispose()

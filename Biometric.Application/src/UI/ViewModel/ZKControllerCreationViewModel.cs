@@ -126,6 +126,8 @@ public sealed class ZKControllerCreationViewModel : DisposableViewModelBase
         Status = CommandStatus.Running;
         // The command is sent off the UI thread; the result and status are written from that
         // thread through the bound properties.
+        try
+        {
         await Task.Run(async () =>
         {
             var command = new CreateZKControllerCommand
@@ -140,6 +142,13 @@ public sealed class ZKControllerCreationViewModel : DisposableViewModelBase
             Message = _localizationProvider.GetResourceByStatusCode(result.Status);
             Status = CommandStatus.Stopped;
         });
+        }
+        catch (Exception ex)
+        {
+            IsSuccessful = false;
+            Message = ex.Message;
+            Status = CommandStatus.Stopped;
+        }
     }
 
     public override void Dispose()
