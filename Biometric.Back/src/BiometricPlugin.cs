@@ -141,8 +141,8 @@ namespace Biometric.Back
                 }
                 catch (Exception ex)
                 {
-                    // Fallback for errors in the branch above. It applies the same name and
-                    // all-departments test to every department.
+                    // Fallback for errors in the branch above. It takes each department whose name
+                    // appears in the text, or all of them for an all-departments text.
                     foreach (var de in allDepartments)
                     {
 
